@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class scrCameraShakeOnDisable : MonoBehaviour
+{
+	private void OnDisable()
+	{
+		
+		scrOrbitCameraController cam = FindObjectOfType(typeof(scrOrbitCameraController)) as scrOrbitCameraController;
+		
+		cam.Shake();
+	}
+}

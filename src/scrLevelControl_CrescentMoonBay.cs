@@ -1,0 +1,258 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+
+public class scrLevelControl_CrescentMoonBay : scrLevelControlBase 
+{
+	public GameObject[] crews;	
+	public GameObject[] boats;	
+
+	public GameObject[] fires;
+
+	public Water water;
+
+	protected int unitsKilled;
+	public int killCount = 15;
+	
+	public scrObjectiveArrow arrTents;
+	public scrObjectiveArrow arrGate;
+	public scrObjectiveArrow arrCrown;
+	public scrObjectiveArrow arrReturn;
+	public GameObject goReturnZone;
+	
+	protected float timeTillSpawn;
+	protected float timeTickSpawn;
+
+	protected List<Interaction_Patrol> enemies;
+	
+	protected bool gateAlive = false;
+	
+	protected bool getCrown = false;
+	protected bool hadCrown = false;
+	protected bool firstTimeCrown = false;
+	protected Interaction_Patrol getCrownUnit;
+	
+	protected bool initialise = false;
+	protected bool hasFinished = false;
+
+	protected scrVoiceOverManager voManager;
+	
+	private bool tStar = false;
+	private bool aStar = false;
+	
+	public bool cannotWin = false;
+
+	void Awake()
+	{
+		foreach(GameObject g in fires)
+			g.SetActiveRecursively(false);
+	}
+	
+	void Start () 
+	{
+		// With no boat prefabs the spawn timer is set to -1 and timed spawning stays off.
+		if(boats.Length>0)
+			timeTillSpawn = 15;
+		else
+			timeTillSpawn = -1;
+		gameStarted = false;
+		sTK = FindObjectOfType(typeof(scrTimeKeeper)) as scrTimeKeeper;
+		sGS = FindObjectOfType(typeof(scrGameSetup)) as scrGameSetup;		
+		voManager = FindObjectOfType(typeof(scrVoiceOverManager)) as scrVoiceOverManager;
+		enemies = new List<Interaction_Patrol>();
+		
+		// On iOS, fires are shown only on iPad 2 and unknown devices; other devices keep them off
+		// and pick the water mode by generation.
+		if(Application.platform == RuntimePlatform.IPhonePlayer)
+		{
+			if(iPhoneSettings.generation == iPhoneGeneration.iPad2Gen || 
+			   iPhoneSettings.generation == iPhoneGeneration.Unknown) // fire for ipad 2 and unknown devices(simulator)
+			{
+				foreach(GameObject g in fires)
+					g.SetActiveRecursively(true);
+			}
+			else
+			{
+				if(iPhoneSettings.generation == iPhoneGeneration.iPhone3G) //cheap water for iphone 3G
+				{
+					water.m_WaterMode = Water.WaterMode.Simple;
+				}
+				else //standard
+				{
+					water.m_WaterMode = Water.WaterMode.Reflective;
+				}
+				
+				foreach(GameObject g in fires)
+					g.SetActiveRecursively(false);
+			}
+		}
+	}
+	
+	void Update()
+	{		
+		if(initialise)
+		{
+			initialise = false;
+			DoStartControl();
+		}
+		else if(levelRunning)
+		{
+			if(gameStarted)
+			{
+				// Recomputed by isFinished; reset each frame so spawning is not blocked between
+				// checks.
+				hasFinished = false;
+				if(timeTillSpawn > 0 && timeTickSpawn > timeTillSpawn)
+				{
+					timeTickSpawn = 0;
+					// Every spawn shortens the next interval by 0.1 seconds, starting from 15,
+					// until it reaches 0 and timed spawning stops.
+					timeTillSpawn -= 0.1f;
+					SpawnNewUnit();
+				}
+				timeTickSpawn += sTK.f_deltaTime;
+			}
+			else if(sTK.b_gameStarted)
+			{
+				// Runs once, the first frame the time keeper reports the game started.
+				gameStarted = true;
+				CommenceGame();
+				MessageManager.Instance().Message("objectiveHeader",I18n.StringFromTag ("SMITE_THEE_SHIPS"));
+			}
+		}
+	}
+	
+	private void CommenceGame()
+	{
+		//Two ships spawn in
+		SpawnNewUnit();
+		SpawnNewUnitDelayed(3);
+	}
+	
+	public override void StartControl()
+	{		
+		initialise = true;		
+	}
+	
+	private void DoStartControl()
+	{
+		levelRunning = true;
+		unitsKilled = 0;
+		foreach(GameObject o in crews)
+			o.SetActiveRecursively(false);
+		foreach(GameObject o in boats)
+			o.SetActiveRecursively(false);	
+		
+		sGS.RemoveLoadingScreen();		
+	}
+	
+	public override void EndControl()
+	{
+		levelRunning = false;
+	}
+	
+	public override bool isFinished()
+	{
+		// Finishing is only evaluated when isFinished is polled, not when a kill happens.
+		hasFinished = unitsKilled >= killCount;		
+		return hasFinished;
+	}
+	
+	public override void UnitDied(Interaction_Patrol unit)
+	{
+		if(sTK.b_gameOver || !gameStarted)
+			return;
+		
+		if(((Component)unit).gameObject.tag == "enemyUnit")
+		{
+			++unitsKilled;
+			// The progress message is skipped on the final kill.
+			if(unitsKilled < killCount)
+			MessageManager.Instance().Message("objectiveHeader",I18n.StringFromTag ("KILLED") + " "+unitsKilled + "/" + killCount + " " + I18n.StringFromTag ("BOATS")+".");
+		}
+
+		enemies.Remove(unit);
+		unit.CancelNavigation();
+		// Destroyed after 3 seconds so the death can play out.
+		Destroy(((Component)unit).gameObject,3);
+	}
+	
+	public void UnitRemoved(Interaction_Patrol unit)
+	{
+		// Clearing the controller keeps the removed unit from reporting back later.
+		unit.m_controlBase = null;
+		enemies.Remove(unit);
+		unit.CancelNavigation();
+		Destroy(((Component)unit).gameObject,2);		
+	}
+	
+	public void UnitChanged(Interaction_Patrol unit)
+	{
+		enemies.Add(unit);		
+	}
+	
+	void SpawnNewUnit()
+	{
+		if(!hasFinished)
+		{
+			// Caps live boats at 15 regardless of killCount.
+			if(enemies.Count < 15)
+			{
+				// Subtracting 0.01 keeps the index below Length when Random.value is 1.
+				int index = Mathf.FloorToInt(Random.value*(boats.Length-0.01f));
+				GameObject o = Instantiate(boats[index]) as GameObject;
+				o.transform.parent = boats[index].transform.parent;
+				Interaction_Patrol p = o.GetComponentInChildren<Interaction_Patrol>();
+				p.m_controlBase = this;
+				enemies.Add(p);
+			}
+		}
+	}
+	
+	void SpawnNewUnitDelayed(float delay)
+	{
+		StartCoroutine(this._SpawnNewUnitDelayed(delay));
+	}
+	
+	IEnumerator _SpawnNewUnitDelayed(float delay)
+	{
+		yield return new WaitForSeconds(delay);
+		if(!sTK.b_gameOver && levelRunning)
+			SpawnNewUnit() ;
+	}
+
+	
+	public override int GetTimeBonus()
+	{
+		float time = sTK.GetGameTimeF();
+		int rv = (int)( (time - (15*8))/15 ) * (1000);
+		tStar = rv>4000;
+		if(rv>0)
+			return rv; 
+		return 0;
+	}
+	
+	public override int GetAccuracyBonus()
+	{
+		scrTowerBehaviour b = GetComponent<scrTowerBehaviour>();
+		float v = b.GetAccuracy();
+		if(v<0.15f)
+			return 0;
+		if(v<0.35f)
+			return 2500;
+		if(v<0.5f)
+			return 5000;
+		aStar = true;
+		return 10000;
+	}
+	
+	public override int GetStarCount()
+	{
+		int rv = 1;
+		if(aStar)
+			++rv;
+		if(tStar)
+			++rv;
+		return rv;
+	}	
+}
