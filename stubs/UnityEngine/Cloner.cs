@@ -1,0 +1,117 @@
+// Stand-in for the Unity engine: Instantiate. Clones a whole hierarchy, copies serialized fields
+// (public or [SerializeField]; every field of the engine's and plug-ins' own types) and remaps references
+// that point inside the cloned hierarchy to the clone.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using UnityEngine.Simulation;
+
+namespace UnityEngine
+{
+	internal static class Cloner
+	{
+		static readonly Assembly engineAssembly = typeof(Object).Assembly;
+
+		internal static Component New(Type type)
+		{
+			ConstructorInfo ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+			return (Component)(ctor != null ? ctor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(type));
+		}
+
+		internal static Object Clone(Object original, Vector3? position, Quaternion? rotation)
+		{
+			if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
+			GameObject src = original as GameObject ?? ((Component)original).gameObject;
+			Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+			List<Component> added = new List<Component>();
+			bool allActive = !src.activeSelf;
+			GameObject copy = CloneTree(src, null, map, added, allActive);
+			copy.name = src.name + "(Clone)";
+			foreach (KeyValuePair<object, object> kv in new List<KeyValuePair<object, object>>(map))
+				if (kv.Key is Component && !(kv.Key is Transform)) CopyFields((Component)kv.Key, (Component)kv.Value, map);
+			if (position.HasValue) copy.transform.position = position.Value;
+			if (rotation.HasValue) copy.transform.rotation = rotation.Value;
+			foreach (Component c in added) Engine.ComponentAdded(c);
+			return (Object)map[original];
+		}
+
+		static GameObject CloneTree(GameObject src, Transform parent, Dictionary<object, object> map, List<Component> added, bool allActive)
+		{
+			GameObject go = new GameObject(src.name);
+			go.activeSelf = allActive || src.activeSelf;
+			go.tag = src.tag;
+			go.layer = src.layer;
+			map[src] = go;
+			Transform t = go.transform, st = src.transform;
+			map[st] = t;
+			t.lp = st.lp; t.lr = st.lr; t.ls = st.ls;
+			t.SetParentLocal(parent);
+			foreach (Component c in src.components)
+			{
+				if (c is Transform || c.destroyed) continue;
+				Component n = New(c.GetType());
+				n.go = go;
+				go.components.Add(n);
+				map[c] = n;
+				added.Add(n);
+			}
+			foreach (Transform child in st.Children())
+				if (!child.destroyed) CloneTree(child.gameObject, t, map, added, allActive);
+			return go;
+		}
+
+		static bool Serialized(FieldInfo f)
+		{
+			if (f.IsStatic || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
+			if (f.DeclaringType.Assembly == engineAssembly || f.DeclaringType.Assembly.GetName().Name == "Plugins") return true;
+			return f.IsPublic || f.IsDefined(typeof(SerializeField), false);
+		}
+
+		static void CopyFields(Component from, Component to, Dictionary<object, object> map)
+		{
+			if (from is Behaviour) ((Behaviour)to).enabledSelf = ((Behaviour)from).enabledSelf;
+			for (Type t = from.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (Serialized(f)) f.SetValue(to, Copy(f.GetValue(from), map, 0));
+		}
+
+		static object Copy(object v, Dictionary<object, object> map, int depth)
+		{
+			if (v == null) return null;
+			if (v is Object)
+			{
+				object m;
+				return map.TryGetValue(v, out m) ? m : v;
+			}
+			Type t = v.GetType();
+			if (t.IsPrimitive || t.IsEnum || v is string || t.IsValueType || depth > 8 || v is Delegate) return v;
+			if (t.IsArray)
+			{
+				Array a = (Array)v;
+				if (a.Rank != 1) return a.Clone();
+				Array n = Array.CreateInstance(t.GetElementType(), a.Length);
+				for (int i = 0; i < a.Length; i++) n.SetValue(Copy(a.GetValue(i), map, depth + 1), i);
+				return n;
+			}
+			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+			{
+				IList l = (IList)Activator.CreateInstance(t);
+				foreach (object o in (IList)v) l.Add(Copy(o, map, depth + 1));
+				return l;
+			}
+			if (t.IsDefined(typeof(SerializableAttribute), false) && !(v is IEnumerable))
+			{
+				object n = RuntimeHelpers.GetUninitializedObject(t);
+				ConstructorInfo ctor = t.GetConstructor(Type.EmptyTypes);
+				if (ctor != null) n = ctor.Invoke(null);
+				for (Type bt = t; bt != null && bt != typeof(object); bt = bt.BaseType)
+					foreach (FieldInfo f in bt.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+						if (!f.IsStatic && !f.IsInitOnly) f.SetValue(n, Copy(f.GetValue(v), map, depth + 1));
+				return n;
+			}
+			return v;
+		}
+	}
+}
