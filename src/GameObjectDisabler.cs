@@ -21,7 +21,7 @@ public class GameObjectDisabler : MonoBehaviour
 	{
 		// The store checks exclude one another, but every build check runs, so the object may be
 		// handled more than once.
-		if (m_ActivateOnGoogleMarket && scrShopFramework.m_IAPType == scrShopFramework.IAPType.GoogleIAP)
+		if (m_ActivateOnGoogleMarket && scrShopFramework.m_IAPType == scrShopFramework.IAPType.AndroidMarketIAP)
 		{
 			DisableOrDestroyObject();
 		}

@@ -82,9 +82,13 @@ public class scrGameLevelAsyncManager : MonoBehaviour
 
 	void OnEnable()
 	{
+		GameCenterTurnBasedManager.latestMatchEvent += latestMatchEvent; GameCenterTurnBasedManager.loadMatchesDidFinishEvent += loadMatchesDidFinishEvent;
+		GameCenterTurnBasedManager.newMatchCreated += newMatchCreated; GameCenterTurnBasedManager.matchDataLoaded += matchDataLoaded; GameCenterManager.playerDataLoaded += playerDataLoaded;
 	}
 	void OnDisable()
 	{
+		GameCenterTurnBasedManager.latestMatchEvent -= latestMatchEvent; GameCenterTurnBasedManager.loadMatchesDidFinishEvent -= loadMatchesDidFinishEvent;
+		GameCenterTurnBasedManager.newMatchCreated -= newMatchCreated; GameCenterTurnBasedManager.matchDataLoaded -= matchDataLoaded; GameCenterManager.playerDataLoaded -= playerDataLoaded;
 	}
 
 	void latestMatchEvent(GKTurnBasedMatch match)

@@ -202,9 +202,9 @@ public class scrGameLevelData : MonoBehaviour {
 
 	public void RetrieveScores()
 	{
-		// The PlayerPrefs key is built from the string hash codes of the scene and layout names,
-		// so renaming either loses the saved scores.
-		string p_name = gameData.sceneToLoad.GetHashCode() + "." + gameData.levelToEnable.GetHashCode();
+		// The PlayerPrefs key is built from the scene and layout names (the same key scrGameSetup
+		// writes), so renaming either loses the saved scores.
+		string p_name = gameData.sceneToLoad + "." + gameData.levelToEnable;
 		hscore = PlayerPrefs.GetInt(p_name + ".highscore0", 0);
 		stars = PlayerPrefs.GetInt(p_name + ".stars0", 0);
 	}

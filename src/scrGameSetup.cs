@@ -233,10 +233,9 @@ public class scrGameSetup : MonoBehaviour
 	
 	public void DoScores(int players, string[] names, int[] scores, float[] accuracies, int[] aBonuses, int[] tBonuses, int[] starCounts, GameLevelData gameData)
 	{
-		// The prefs key is built from the string hash codes of scene and layout, so every stored
-		// value for a level depends on GetHashCode staying the same between runs and platforms; if
-		// it changes, high scores and stars are no longer found.
-		string prefsLevelNumber = gameData.sceneToLoad.GetHashCode() + "." + gameData.levelToEnable.GetHashCode();
+		// The prefs key is built from the scene and layout names, so every stored value for a level
+		// is found again in later runs; renaming either loses its high scores and stars.
+		string prefsLevelNumber = gameData.sceneToLoad + "." + gameData.levelToEnable;
 		int highScore = PlayerPrefs.GetInt(prefsLevelNumber + ".highscore0", 0);
 		if (players == 1)
 		{

@@ -15,7 +15,7 @@ public class scrShopFramework : MonoBehaviour
 	{
 		AndroidMarketIAP,
 		IncrossIAP,
-		AmazonIAP
+		AmazonIAP, FreeVersion, CalmevanIAP
 	}
 	
 	public static string	coinsAvailable		= "coins.avail.beta01";

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: Instantiate. Clones a whole hierarchy, copies serialized fields
 // (public or [SerializeField]; every field of the engine's and plug-ins' own types) and remaps references
-// that point inside the cloned hierarchy to the clone.
+// that point inside the cloned hierarchy to the clone. As in Unity 3.x, the whole clone comes out active.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,7 +17,31 @@ namespace UnityEngine
 		internal static Component New(Type type)
 		{
 			ConstructorInfo ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-			return (Component)(ctor != null ? ctor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(type));
+			Component c = (Component)(ctor != null ? ctor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(type));
+			Defaults(c, 0);
+			return c;
+		}
+
+		// The engine's serializer never leaves a script's serialized string, array, list or [Serializable] field null.
+		static void Defaults(object o, int depth)
+		{
+			for (Type t = o.GetType(); t != null && t.Assembly != engineAssembly && t.Assembly.GetName().Name != "Plugins"; t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (!Serialized(f) || f.GetValue(o) != null) continue;
+					Type ft = f.FieldType;
+					object v = null;
+					if (ft == typeof(string)) v = "";
+					else if (ft.IsArray && ft.GetArrayRank() == 1) v = Array.CreateInstance(ft.GetElementType(), 0);
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(ft);
+					else if (depth < 7 && ft.IsClass && !ft.IsAbstract && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft)
+						&& ft.IsDefined(typeof(SerializableAttribute), false) && ft.GetConstructor(Type.EmptyTypes) != null)
+					{
+						v = Activator.CreateInstance(ft);
+						Defaults(v, depth + 1);
+					}
+					if (v != null) f.SetValue(o, v);
+				}
 		}
 
 		internal static Object Clone(Object original, Vector3? position, Quaternion? rotation)
@@ -26,8 +50,7 @@ namespace UnityEngine
 			GameObject src = original as GameObject ?? ((Component)original).gameObject;
 			Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
 			List<Component> added = new List<Component>();
-			bool allActive = !src.activeSelf;
-			GameObject copy = CloneTree(src, null, map, added, allActive);
+			GameObject copy = CloneTree(src, null, map, added);
 			copy.name = src.name + "(Clone)";
 			foreach (KeyValuePair<object, object> kv in new List<KeyValuePair<object, object>>(map))
 				if (kv.Key is Component && !(kv.Key is Transform)) CopyFields((Component)kv.Key, (Component)kv.Value, map);
@@ -37,10 +60,9 @@ namespace UnityEngine
 			return (Object)map[original];
 		}
 
-		static GameObject CloneTree(GameObject src, Transform parent, Dictionary<object, object> map, List<Component> added, bool allActive)
+		static GameObject CloneTree(GameObject src, Transform parent, Dictionary<object, object> map, List<Component> added)
 		{
 			GameObject go = new GameObject(src.name);
-			go.activeSelf = allActive || src.activeSelf;
 			go.tag = src.tag;
 			go.layer = src.layer;
 			map[src] = go;
@@ -58,7 +80,7 @@ namespace UnityEngine
 				added.Add(n);
 			}
 			foreach (Transform child in st.Children())
-				if (!child.destroyed) CloneTree(child.gameObject, t, map, added, allActive);
+				if (!child.destroyed) CloneTree(child.gameObject, t, map, added);
 			return go;
 		}
 

@@ -126,16 +126,18 @@ namespace UnityEngine.Simulation
 		// ---- messages ----
 		static readonly Dictionary<Type, Dictionary<string, MethodInfo>> methods = new Dictionary<Type, Dictionary<string, MethodInfo>>();
 
-		internal static MethodInfo Method(Type type, string name)
+		/// <summary>The message's method; of two overloads, the one that takes an argument when one is given.</summary>
+		internal static MethodInfo Method(Type type, string name, bool hasArg = false)
 		{
 			Dictionary<string, MethodInfo> byName;
 			if (!methods.TryGetValue(type, out byName)) methods[type] = byName = new Dictionary<string, MethodInfo>();
 			MethodInfo m;
-			if (byName.TryGetValue(name, out m)) return m;
+			string key = hasArg ? name + "/1" : name;
+			if (byName.TryGetValue(key, out m)) return m;
 			for (Type t = type; t != null && m == null; t = t.BaseType)
 				foreach (MethodInfo mi in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (mi.Name == name && mi.GetParameters().Length <= 1 && !mi.ContainsGenericParameters) { m = mi; break; }
-			byName[name] = m;
+					if (mi.Name == name && mi.GetParameters().Length <= 1 && !mi.ContainsGenericParameters && (m == null || mi.GetParameters().Length == (hasArg ? 1 : 0))) m = mi;
+			byName[key] = m;
 			return m;
 		}
 
@@ -145,7 +147,7 @@ namespace UnityEngine.Simulation
 		/// <summary>Calls a message on one script; a method that returns IEnumerator runs as a coroutine.</summary>
 		public static object Call(MonoBehaviour mb, string name, object arg, bool hasArg)
 		{
-			object r = CallRaw(mb, name, arg);
+			object r = CallRaw(mb, name, arg, hasArg);
 			if (r is IEnumerator) StartCoroutine(mb, (IEnumerator)r, name);
 			return r;
 		}
@@ -153,9 +155,9 @@ namespace UnityEngine.Simulation
 		/// <summary>Exceptions that scripts threw; the engine logs them and goes on, as Unity does.</summary>
 		public static readonly List<Exception> errors = new List<Exception>();
 
-		internal static object CallRaw(MonoBehaviour mb, string name, object arg)
+		internal static object CallRaw(MonoBehaviour mb, string name, object arg, bool hasArg)
 		{
-			MethodInfo m = Method(mb.GetType(), name);
+			MethodInfo m = Method(mb.GetType(), name, hasArg);
 			if (m == null) return null;
 			ParameterInfo[] ps = m.GetParameters();
 			object[] args = ps.Length == 0 ? null : new object[] { arg ?? (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) };
@@ -344,6 +346,32 @@ namespace UnityEngine.Simulation
 			Build(scenes[index].Value);
 			if (op != null) op.isDone = true;
 			Broadcast("OnLevelWasLoaded", index);
+		}
+
+		// ---- input, as the host or a test gives it; it holds until changed, down/up for one frame ----
+		public static void Key(string name, bool pressed)
+		{
+			KeyCode k = Input.Parse(name);
+			if (pressed && Input.held.Add(k)) Input.down.Add(k);
+			if (!pressed && Input.held.Remove(k)) Input.up.Add(k);
+		}
+
+		public static void Mouse(TouchPhase phase, Vector2 at)
+		{
+			Input.mousePosition = at;
+			if (phase == TouchPhase.Began) { Input.mouseHeld[0] = true; Input.mouseDown[0] = true; }
+			if (phase == TouchPhase.Ended || phase == TouchPhase.Canceled) { Input.mouseHeld[0] = false; Input.mouseUp[0] = true; }
+		}
+
+		public static void Touch(int finger, TouchPhase phase, Vector2 at)
+		{
+			int i = Input.touchList.FindIndex(t => t.fingerId == finger);
+			Touch touch = i >= 0 ? Input.touchList[i] : new Touch { fingerId = finger, position = at, tapCount = 1 };
+			touch.deltaPosition = at - touch.position;
+			touch.position = at;
+			touch.phase = phase;
+			touch.deltaTime = frameStep;
+			if (i >= 0) Input.touchList[i] = touch; else Input.touchList.Add(touch);
 		}
 
 		// ---- the frame loop ----

@@ -121,6 +121,7 @@ namespace UnityEngine
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		public Component AddComponent(Type type)
 		{
+			if (typeof(Transform).IsAssignableFrom(type)) return ReplaceTransform(type);
 			Component c = Cloner.New(type);
 			c.go = this;
 			components.Add(c);
@@ -323,7 +324,7 @@ namespace UnityEngine
 		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
 		public Coroutine StartCoroutine(string methodName, object value)
 		{
-			object r = Engine.CallRaw(this, methodName, value);
+			object r = Engine.CallRaw(this, methodName, value, value != null);
 			return r is IEnumerator ? Engine.StartCoroutine(this, (IEnumerator)r, methodName) : null;
 		}
 		public void StopCoroutine(string methodName)

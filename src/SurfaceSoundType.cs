@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum SurfaceSoundType
+{
+	ss_Rock,
+	ss_Wood,
+	ss_Explosive
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum WeaponUpgradeType
+{
+	wut_Model,
+	wut_Refire,
+	wut_Health
+}

@@ -1,0 +1,109 @@
+using UnityEngine;
+using UnityEngine.Simulation;
+using Xunit;
+
+public class CoreTests : Sim
+{
+	[Fact]
+	public void GameClockRunsOnlyFromStartGameToEndGameAndStopsWhilePaused()
+	{
+		scrTimeKeeper tk = Make<scrTimeKeeper>("Persistent");
+		tk.Restart();
+		tk.PreStartGame();
+		Engine.Step(10);
+		Assert.Equal(0f, tk.GetGameTimeF());
+		Assert.True(tk.f_deltaTime > 0f);
+		tk.StartGame();
+		Engine.Step(30);
+		float played = tk.GetGameTimeF();
+		Assert.Equal(30 * Engine.frameStep, played, 3);
+		Assert.Equal(Mathf.FloorToInt(played * 100f), tk.GetGameTime());
+		tk.gameObject.SendMessage("Pause");   // the back key's message
+		Engine.Step(30);
+		Assert.True(tk.b_paused);
+		Assert.Equal(played, tk.GetGameTimeF());
+		Assert.Equal(0f, tk.f_deltaTime);
+		tk.Pause(true);                       // the same call resumes
+		Engine.Step(30);
+		Assert.Equal(2 * played, tk.GetGameTimeF(), 3);
+		tk.EndGame();
+		Engine.Step(30);
+		Assert.Equal(2 * played, tk.GetGameTimeF(), 3);
+		Assert.Equal("0:02.00", tk.FormatTime(tk.GetGameTimeF() + 0.001f));
+	}
+
+	[Fact]
+	public void WhilePausedTheTurntableKeepsTurningOnRealTimeAndTheWaypointFollowerStands()
+	{
+		scrTimeKeeper tk = Make<scrTimeKeeper>("Persistent");
+		scrTurntable table = Make<scrTurntable>("table");
+		Transform goal = new GameObject("goal").transform;
+		goal.position = new Vector3(100f, 0f, 0f);
+		scrWaypointFollower walker = Make<scrWaypointFollower>("walker", w => { w.waypoints = new Transform[] { goal, goal }; });
+		walker.target = walker.gameObject;
+		tk.Pause(true);
+		Engine.Step(30);
+		Assert.Equal(Vector3.zero, walker.transform.position);
+		Assert.Equal(table.spinFactor * 30 * Engine.frameStep, table.transform.eulerAngles.y, 2);
+		tk.Pause(true);
+		Engine.Step(5);
+		Assert.True(walker.transform.position.x > 0f);
+	}
+
+	[Fact]
+	public void ShopAmmoLabelsShowTheStringsFileTextAndThousandsGroupedCost()
+	{
+		SpriteText addCount = Make<SpriteText>("add"), cost = Make<SpriteText>("cost"), stock = Make<SpriteText>("stock");
+		PlayerPrefs.SetInt(ProjectileType.pjt_Fireball.ToString(), 7);
+		Make<scrShopAmmo>("ammo", a => { a.type = ProjectileType.pjt_Fireball; a.addCount = 5; a.coinCost = 1234567; a.labelAddCount = addCount; a.labelCoinCost = cost; a.labelStockpile = stock; });
+		Engine.Step();
+		Assert.Equal("5 for", addCount.Text);
+		Assert.Equal("1,234,567", cost.Text);
+		Assert.Equal("7", stock.Text);
+	}
+
+	[Fact]
+	public void InformationRotatorShowsTheTextOfEachTagAndAnUnknownTagAsItself()
+	{
+		SpriteText label = Make<SpriteText>("label");
+		scrInformationRotator rotator = Make<scrInformationRotator>("hints", r => { r.label = label; r.infoStringTags = new string[] { "HIGHSCORE", "NOT_A_TAG" }; });
+		rotator.SendMessage("OnBecameVisible");
+		rotator.SendMessage("OnBecameVisible");
+		Assert.Equal("Highscore", label.Text);
+		rotator.SendMessage("OnBecameVisible");
+		rotator.SendMessage("OnBecameInvisible");
+		rotator.SendMessage("OnBecameVisible");
+		rotator.SendMessage("OnBecameVisible");
+		Assert.Equal("NOT_A_TAG", label.Text);
+	}
+
+	[Fact]
+	public void LevelMusicStartsOnlyOnceTheMenuMusicHasFadedOut()
+	{
+		LevelMusicManager mm = Make<LevelMusicManager>("music", m => m.clips = new ManagedAudioClip[] { new ManagedAudioClip(null, LevelMusicManager.TAG_MENU, 1), new ManagedAudioClip(null, "resume", 1), new ManagedAudioClip(null, "level", 1) });
+		scrAudioSequencer seq = Make<scrAudioSequencer>("sequencer", s => s.mm = mm);
+		Engine.Step(2);
+		Assert.Equal(LevelMusicManager.TAG_MENU, mm.audioTag);
+		seq.PlayLevelMusic();
+		Engine.Step(Mathf.FloorToInt(mm.fadeTime / Engine.frameStep) - 1);
+		Assert.True(mm.fadingOut);
+		Assert.Equal(LevelMusicManager.TAG_MENU, mm.audioTag);
+		Engine.Step(3);
+		Assert.Equal("level", mm.audioTag);
+	}
+
+	[Fact]
+	public void ObjectiveBannerShowsBackToBackMessagesOnceEachAndAgainAfterItClears()
+	{
+		for(int frame = 0; frame < 60; frame++)
+		{
+			MessageManager.Instance().Message("objectiveHeader", I18n.StringFromTag("SAVE_THE_CROWN_PART1"));
+			MessageManager.Instance().Message("objectiveHeader", I18n.StringFromTag("SAVE_THE_CROWN_PART2"));
+			Engine.Step();
+		}
+		Assert.Equal(new[] { "The gate has fallen!", "Save the crown!" }, log);
+		Engine.Step(Mathf.CeilToInt(4f / Engine.frameStep));
+		MessageManager.Instance().Message("objectiveHeader", I18n.StringFromTag("SAVE_THE_CROWN_PART2"));
+		Assert.Equal(3, log.Count);
+	}
+}

@@ -1,0 +1,70 @@
+using UnityEngine;
+using UnityEngine.Simulation;
+using Xunit;
+
+// The game as the host joins it: its scenes, its input lines, and a restart that keeps the preferences file.
+public class HostTests : Sim
+{
+	const string Menu = "press " + Scenes.Root;
+
+	static void Launch() { Scenes.Launch(); Engine.Step(30); }
+
+	void Restart()
+	{
+		PlayerPrefs.Save();
+		Engine.Reset();
+		PlayerPrefs.path = prefsFile;
+		Launch();
+	}
+
+	static void OpenSinglePlayer()
+	{
+		Program.Do(Menu + "Main Menu/Play");
+		Program.Do(Menu + "Player Menu/Single Player");
+	}
+
+	static void StartPractice()
+	{
+		OpenSinglePlayer();
+		Program.Do(Menu + "CampaignSelectMenu/Choose");
+		Program.Do(Menu + "Valley Levels/Play");
+		Engine.Step(30);
+	}
+
+	[Fact]
+	public void FirstLaunchShowsTheDefaultLevelInReplayBehindTheMenu()
+	{
+		Launch();
+		scrGameManager gm = Object.FindObjectOfType<scrGameManager>();
+		Assert.Equal(Scenes.Valley, Application.loadedLevelName);
+		Assert.True(gm.IsInReplay());
+		Assert.Equal("Layout Practice", gm.GetCurrentLevelRoot().name);
+		Assert.True(GameObject.Find(Scenes.Root + "Main Menu"));
+	}
+
+	[Fact]
+	public void NextLaunchOffersToContinueTheLevelLastPlayed()
+	{
+		Launch();
+		StartPractice();
+		Assert.False(Object.FindObjectOfType<scrGameManager>().IsInReplay());
+		Restart();
+		OpenSinglePlayer();
+		Assert.Equal("Do you want to continue to Practice Range?", GameObject.Find("/Persistent/prefabMainMenu/Popup/dialog/body").GetComponent<SpriteText>().Text);
+	}
+
+	[Fact]
+	public void FinishedLevelsHighScoreIsStillThereAfterARestart()
+	{
+		Launch();
+		StartPractice();
+		for (int page = 0; page < 2; page++) Program.Do("press /Persistent/prefabMainMenu/Description Panel manager/Level Description/Next");
+		Program.Do("touch 480 241 480 120");
+		Assert.True(Engine.StepUntil(() => GameObject.Find(Scenes.Root + "Score Single"), 600));
+		string total = GameObject.Find(Scenes.Root + "Score Single/player/player 1 total").GetComponent<SpriteText>().Text;
+		Restart();
+		OpenSinglePlayer();
+		Program.Do("press /Persistent/prefabMainMenu/Popup/dialog/No");
+		Assert.Equal("Highscore " + total, GameObject.Find(Scenes.Root + "CampaignSelectMenu/Campaigns/Valley Campaign/description/highscore").GetComponent<SpriteText>().Text);
+	}
+}
