@@ -16,7 +16,8 @@ public static class Program
 		for (string line; !Engine.quitRequested && (line = Console.ReadLine()) != null;)
 		{
 			if (Console.IsInputRedirected) Console.WriteLine("> " + line);
-			if (!Do(line)) break;
+			try { if (!Do(line)) break; }
+			catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException) { Console.WriteLine(Usage); }
 		}
 		PlayerPrefs.Save();
 	}

@@ -2,7 +2,6 @@
 // that the code looks up or reads (blank placeholders, no art). Build index = order of registration.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.Simulation;
 
@@ -11,6 +10,7 @@ public static class Scenes
 	public const string Menu = "scMainMenu", Blank = "blankScene", Valley = "scValley";
 	public const string Root = "/Persistent/prefabMainMenu/Menu Panel manager/";
 	const int PickerLayer = 9;
+	static readonly string[] Stars = { "starSprite1", "starSprite2", "starSprite3", "starSprite1Empty", "starSprite2Empty", "starSprite3empty" };
 
 	/// <summary>Registers the scenes and the projectile prefab, then loads the first scene.</summary>
 	public static void Launch()
@@ -26,20 +26,20 @@ public static class Scenes
 	// ---- the levels: one campaign of two, both in scValley ----
 	static GameLevelData Practice()
 	{
-		return Level("Layout Practice", "Practice Range", 200, "Knock down the target across the valley.",
+		return Level("Layout Practice", "Practice Range", "Knock down the target across the valley.",
 			"Touch the catapult, drag back to aim and let go to fire.");
 	}
 	static GameLevelData Keep()
 	{
-		return Level("Layout Keep", "The Far Keep", 200, "The keep's target stands further off: pull harder.");
+		return Level("Layout Keep", "The Far Keep", "The keep's target stands further off: pull harder.");
 	}
-	static GameLevelData Level(string layout, string name, int scoreGoal, params string[] pages)
+	static GameLevelData Level(string layout, string name, params string[] pages)
 	{
 		// tags with no text in the string table show as themselves
-		return Defaults(new GameLevelData {
+		return Engine.Serialized(new GameLevelData {
 			sceneToLoad = Valley, levelToEnable = layout, levelNameTag = name, startAmmo = 3, destroyPrefixTag = "Destroyed",
 			destroyMiscNameTag = "targets", destroyMiscName = "target", destroyMiscCount = 1, descriptionTags = pages,
-			timeGoal = 20f, accuracyGoal = 100f, scoreGoal = scoreGoal });
+			timeGoal = 20f, accuracyGoal = 100f, scoreGoal = 200 });
 	}
 
 	// ---- scMainMenu: the persistent root ----
@@ -75,7 +75,7 @@ public static class Scenes
 		UIPanelManager panels = Add<UIPanelManager>(Obj("Menu Panel manager", m));
 		Transform pm = panels.transform;
 		gm.m_SinglePlayerPanelManager = sGS.panelManager = panels;
-		gm.dialog = sGS.messageBox = Popup(m);
+		gm.dialog = Popup(m);
 
 		// main menu, player menu, campaign choice and the campaign's level list
 		sGS.mainMenu = Panel(pm, "Main Menu");
@@ -167,8 +167,7 @@ public static class Scenes
 		foreach (string l in new[] { "score", "accuracy", "accuracy bonus", "time", "time bonus", "total", "highscore", "aim multiplier",
 			"coin amount", "score target", "accuracy target", "time target" })
 			Label(s, "player/player 1 " + l);
-		foreach (string star in new[] { "starSprite1", "starSprite2", "starSprite3", "starSprite1Empty", "starSprite2Empty", "starSprite3empty" })
-			Sprite(s, "player/" + star);
+		foreach (string star in Stars) Sprite(s, "player/" + star);
 		return score;
 	}
 
@@ -176,8 +175,7 @@ public static class Scenes
 	{
 		GameObject go = Obj(name, parent);
 		Label(go.transform, "description/highscore");
-		foreach (string star in new[] { "starSprite1", "starSprite2", "starSprite3", "starSprite1Empty", "starSprite2Empty", "starSprite3empty" })
-			Sprite(go.transform, "description/" + star);
+		foreach (string star in Stars) Sprite(go.transform, "description/" + star);
 		return Add<scrGameLevelData>(go, l => {
 			l.gameData = data;
 			l.nextLevel = next;
@@ -199,7 +197,7 @@ public static class Scenes
 	static InventorySlot Slot(Transform parent, ProjectileType type)
 	{
 		Transform t = Obj(type.ToString(), parent).transform;
-		return Defaults(new InventorySlot {
+		return Engine.Serialized(new InventorySlot {
 			type = type, button = Add<UIButton>(t.gameObject), icon = Sprite(t, "icon"), countText = Label(t, "count"),
 			resourcesProjectilePrefab = (GameObject)Resources.Load("Projectiles/Stone", typeof(GameObject)), saveable = type != ProjectileType.pjt_Standard });
 	}
@@ -276,7 +274,7 @@ public static class Scenes
 	static scrTowerBehaviour Tower(Transform parent, string name, float x, float z)
 	{
 		GameObject go = Obj(name, parent, x, 0f, z);
-		return Add<scrTowerBehaviour>(go, t => { t.common = Obj("common", go.transform, x, 0f, z); t.layouts = new[] { Obj("layout", go.transform, x, 0f, z) }; });
+		return Add<scrTowerBehaviour>(go, t => { t.common = Obj("common", go.transform); t.layouts = new[] { Obj("layout", go.transform) }; });
 	}
 
 	// touched on its own collider (the picker layer), aimed by dragging back from it
@@ -330,26 +328,8 @@ public static class Scenes
 
 	static T Add<T>(GameObject go, Action<T> set = null) where T : Component
 	{
-		T c = Defaults(go.AddComponent<T>());
+		T c = go.AddComponent<T>();
 		if (set != null) set(c);
 		return c;
-	}
-
-	/// <summary>What a saved scene gives a script: its serialized strings, arrays, lists and data classes are
-	/// empty, never null.</summary>
-	static T Defaults<T>(T o)
-	{
-		for (Type t = o.GetType(); t != null && t.Assembly != typeof(Component).Assembly; t = t.BaseType)
-			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				Type ft = f.FieldType;
-				if (f.GetValue(o) != null || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
-				if (ft == typeof(string)) f.SetValue(o, "");
-				else if (ft.IsArray) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
-				else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(ft));
-				else if (ft.IsDefined(typeof(SerializableAttribute), false) && ft.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(ft))
-					f.SetValue(o, Defaults(Activator.CreateInstance(ft)));
-			}
-		return o;
 	}
 }

@@ -23,7 +23,7 @@ namespace UnityEngine
 		}
 
 		// The engine's serializer never leaves a script's serialized string, array, list or [Serializable] field null.
-		static void Defaults(object o, int depth)
+		internal static void Defaults(object o, int depth)
 		{
 			for (Type t = o.GetType(); t != null && t.Assembly != engineAssembly && t.Assembly.GetName().Name != "Plugins"; t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -54,8 +54,8 @@ namespace UnityEngine
 			copy.name = src.name + "(Clone)";
 			foreach (KeyValuePair<object, object> kv in new List<KeyValuePair<object, object>>(map))
 				if (kv.Key is Component && !(kv.Key is Transform)) CopyFields((Component)kv.Key, (Component)kv.Value, map);
-			if (position.HasValue) copy.transform.position = position.Value;
-			if (rotation.HasValue) copy.transform.rotation = rotation.Value;
+			copy.transform.position = position ?? src.transform.position;
+			copy.transform.rotation = rotation ?? src.transform.rotation;
 			foreach (Component c in added) Engine.ComponentAdded(c);
 			return (Object)map[original];
 		}

@@ -42,6 +42,7 @@ namespace UnityEngine.Simulation
 		/// <summary>Clears every object, scene, clock, input and random seed: a fresh start.</summary>
 		public static void Reset()
 		{
+			foreach (GameObject go in Objects()) if (go.transform.parent == null) DestroyNow(go);
 			objects = new List<GameObject>();
 			delayed.Clear(); destroyQueue.Clear(); deferred.Clear(); scenes.Clear();
 			building = 0; fixedAccumulator = 0; pendingLevel = -1; pendingOperation = null; quitRequested = false;
@@ -122,6 +123,10 @@ namespace UnityEngine.Simulation
 					foreach (Component c in go.components) if (c is MonoBehaviour && Live((MonoBehaviour)c)) l.Add((MonoBehaviour)c);
 			return l;
 		}
+
+		/// <summary>What a saved scene gives a data object: its serialized strings, arrays, lists and data classes
+		/// are empty, never null (AddComponent does this for scripts).</summary>
+		public static T Serialized<T>(T o) { Cloner.Defaults(o, 0); return o; }
 
 		// ---- messages ----
 		static readonly Dictionary<Type, Dictionary<string, MethodInfo>> methods = new Dictionary<Type, Dictionary<string, MethodInfo>>();

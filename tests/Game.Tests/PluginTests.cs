@@ -4,18 +4,12 @@ using UnityEngine;
 using UnityEngine.Simulation;
 using Xunit;
 
-public class PluginTests : Sim, IDisposable
+public class PluginTests : Sim
 {
-	// Scripts subscribe to the plug-ins' static events in OnEnable: closing them all unsubscribes them for the next test.
-	void IDisposable.Dispose()
-	{
-		foreach (GameObject go in UnityEngine.Object.FindObjectsOfType(typeof(GameObject))) UnityEngine.Object.DestroyImmediate(go);
-		Dispose();
-	}
-
 	[Fact]
 	public void CoinPackIsCreditedOnceAndOnlyWhenTheStoreReportsThePurchase()
 	{
+		scrShopFramework.m_IAPType = scrShopFramework.IAPType.AndroidMarketIAP;
 		SpriteText label = Make<SpriteText>("coinLabel");
 		Make<scrShopFramework>("shop", s => s.coinLabel = label);
 		Make<UIButton>("btnPack1", b => { b.scriptWithMethodToInvoke = b.gameObject.AddComponent<scrShopBuyCoins>(); b.methodToInvoke = "BuyCoinPack"; });

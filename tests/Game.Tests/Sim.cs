@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.Simulation;
 using Xunit;
@@ -16,6 +17,10 @@ public abstract class Sim : IDisposable
 	protected Sim()
 	{
 		Engine.Reset();
+		// as in a new process, no script stays subscribed to a plug-in's static events
+		foreach (Type t in typeof(UIButton).Assembly.GetTypes())
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+				if (typeof(Delegate).IsAssignableFrom(f.FieldType) && !f.IsLiteral && !f.IsInitOnly) f.SetValue(null, null);
 		PlayerPrefs.path = prefsFile;
 		Debug.output = line => log.Add(line);
 	}
