@@ -10,6 +10,7 @@ public class Interaction_Patrol : MonoBehaviour
 	public Transform[] m_patrolPoints;
 	public bool m_loopPatrol = false;			// start again after the last point instead of reaching the goal
 	public GameObject m_changeInto;				// unit that takes over at the goal
+	public string m_goalMessage = "UnitRemoved";	// what the goal tells the level controller
 
 	public scrCrumble3[] m_chaseTargetPool;
 	public float m_attackRange = 10.0f;
@@ -195,7 +196,7 @@ public class Interaction_Patrol : MonoBehaviour
 			next.m_controlBase = m_controlBase;
 			m_controlBase.SendMessage("UnitChanged", next);
 		}
-		m_controlBase.SendMessage("UnitRemoved", this);
+		m_controlBase.SendMessage(m_goalMessage, this);
 	}
 
 	public void MoveToPosition(Vector3 pos)

@@ -394,6 +394,7 @@ public class scrLevelControl_Egyptian_Temple : scrLevelControlBase
 		}
 		
 		GameObject newInstance = Instantiate(spawnInstance) as GameObject;
+		mummySpawnIP = newInstance.GetComponent<Interaction_Patrol>();
 		newInstance.transform.parent = spawnInstance.transform.parent;
 		newInstance.transform.position = spawnInstance.transform.position;
 		newInstance.transform.forward = spawnInstance.transform.forward;

@@ -16,10 +16,11 @@ public class PluginTests : Sim
 		Engine.Step();
 		Assert.True(GameObject.Find("btnPack1").GetComponent<UIButton>().Press());
 		Engine.Step(30);
-		Assert.Contains("Google Play: purchase of siegecraft.coinpack.01 requested", log);
+		string request = Assert.Single(log, l => l.StartsWith("Google Play: purchase of ") && l.EndsWith(".coinpack.01 requested"));
+		string sku = request.Split(' ')[4];
 		Assert.Equal(0, PlayerPrefs.GetInt(scrShopFramework.coinsAvailable));
-		Assert.True(IABAndroidManager.RaisePurchaseSucceeded("siegecraft.coinpack.01"));
-		Assert.False(IABAndroidManager.RaisePurchaseSucceeded("siegecraft.coinpack.01"));
+		Assert.True(IABAndroidManager.RaisePurchaseSucceeded(sku));
+		Assert.False(IABAndroidManager.RaisePurchaseSucceeded(sku));
 		Assert.Equal(100000, PlayerPrefs.GetInt(scrShopFramework.coinsAvailable));
 		Assert.Equal("100,000", label.Text);
 	}

@@ -39,3 +39,26 @@ public abstract class Sim : IDisposable
 		return c;
 	}
 }
+
+/// <summary>What a level's scene holds beside its controller: the time keeper, the game setup and the voice-overs.</summary>
+public abstract class LevelSim : Sim
+{
+	protected readonly scrTimeKeeper tk;
+
+	protected LevelSim()
+	{
+		tk = Make<scrTimeKeeper>("Persistent");
+		Make<scrGameSetup>("Menu", s => s.loadingScreen = new GameObject("loading"));
+		Make<scrVoiceOverManager>("VoiceOvers", v => v.voices = new[] { Voice(), Voice(), Voice() });
+	}
+
+	static VoiceOverData Voice() { return new VoiceOverData { counts = new int[8] }; }
+
+	/// <summary>A piece with lives and no level-of-detail parts.</summary>
+	protected static scrCrumble3 Crumble(GameObject go)
+	{
+		scrCrumble3 c = go.AddComponent<scrCrumble3>();
+		c.lodThis = c.lodCrumble = c.lodCrumbleDebris = new GameObject[0];
+		return c;
+	}
+}

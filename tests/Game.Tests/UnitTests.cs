@@ -3,28 +3,8 @@ using UnityEngine.Simulation;
 using Xunit;
 
 /// <summary>Units as their level controllers run them: deaths, goals and the crown.</summary>
-public class UnitTests : Sim
+public class UnitTests : LevelSim
 {
-	readonly scrTimeKeeper tk;
-
-	public UnitTests()
-	{
-		tk = Make<scrTimeKeeper>("Persistent");
-		Make<scrGameSetup>("Menu", s => s.loadingScreen = new GameObject("loading"));
-		Make<scrVoiceOverManager>("VoiceOvers", v =>
-		{
-			v.voices = new VoiceOverData[3];
-			for (int i = 0; i < 3; i++) v.voices[i] = new VoiceOverData { counts = new int[8] };
-		});
-	}
-
-	static scrCrumble3 Crumble(GameObject go)
-	{
-		scrCrumble3 c = go.AddComponent<scrCrumble3>();
-		c.lodThis = c.lodCrumble = c.lodCrumbleDebris = new GameObject[0];
-		return c;
-	}
-
 	static Transform Point(float x, float z)
 	{
 		Transform t = new GameObject("point").transform;
