@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: the UI layout parts that the game's grid layout builds on (RectTransform with a
-// size, RectOffset, GridLayoutGroup). Nothing is drawn; the layout input pass is the subclass's to fill in.
+// size, RectOffset, GridLayoutGroup). Nothing is drawn; each frame the layout pass sizes and places the children.
 using System;
 
 namespace UnityEngine
@@ -52,11 +52,35 @@ namespace UnityEngine.UI
 		public RectOffset padding = new RectOffset();
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
 		public virtual void CalculateLayoutInputHorizontal() { }
+		protected virtual void SetLayout() { }
+
+		// the layout pass, once a frame before drawing: input first, then the children are placed
+		void LateUpdate()
+		{
+			if (rectTransform == null) return;
+			CalculateLayoutInputHorizontal();
+			SetLayout();
+		}
 	}
 
+	/// <summary>Places its children in rows, left to right from the top left, in as many columns as fit.</summary>
 	public class GridLayoutGroup : LayoutGroup
 	{
 		public Vector2 cellSize = new Vector2(100f, 100f);
 		public Vector2 spacing;
+
+		protected override void SetLayout()
+		{
+			Rect r = rectTransform.rect;
+			int columns = Mathf.Max(1, Mathf.FloorToInt((r.width - padding.left - padding.right + spacing.x + 0.001f) / (cellSize.x + spacing.x)));
+			for (int i = 0; i < transform.childCount; i++)
+			{
+				Transform child = transform.GetChild(i);
+				int col = i % columns, row = i / columns;
+				child.localPosition = new Vector3(r.x + padding.left + col * (cellSize.x + spacing.x) + cellSize.x / 2f,
+					r.y + r.height - padding.top - row * (cellSize.y + spacing.y) - cellSize.y / 2f, 0f);
+				if (child is RectTransform) ((RectTransform)child).sizeDelta = cellSize;
+			}
+		}
 	}
 }

@@ -134,8 +134,9 @@ public class EngineTests : Sim
 			g.padding = new RectOffset(5, 5, 5, 5);
 			g.spacing = new Vector2(10f, 10f);
 		});
-		grid.CalculateLayoutInputHorizontal();
-		// one row by default: four columns share 300 - 3 gaps - padding
+		Engine.Step();
+		// one row by default: four columns share 300 - 3 gaps - padding, and the cells are placed side by side
 		Assert.Equal(new Vector2(65f, 290f), grid.cellSize);
+		Assert.Equal(new Vector3(-150f + 5f + 3 * 75f + 32.5f, 0f, 0f), grid.transform.GetChild(3).localPosition);
 	}
 }

@@ -52,19 +52,4 @@ public class HostTests : Sim
 		OpenSinglePlayer();
 		Assert.Equal("Do you want to continue to Practice Range?", GameObject.Find("/Persistent/prefabMainMenu/Popup/dialog/body").GetComponent<SpriteText>().Text);
 	}
-
-	[Fact]
-	public void FinishedLevelsHighScoreIsStillThereAfterARestart()
-	{
-		Launch();
-		StartPractice();
-		for (int page = 0; page < 2; page++) Program.Do("press /Persistent/prefabMainMenu/Description Panel manager/Level Description/Next");
-		Program.Do("touch 480 241 480 120");
-		Assert.True(Engine.StepUntil(() => GameObject.Find(Scenes.Root + "Score Single"), 600));
-		string total = GameObject.Find(Scenes.Root + "Score Single/player/player 1 total").GetComponent<SpriteText>().Text;
-		Restart();
-		OpenSinglePlayer();
-		Program.Do("press /Persistent/prefabMainMenu/Popup/dialog/No");
-		Assert.Equal("Highscore " + total, GameObject.Find(Scenes.Root + "CampaignSelectMenu/Campaigns/Valley Campaign/description/highscore").GetComponent<SpriteText>().Text);
-	}
 }

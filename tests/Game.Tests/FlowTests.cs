@@ -1,0 +1,288 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Simulation;
+using Xunit;
+
+/// <summary>The game's jobs outside the level controllers, mostly through the host's scenes and input lines.</summary>
+public class FlowTests : Sim
+{
+	const string Menu = "press " + Scenes.Root;
+	// the README's session: from the menu into the practice level, past its two description pages
+	static readonly string[] ToPractice = {
+		Menu + "Main Menu/Play", Menu + "Player Menu/Single Player", Menu + "CampaignSelectMenu/Choose", Menu + "Valley Levels/Play", "run 30",
+		"press /Persistent/prefabMainMenu/Description Panel manager/Level Description/Next",
+		"press /Persistent/prefabMainMenu/Description Panel manager/Level Description/Next" };
+	const string HitShot = "touch 480 241 480 120";
+
+	static scrTimeKeeper PlayPractice()
+	{
+		Scenes.Launch();
+		Engine.Step(30);
+		foreach (string line in ToPractice) Program.Do(line);
+		return UnityEngine.Object.FindObjectOfType<scrTimeKeeper>();
+	}
+
+	static string Label(string path) { return GameObject.Find(Scenes.Root + path).GetComponent<SpriteText>().Text; }
+
+	[Fact]
+	public void TheCatapultsReloadStandsStillWhileTheGameIsPaused()
+	{
+		scrTimeKeeper tk = PlayPractice();
+		scrCatapultBehaviour catapult = UnityEngine.Object.FindObjectOfType<scrCatapultBehaviour>();
+		Material ready = catapult.readyMat.renderer.material;
+		Program.Do("touch 480 241 480 200");   // a short pull: the stone falls short of the keep
+		Engine.Step();                         // the release fires on the next frame
+		float reloading = ready.mainTextureOffset.x;   // the ready bar slides from -0.9 to 0.1 over the reload
+		Assert.InRange(reloading, -0.9f, 0f);
+		tk.gameObject.SendMessage("Pause");
+		Engine.Step(Mathf.CeilToInt(3f / Engine.frameStep));   // longer than the slowest reload (2.6 s)
+		tk.Pause(true);
+		Engine.Step();
+		Assert.InRange(ready.mainTextureOffset.x, reloading, reloading + 0.1f);
+		Assert.True(Engine.StepUntil(() => ready.mainTextureOffset.x == 0.1f, Mathf.CeilToInt(2.6f / Engine.frameStep)));
+		Assert.False(tk.b_gameOver);
+	}
+
+	[Fact]
+	public void TheScoreScreenShowsThePlayedTimeAsTheTimeKeeperFormatsIt()
+	{
+		scrTimeKeeper tk = PlayPractice();
+		Program.Do(HitShot);
+		Assert.True(Engine.StepUntil(() => GameObject.Find(Scenes.Root + "Score Single"), 600));
+		Assert.True(tk.GetGameTimeF() > 0f);
+		Assert.Equal(tk.FormatTime(tk.GetGameTimeF()), Label("Score Single/player/player 1 time"));
+		Assert.Equal("< " + tk.FormatTimeShort(20f), Label("Score Single/player/player 1 time target"));
+	}
+
+	// the built host, run as a player would run it, with a preferences file that outlives the process
+	static string RunHost(string prefs, params string[] input)
+	{
+		ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\"")
+			{ RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+		start.Environment["PLAYERPREFS_FILE"] = prefs;
+		using (Process p = Process.Start(start))
+		{
+			System.Threading.Tasks.Task<string> output = p.StandardOutput.ReadToEndAsync();
+			foreach (string line in input) p.StandardInput.WriteLine(line);
+			p.StandardInput.Close();
+			if (!p.WaitForExit(60000)) { p.Kill(true); throw new TimeoutException("the host did not quit within 60 s"); }
+			return output.Result;
+		}
+	}
+
+	[Fact]
+	public void AFinishedLevelsHighScoreIsShownAgainByTheNextProcess()
+	{
+		string[] first = RunHost(prefsFile, ToPractice.Concat(new[] { HitShot, "run 300", "quit" }).ToArray()).Split('\n');
+		string total = Array.Find(first, l => l.StartsWith("Label player 1 total: ")).Substring("Label player 1 total: ".Length).Trim();
+		string second = RunHost(prefsFile, Menu + "Main Menu/Play", Menu + "Player Menu/Single Player", "press /Persistent/prefabMainMenu/Popup/dialog/No", "quit");
+		Assert.Contains("Label highscore: Highscore " + total + "\n", second.Replace("\r", ""));
+	}
+
+	[Fact]
+	public void AFiredPowerUpUsesItsSavedStockAndAnEmptySlotFallsBackToTheStandardShot()
+	{
+		PlayerPrefs.SetInt(ProjectileType.pjt_Fireball.ToString(), 1);
+		PlayPractice();
+		scrTowerBehaviour tower = GameObject.Find("Player Tower").GetComponent<scrTowerBehaviour>();
+		tower.projInventory.ShowInventory();
+		Program.Do("press /Persistent/prefabMainMenu/Inventory Single/pjt_Fireball");
+		Assert.Equal(ProjectileType.pjt_Fireball, tower.activeProjectile);
+		Program.Do(HitShot);
+		Engine.Step();
+		Assert.Equal(0, PlayerPrefs.GetInt(ProjectileType.pjt_Fireball.ToString()));
+		Assert.Equal(ProjectileType.pjt_Standard, tower.activeProjectile);
+		Assert.Equal(3, tower.GetAmmo(WeaponType.wpn_Catapult));   // the level's start ammo, untouched
+		Assert.False(tower.projInventory.projectiles[1].button.controlIsEnabled);
+	}
+
+	[Fact]
+	public void WhilePausedADragOrbitsTheCameraAndResumingGlidesItBackToTheGameView()
+	{
+		scrTimeKeeper tk = PlayPractice();
+		Engine.Step(60);
+		Transform cam = UnityEngine.Object.FindObjectOfType<scrOrbitCameraController>().gameCamera.transform;
+		Vector3 gameView = cam.position;
+		tk.gameObject.SendMessage("Pause");
+		Program.Do("mouse 300 300 600 300");
+		Assert.True((cam.position - gameView).magnitude > 1f);
+		tk.Pause(true);
+		Assert.True(Engine.StepUntil(() => cam.position == gameView, 90));
+	}
+
+	[Fact]
+	public void AWeaponUpgradeSpendsItsCostAndIsRefusedWhenShortOfCoins()
+	{
+		Make<scrShopFramework>("shop");
+		SpriteText cost = null;
+		PackedSprite[] lit = { new GameObject("on1").AddComponent<PackedSprite>(), new GameObject("on2").AddComponent<PackedSprite>() };
+		scrShopWeaponUpgrade refire = Make<scrShopWeaponUpgrade>("refire", u =>
+		{
+			u.weaponType = WeaponType.wpn_Catapult;
+			u.upgradeType = WeaponUpgradeType.wut_Refire;
+			u.coinCost = new[] { 100, 250, 400 };
+			u.upgradeDescriptionTags = new[] { "RELOAD_1", "RELOAD_2", "RELOAD_3" };
+			u.sptOn = lit;
+			u.sptOff = new[] { new GameObject("off1").AddComponent<PackedSprite>(), new GameObject("off2").AddComponent<PackedSprite>() };
+			u.lblDescription = new GameObject("description").AddComponent<SpriteText>();
+			u.labelCoinCost = cost = new GameObject("cost").AddComponent<SpriteText>();
+		});
+		UIButton buy = Make<UIButton>("buy", b => { b.scriptWithMethodToInvoke = refire; b.methodToInvoke = "UpgradeWeapon"; });
+		scrShopFramework.AddCoins(300);
+		Engine.Step();
+		Assert.Equal("100", cost.Text);
+		string level = "weapons." + WeaponType.wpn_Catapult + "." + WeaponUpgradeType.wut_Refire;
+		foreach (int press in new[] { 1, 2 })   // the second costs 250 of the 200 left
+		{
+			buy.Press();
+			Engine.Step();
+			Assert.Equal(200, PlayerPrefs.GetInt(scrShopFramework.coinsAvailable));
+			Assert.Equal(1, PlayerPrefs.GetInt(level));
+			Assert.Equal("250", cost.Text);
+			Assert.Equal(new[] { Vector3.one, Vector3.zero }, Array.ConvertAll(lit, l => l.transform.localScale));
+		}
+	}
+
+	[Fact]
+	public void AVoiceLineIsPickedPastTheEarlierTypesLinesOfItsRaceAndNotRepeatedWithinFiveSeconds()
+	{
+		Make<scrTimeKeeper>("keeper");
+		scrAudioMute knight = Voice("knight"), samurai = Voice("samurai");
+		scrVoiceOverManager vo = Make<scrVoiceOverManager>("voices", v => v.voices = new[] {
+			new VoiceOverData { voice = knight, counts = new[] { 1, 1, 1, 1, 1, 1, 1, 1 } },
+			new VoiceOverData { voice = samurai, counts = new[] { 2, 3, 1, 0, 0, 0, 0, 0 } } });
+		Engine.Step();
+		vo.PlayVoiceOver(VoiceOverRace.vor_Samurai, VoiceOverType.vot_ShotHit, 0f, true);
+		Assert.Same(samurai.clips[5], Assert.Single(samurai.sources[0].oneShots));   // after 2 victory and 3 taunt lines
+		vo.PlayVoiceOver(VoiceOverRace.vor_Samurai, VoiceOverType.vot_ShotMissed, 0f, true);   // the race has none
+		vo.PlayVoiceOver(VoiceOverRace.vor_Knight, VoiceOverType.vot_Taunt, 1f, false);        // too soon after the last
+		Engine.Step(Mathf.CeilToInt(5f / Engine.frameStep) + 1);
+		vo.PlayVoiceOver(VoiceOverRace.vor_Knight, VoiceOverType.vot_Taunt, 1f, false);
+		Assert.Empty(knight.sources[0].oneShots);
+		Engine.Step(Mathf.CeilToInt(1f / Engine.frameStep) + 1);
+		Assert.Same(knight.clips[1], Assert.Single(knight.sources[0].oneShots));
+		Assert.Single(samurai.sources[0].oneShots);
+	}
+
+	static scrAudioMute Voice(string name)
+	{
+		return Make<scrAudioMute>(name, a =>
+		{
+			a.sources = new[] { a.gameObject.AddComponent<AudioSource>() };
+			a.clips = new AudioClip[8];
+			for (int i = 0; i < 8; i++) a.clips[i] = new AudioClip();
+			a.volumes = new float[8];
+		});
+	}
+
+	[Fact]
+	public void HitsTakeThePooledEffectsInTurnAndEachLaysASplatterOnTheGroundBelowThatFades()
+	{
+		Make<scrTimeKeeper>("keeper");
+		GameObject ground = new GameObject("ground");
+		ground.layer = 11;
+		ground.transform.position = new Vector3(0f, -1f, 0f);
+		ground.AddComponent<BoxCollider>().size = new Vector3(100f, 2f, 100f);
+		scrParticleEffect template = Make<scrParticleEffect>("dust", e =>
+		{
+			scrGroundSplatter splat = new GameObject("splat").AddComponent<scrGroundSplatter>();
+			splat.transform.parent = e.transform;
+			splat.splat1 = new GameObject("splat1", typeof(MeshRenderer));
+			splat.splat2 = new GameObject("splat2", typeof(MeshRenderer));
+			splat.tex1 = new[] { new Texture2D() };
+			splat.fadeDelay = 2f;
+			e.groundSplatters = new[] { splat };
+			e.groundSplattersDelay = new[] { 0.1f };
+			e.groundSplattersPersist = new[] { false };
+		});
+		template.gameObject.SetActiveRecursively(false);
+		scrParticleEffectManager effects = Make<scrParticleEffectManager>("effects", m => { m.particle = template; m.poolSize = 2; });
+		scrCrumble3 piece = Make<scrCrumble3>("piece", c =>
+		{
+			c.transform.position = new Vector3(5f, 1f, 3f);
+			c.lives = 3;
+			c.particleEffectHit = effects;
+			c.lodThis = c.lodCrumble = c.lodCrumbleDebris = new GameObject[0];
+		});
+		Engine.Step(40);
+		foreach (int slot in new[] { 0, 1, 0 })
+		{
+			piece.doCollision(10f, null, null, PowerUpType.pu_None);
+			scrGroundSplatter splat = effects.particlePool[slot].groundSplatters[0];
+			Engine.Step(5);
+			Assert.True(splat.splat1.active);
+			Assert.Equal(new Vector3(5f, 0f, 3f), splat.transform.position);
+			Engine.Step(Mathf.CeilToInt(2f / Engine.frameStep) + 1);
+			Assert.False(splat.splat1.active);
+		}
+		Assert.Equal(0, piece.lives);
+	}
+
+	static T Ui<T>(string name) where T : Component { return new GameObject(name).AddComponent<T>(); }
+
+	[Fact]
+	public void AnOnlineTurnIsRecordedWhenItsShotEndsAndItsDataRebuildsTheLevelWhenTheMatchIsOpenedAgain()
+	{
+		Make<scrGameSetup>("menu", s =>
+		{
+			s.panelManager = Make<UIPanelManager>("panels");
+			Make<UIPanel>("Async_Standard").transform.parent = s.panelManager.transform;
+			s.powerUpDisplaysAsync = s.loadingScreen = new GameObject("displays");
+		});
+		scrGameLevelAsyncData level = Make<scrGameLevelAsyncData>("Async Valley", l => { l.transform.parent = GameObject.Find("menu").transform; l.maxTurns = 10; });
+		SpriteText score = Ui<SpriteText>("score 1");
+		scrGameLevelAsyncManager glam = Make<scrGameLevelAsyncManager>("keeper", a =>
+		{
+			a.gameObject.AddComponent<scrTimeKeeper>();
+			a.replayToggle = Ui<UIButton>("replay toggle");
+			a.replayButton = a.replayAllButton = new GameObject("replay");
+			a.replayState = a.lblPlayerName_1 = a.lblPlayerName_2 = a.lblPlayerScore_2 = a.lblWinText = Ui<SpriteText>("labels");
+			a.lblPlayerScore_1 = score;
+			a.sptPlayerWinner_1 = a.sptPlayerWinner_2 = a.sptPlayerDraw = a.sptPlayerBackground_1 = a.sptPlayerBackground_2 = Ui<PackedSprite>("sprites");
+		});
+		scrGameLevelLayout layout = Make<scrGameLevelLayout>("Layout Async", l => l.teams = new[] { Tower("Left"), Tower("Right") });
+		scrCrumble3 target = Make<scrCrumble3>("keep target", c => { c.tag = "asyncTarget"; c.lives = 3; c.lodThis = c.lodCrumble = c.lodCrumbleDebris = new GameObject[0]; });
+		Engine.Step();
+		try
+		{
+			// a new match, then the first turn as the level select and the level load start it
+			GameCenterTurnBasedBinding.findMatch(2, 2, true);
+			Assert.True(glam.StartAsyncGame(level));
+			glam.SetupAsyncGameLayout(layout);
+			Assert.False(scrGameLevelAsyncManager.IsAsyncInputInactive());
+			// the player's shot, as the catapult and the scoring tower report it; it takes a life and ends
+			GameObject stone = new GameObject("stone");
+			stone.active = false;
+			glam.PlayerLaunchedShot(stone.AddComponent<scrBullet>(), 12.3f, layout.teams[0].transform, "Catapult");
+			Assert.True(scrGameLevelAsyncManager.IsAsyncInputInactive());
+			glam.PointsReceived(layout.teams[0], 200);
+			target.lives--;
+			Engine.Step();
+			// the turn goes to the open seat with the data the manager sends (that call is on its iPhone path only)
+			GameCenterTurnBasedBinding.endTurnWithNextParticipant("", (byte[])Engine.Call(glam, "matchDataStringAsBytes", null, false));
+			// opened again: the data is read back and the level rebuilt from it, the opponent to play
+			target.lives = 3;
+			score.Text = "";
+			GameCenterTurnBasedBinding.loadMatchData();
+			Assert.Contains("found object: Async Valley", log);
+			glam.SetupAsyncGameLayout(layout);
+			Assert.Equal(2, target.lives);
+			Assert.Equal("200", score.Text);
+			Assert.True(scrGameLevelAsyncManager.IsAsyncInputInactive());
+			Assert.Empty(Engine.errors);
+		}
+		finally { scrGameLevelAsyncManager.SetAsyncExited(); }
+	}
+
+	static scrTowerBehaviour Tower(string name)
+	{
+		scrTowerBehaviour tower = Ui<scrTowerBehaviour>(name);
+		tower.inGamePanelName = "";
+		tower.projInventory = tower.gameObject.AddComponent<scrProjectileInventory>();
+		tower.projInventory.inventoryShow = tower.projInventory.inventoryHide = tower.gameObject.AddComponent<scrPanelControl>();
+		return tower;
+	}
+}
