@@ -60,7 +60,7 @@ public static class EtceteraManager
 
 public static class EtceteraAndroid
 {
-	public enum ScalingMode { None, AspectFit, AspectFill, Fill }
+	public enum ScalingMode { Fill }
 
 	public static void showAlert(string title, string message, string positiveButton) { OsAlert.Show(title, message, positiveButton); }
 	public static void showAlert(string title, string message, string positiveButton, string negativeButton)

@@ -39,8 +39,8 @@ public static class GameCenterManager
 	internal static void Raise(List<GameCenterPlayer> players) { if (playerDataLoaded != null) playerDataLoaded(players); }
 }
 
-public enum GKTurnBasedMatchStatus { Unknown, Open, Ended, Matching }
-public enum GKTurnBasedParticipantStatus { Unknown, Invited, Declined, Matching, Active, Done }
+public enum GKTurnBasedMatchStatus { Unknown, Open, Ended }
+public enum GKTurnBasedParticipantStatus { Unknown, Matching = 3, Active, Done }
 public enum GKTurnBasedMatchOutcome { None, Quit, Won, Lost, Tied }
 
 public class GKTurnBasedParticipant

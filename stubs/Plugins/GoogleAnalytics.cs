@@ -2,9 +2,7 @@
 // network it goes nowhere but to the logger, if one is set.
 public interface IGALogger
 {
-	void log(string data);
 	void logStartRequest(string url);
-	void logSuccessfulRequest(string url);
 	void logFailedRequest(string url, string error);
 }
 

@@ -59,14 +59,6 @@ public static class IncrossIAPAndroidManager
 	public static event Action<ItemAuth[]> onWholeQueryEvent;
 	public static event Action<ItemUse> onItemUseQueryEvent;
 	public static event Action<int, int> onErrorEvent;
-
-	/// <summary>For tests: the store reports a paid purchase of a requested product.</summary>
-	public static bool RaiseItemPurchaseComplete(string productId)
-	{
-		if (!Billing.Complete(productId)) return false;
-		if (onItemPurchaseCompleteEvent != null) onItemPurchaseCompleteEvent();
-		return true;
-	}
 }
 
 public class AmazonItem { }
@@ -91,14 +83,6 @@ public static class AmazonIAPManager
 	public static event Action<bool> onSdkAvailableEvent;
 	public static event Action<AmazonReceipt> purchaseSuccessfulEvent;
 	public static event Action<List<string>, List<AmazonReceipt>> purchaseUpdatesRequestSuccessfulEvent;
-
-	/// <summary>For tests: the store reports a paid purchase of a requested product, with its receipt.</summary>
-	public static bool RaisePurchaseSuccessful(string sku)
-	{
-		if (!Billing.Complete(sku)) return false;
-		if (purchaseSuccessfulEvent != null) purchaseSuccessfulEvent(new AmazonReceipt { sku = sku, purchaseToken = Guid.NewGuid().ToString("N") });
-		return true;
-	}
 }
 
 public static class PocketChangeAndroid

@@ -9,8 +9,8 @@ namespace UnityEngine
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;
-		public float volume = 1f, pitch = 1f;
-		public bool mute, loop;
+		public float volume = 1f;
+		public bool mute;
 		public bool isPlaying { get; private set; }
 		/// <summary>Every clip given to PlayOneShot, in order.</summary>
 		public readonly List<AudioClip> oneShots = new List<AudioClip>();

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: the component shortcuts of GameObject and Component (rigidbody, collider, ...),
 // GameObject.CreatePrimitive, and the engine's per-step work for physics, animation, particles and visibility.
-using UnityEngine.Simulation;
 
 namespace UnityEngine
 {
@@ -18,9 +17,7 @@ namespace UnityEngine
 		{
 			GameObject go = new GameObject(type.ToString());
 			go.AddComponent<MeshRenderer>();
-			if (type == PrimitiveType.Sphere) go.AddComponent<SphereCollider>();
-			else if (type == PrimitiveType.Cube) go.AddComponent<BoxCollider>();
-			else go.AddComponent<CapsuleCollider>();
+			go.AddComponent<SphereCollider>();
 			return go;
 		}
 	}
@@ -32,7 +29,6 @@ namespace UnityEngine
 		public Renderer renderer { get { return go.renderer; } }
 		public Camera camera { get { return go.camera; } }
 		public Animation animation { get { return go.animation; } }
-		public ParticleEmitter particleEmitter { get { return go.particleEmitter; } }
 	}
 }
 

@@ -59,7 +59,6 @@ namespace UnityEngine.Simulation
 		/// <summary>Registers a scene under its name; its build index is the order of registration.</summary>
 		public static void RegisterScene(string name, Action builder) { scenes.Add(new KeyValuePair<string, Action>(name, builder)); }
 		internal static int SceneIndex(string name) { return scenes.FindIndex(s => s.Key == name); }
-		internal static int SceneCount { get { return scenes.Count; } }
 
 		/// <summary>Runs builder as a scene's contents: Awake and OnEnable come once all its objects are made.</summary>
 		public static void Build(Action builder)
@@ -145,9 +144,6 @@ namespace UnityEngine.Simulation
 			byName[key] = m;
 			return m;
 		}
-
-		/// <summary>Whether a script declares the message (any visibility).</summary>
-		public static bool Has(MonoBehaviour mb, string name) { return Method(mb.GetType(), name) != null; }
 
 		/// <summary>Calls a message on one script; a method that returns IEnumerator runs as a coroutine.</summary>
 		public static object Call(MonoBehaviour mb, string name, object arg, bool hasArg)
@@ -347,7 +343,6 @@ namespace UnityEngine.Simulation
 					if (go.transform.parent == null && !go.dontDestroy) DestroyNow(go);
 			Application.loadedLevel = index;
 			Application.loadedLevelName = scenes[index].Key;
-			Time.OnLevelLoaded();
 			Build(scenes[index].Value);
 			if (op != null) op.isDone = true;
 			Broadcast("OnLevelWasLoaded", index);
@@ -357,7 +352,7 @@ namespace UnityEngine.Simulation
 		public static void Key(string name, bool pressed)
 		{
 			KeyCode k = Input.Parse(name);
-			if (pressed && Input.held.Add(k)) Input.down.Add(k);
+			if (pressed) Input.held.Add(k);
 			if (!pressed && Input.held.Remove(k)) Input.up.Add(k);
 		}
 

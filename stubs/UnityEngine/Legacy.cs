@@ -1,16 +1,12 @@
-// Stand-in for the Unity engine: legacy and platform parts. GUIText holds its text; Resources.Load finds only what
+// Stand-in for the Unity engine: legacy and platform parts. Resources.Load finds only what
 // the host registered; there is no network, so WWW ends at once with an error; the iPhone settings answer for a
 // device that is not an iPhone and a movie plays nothing.
 using System;
 using System.Collections.Generic;
-using UnityEngine.Simulation;
 
 namespace UnityEngine
 {
-	public class GUIText : Behaviour
-	{
-		public string text = "";
-	}
+	public class GUIText : Behaviour { }
 
 	public static class Resources
 	{

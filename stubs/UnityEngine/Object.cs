@@ -16,7 +16,6 @@ namespace UnityEngine
 		string objectName = "";
 
 		public virtual string name { get { return objectName; } set { objectName = value; } }
-		public int GetInstanceID() { return id; }
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 		public override bool Equals(object o) { return ReferenceEquals(this, o) || (o == null && destroyed); }
 		public override int GetHashCode() { return id; }
@@ -31,7 +30,6 @@ namespace UnityEngine
 		public static bool operator !=(Object a, Object b) { return !(a == b); }
 		public static implicit operator bool(Object o) { return !Dead(o); }
 
-		public static Object Instantiate(Object original) { return Cloner.Clone(original, null, null); }
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
 		{
 			return Cloner.Clone(original, position, rotation);
@@ -40,9 +38,7 @@ namespace UnityEngine
 		public static void Destroy(Object o) { Engine.Destroy(o, 0f); }
 		public static void Destroy(Object o, float t) { Engine.Destroy(o, t); }
 		public static void DestroyObject(Object o) { Engine.Destroy(o, 0f); }
-		public static void DestroyObject(Object o, float t) { Engine.Destroy(o, t); }
 		public static void DestroyImmediate(Object o) { Engine.DestroyNow(o); }
-		public static void DestroyImmediate(Object o, bool allowAssets) { Engine.DestroyNow(o); }
 		public static void DontDestroyOnLoad(Object o)
 		{
 			GameObject go = o as GameObject ?? (o is Component ? ((Component)o).gameObject : null);
@@ -68,11 +64,9 @@ namespace UnityEngine
 			return (Object[])arr;
 		}
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-		public static T[] FindObjectsOfType<T>() where T : Object { return (T[])FindObjectsOfType(typeof(T)); }
 	}
 
-	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane }
+	public enum PrimitiveType { Sphere }
 	public enum Space { World, Self }
 
 	public sealed partial class GameObject : Object
@@ -84,7 +78,6 @@ namespace UnityEngine
 		public string tag = "Untagged";
 		public int layer;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -116,7 +109,6 @@ namespace UnityEngine
 			SetActive(value);
 			foreach (Transform child in tr.Children()) child.gameObject.SetActiveRecursively(value);
 		}
-		public bool CompareTag(string t) { return tag == t; }
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		public Component AddComponent(Type type)
@@ -145,12 +137,6 @@ namespace UnityEngine
 			return null;
 		}
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> l = new List<Component>();
-			foreach (Component c in components) if (!c.destroyed && type.IsInstanceOfType(c)) l.Add(c);
-			return l.ToArray();
-		}
 		public T[] GetComponents<T>()
 		{
 			List<T> l = new List<T>();
@@ -176,11 +162,6 @@ namespace UnityEngine
 			Collect(l, includeInactive, true);
 			return l.Count > 0 ? l[0] : default(T);
 		}
-		public Component GetComponentInChildren(Type type)
-		{
-			foreach (Component c in GetComponentsInChildren<Component>(false)) if (type.IsInstanceOfType(c)) return c;
-			return null;
-		}
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
 		{
@@ -188,29 +169,9 @@ namespace UnityEngine
 			Collect(l, includeInactive, false);
 			return l.ToArray();
 		}
-		public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-		{
-			List<Component> l = new List<Component>();
-			foreach (Component c in GetComponentsInChildren<Component>(includeInactive)) if (type.IsInstanceOfType(c)) l.Add(c);
-			return l.ToArray();
-		}
 
 		public void SendMessage(string method) { Engine.Send(this, method, null, false); }
 		public void SendMessage(string method, object value) { Engine.Send(this, method, value, true); }
-		public void SendMessage(string method, object value, SendMessageOptions o) { Engine.Send(this, method, value, true); }
-		public void SendMessage(string method, SendMessageOptions o) { Engine.Send(this, method, null, false); }
-		public void SendMessageUpwards(string method) { for (Transform t = tr; t != null; t = t.parent) t.gameObject.SendMessage(method); }
-		public void SendMessageUpwards(string method, object value) { for (Transform t = tr; t != null; t = t.parent) t.gameObject.SendMessage(method, value); }
-		public void BroadcastMessage(string method) { BroadcastMessage(method, null, false); }
-		public void BroadcastMessage(string method, object value) { BroadcastMessage(method, value, true); }
-		public void BroadcastMessage(string method, object value, SendMessageOptions o) { BroadcastMessage(method, value, true); }
-		void BroadcastMessage(string method, object value, bool hasArg)
-		{
-			if (!activeSelf) return;
-			Engine.Send(this, method, value, hasArg);
-			foreach (Transform child in tr.Children()) child.gameObject.BroadcastMessage(method, value, hasArg);
-		}
 
 		/// <summary>Active objects only; a name with '/' is a path, a leading '/' starts at a root.</summary>
 		public static GameObject Find(string name)
@@ -232,12 +193,6 @@ namespace UnityEngine
 			foreach (GameObject go in Engine.Objects()) if (go.activeSelf && go.tag == tag) l.Add(go);
 			return l.ToArray();
 		}
-		public static GameObject FindWithTag(string tag)
-		{
-			GameObject[] all = FindGameObjectsWithTag(tag);
-			return all.Length > 0 ? all[0] : null;
-		}
-		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
 	}
 
 	public partial class Component : Object
@@ -247,27 +202,15 @@ namespace UnityEngine
 		public Transform transform { get { return go == null ? null : go.transform; } }
 		public override string name { get { return go == null ? base.name : go.name; } set { if (go != null) go.name = value; } }
 		public string tag { get { return go.tag; } set { go.tag = value; } }
-		public bool CompareTag(string t) { return go.tag == t; }
 		public Component GetComponent(Type type) { return go.GetComponent(type); }
 		public Component GetComponent(string type) { return go.GetComponent(type); }
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
-		public Component[] GetComponents(Type type) { return go.GetComponents(type); }
 		public T[] GetComponents<T>() { return go.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
-		public T GetComponentInChildren<T>(bool includeInactive) { return go.GetComponentInChildren<T>(includeInactive); }
-		public Component GetComponentInChildren(Type type) { return go.GetComponentInChildren(type); }
 		public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }
-		public Component[] GetComponentsInChildren(Type type) { return go.GetComponentsInChildren(type); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return go.GetComponentsInChildren(type, includeInactive); }
 		public void SendMessage(string method) { go.SendMessage(method); }
 		public void SendMessage(string method, object value) { go.SendMessage(method, value); }
-		public void SendMessage(string method, object value, SendMessageOptions o) { go.SendMessage(method, value, o); }
-		public void SendMessage(string method, SendMessageOptions o) { go.SendMessage(method, o); }
-		public void SendMessageUpwards(string method) { go.SendMessageUpwards(method); }
-		public void SendMessageUpwards(string method, object value) { go.SendMessageUpwards(method, value); }
-		public void BroadcastMessage(string method) { go.BroadcastMessage(method); }
-		public void BroadcastMessage(string method, object value) { go.BroadcastMessage(method, value); }
 	}
 
 	public class Behaviour : Component
@@ -294,7 +237,6 @@ namespace UnityEngine
 	}
 
 	public sealed class WaitForFixedUpdate : YieldInstruction { }
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
 
 	public sealed class Coroutine : YieldInstruction
 	{
@@ -318,37 +260,16 @@ namespace UnityEngine
 		internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 		internal readonly List<Engine.Invocation> invocations = new List<Engine.Invocation>();
 		internal bool awoken, started;
-		public bool useGUILayout = true;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine, null); }
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-		public Coroutine StartCoroutine(string methodName, object value)
-		{
-			object r = Engine.CallRaw(this, methodName, value, value != null);
-			return r is IEnumerator ? Engine.StartCoroutine(this, (IEnumerator)r, methodName) : null;
-		}
-		public void StopCoroutine(string methodName)
-		{
-			foreach (Coroutine c in coroutines) if (c.methodName == methodName) c.done = true;
-		}
-		public void StopCoroutine(Coroutine c) { if (c != null) c.done = true; }
-		public void StopAllCoroutines() { foreach (Coroutine c in coroutines) c.done = true; }
 		public void Invoke(string methodName, float time) { Engine.Invoke(this, methodName, time, -1f); }
-		public void InvokeRepeating(string methodName, float time, float rate) { Engine.Invoke(this, methodName, time, rate); }
-		public void CancelInvoke() { invocations.Clear(); }
-		public void CancelInvoke(string methodName) { invocations.RemoveAll(i => i.method == methodName); }
-		public bool IsInvoking(string methodName) { return invocations.Exists(i => i.method == methodName); }
-		public bool IsInvoking() { return invocations.Count > 0; }
 		public static void print(object message) { Debug.Log(message); }
 	}
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class RequireComponent : Attribute { public RequireComponent(Type t) { } }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute
 	{
-		public AddComponentMenu(string menuName) { }
 		public AddComponentMenu(string menuName, int order) { }
 	}
 }

@@ -8,7 +8,7 @@ namespace UnityEngine
 	public struct Particle
 	{
 		public Vector3 position, velocity;
-		public float energy, startEnergy, size, rotation, angularVelocity;
+		public float energy, startEnergy, size, angularVelocity;
 		public Color color;
 	}
 

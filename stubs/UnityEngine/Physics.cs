@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: physics. Rigidbodies under gravity, stepped each fixed step; sphere, box and capsule
+// Stand-in for the Unity engine: physics. Rigidbodies under gravity, stepped each fixed step; sphere and box
 // colliders (each an oriented box core grown by a radius) whose overlaps raise collision and trigger messages;
 // Raycast, OverlapSphere, Plane, LayerMask, Bounds and the CharacterController.
 using System;
@@ -7,7 +7,7 @@ using UnityEngine.Simulation;
 
 namespace UnityEngine
 {
-	public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+	public enum ForceMode { Force = 0, Impulse = 1, Acceleration = 5 }
 
 	public class Rigidbody : Component
 	{
@@ -21,7 +21,6 @@ namespace UnityEngine
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 		public void MovePosition(Vector3 p) { transform.position = p; }
 		public void Sleep() { v = w = Vector3.zero; sleeping = true; }
-		public void AddForce(Vector3 f) { AddForce(f, ForceMode.Force); }
 		public void AddForce(Vector3 f, ForceMode mode) { if (!isKinematic) velocity += Change(f, mode); }
 		public void AddTorque(Vector3 t) { AddTorque(t, ForceMode.Force); }
 		public void AddTorque(Vector3 t, ForceMode mode) { if (!isKinematic) angularVelocity += Change(t, mode); }
@@ -30,7 +29,6 @@ namespace UnityEngine
 			float m = Mathf.Max(mass, 1e-6f), dt = Time.fixedDeltaTime;
 			return mode == ForceMode.Force ? f * (dt / m) : mode == ForceMode.Acceleration ? f * dt : mode == ForceMode.Impulse ? f / m : f;
 		}
-		public void AddExplosionForce(float force, Vector3 at, float radius) { AddExplosionForce(force, at, radius, 0f, ForceMode.Force); }
 		public void AddExplosionForce(float force, Vector3 at, float radius, float upwards) { AddExplosionForce(force, at, radius, upwards, ForceMode.Force); }
 		/// <summary>Pushes away from at (moved down by upwards), falling off linearly to nothing at radius.</summary>
 		public void AddExplosionForce(float force, Vector3 at, float radius, float upwards, ForceMode mode)
@@ -126,14 +124,6 @@ namespace UnityEngine
 		}
 	}
 
-	public class CapsuleCollider : Collider
-	{
-		public Vector3 center;
-		public float radius = 0.5f, height = 2f;
-		public int direction = 1;
-		internal override Core Shape() { return Capsule(center, radius, height, direction); }
-	}
-
 	[Flags] public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
 
 	/// <summary>An upright capsule moved by Move: pushed out of solid colliders, grounded when pushed up.</summary>
@@ -169,8 +159,6 @@ namespace UnityEngine
 	{
 		public Vector3 relativeVelocity { get; internal set; }
 		public Collider collider { get; internal set; }
-		public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
-		public Transform transform { get { return collider.transform; } }
 		public GameObject gameObject { get { return collider.gameObject; } }
 	}
 
@@ -180,7 +168,6 @@ namespace UnityEngine
 		public float distance;
 		public Collider collider;
 		public Transform transform { get { return collider == null ? null : collider.transform; } }
-		public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
 	}
 
 	public struct Ray
@@ -210,7 +197,6 @@ namespace UnityEngine
 	{
 		public Vector3 center, extents;
 		public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
-		public Vector3 size { get { return extents * 2f; } }
 	}
 
 	public struct LayerMask
@@ -218,7 +204,6 @@ namespace UnityEngine
 		public int value;
 		// the built-in layers and the project's named ones
 		static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", null, null, null, "ground" };
-		public static implicit operator int(LayerMask m) { return m.value; }
 		public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
 		public static int NameToLayer(string name) { return Array.IndexOf(names, name); }
 	}

@@ -9,22 +9,8 @@ namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
-		public float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f, depth;
+		public float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f;
 		public int cullingMask = -1;
-
-		/// <summary>The first enabled camera on an active object tagged MainCamera.</summary>
-		public static Camera main
-		{
-			get
-			{
-				foreach (GameObject go in GameObject.FindGameObjectsWithTag("MainCamera"))
-				{
-					Camera c = go.GetComponent<Camera>();
-					if (c != null && c.enabled) return c;
-				}
-				return null;
-			}
-		}
 
 		float Tan { get { return Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad); } }
 		float Aspect { get { return (float)Screen.width / Screen.height; } }
@@ -111,7 +97,6 @@ namespace UnityEngine
 		public Color startColor = Color.white, endColor = Color.white;
 		public float startWidth = 1f, endWidth = 1f;
 		public int positionCount { get { return points.Length; } }
-		public Vector3 GetPosition(int i) { return points[i]; }
 		public void SetVertexCount(int count) { Array.Resize(ref points, Math.Max(count, 0)); }
 		public void SetPosition(int i, Vector3 p)
 		{
@@ -152,7 +137,7 @@ namespace UnityEngine
 	public class Texture : Object { }
 	public class Texture2D : Texture { }
 
-	public enum QualityLevel { Fastest, Fast, Simple, Good, Beautiful, Fantastic }
+	public enum QualityLevel { Good = 3 }
 
 	public static class QualitySettings
 	{

@@ -12,20 +12,17 @@ namespace UnityEngine
 	{
 		static float frameDelta;
 		public static float time { get; private set; }
-		public static float unscaledTime { get { return realtimeSinceStartup; } }
 		public static float deltaTime { get { return Engine.inFixedStep ? fixedDeltaTime : frameDelta; } }
 		public static float timeScale = 1f;
 		public static float fixedDeltaTime = 0.02f;
 		public static float fixedTime;
 		public static float realtimeSinceStartup { get; private set; }
 		public static int frameCount { get; private set; }
-		public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
-		static float levelLoadTime;
 
 		internal static void Reset()
 		{
 			time = 0; frameDelta = 0; timeScale = 1f; fixedDeltaTime = 0.02f; fixedTime = 0;
-			realtimeSinceStartup = 0; frameCount = 0; levelLoadTime = 0;
+			realtimeSinceStartup = 0; frameCount = 0;
 		}
 		internal static void BeginFrame(float step)
 		{
@@ -34,10 +31,9 @@ namespace UnityEngine
 			frameDelta = step * timeScale;
 			time += frameDelta;
 		}
-		internal static void OnLevelLoaded() { levelLoadTime = time; }
 	}
 
-	public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, OSXWebPlayer, OSXDashboardPlayer, WindowsWebPlayer, WindowsEditor = 7, IPhonePlayer = 8, Android = 11 }
+	public enum RuntimePlatform { IPhonePlayer = 8, Android = 11 }
 
 	public static class Application
 	{
@@ -46,16 +42,9 @@ namespace UnityEngine
 		public static bool isEditor { get { return false; } }
 		public static int loadedLevel { get; internal set; }
 		public static string loadedLevelName { get; internal set; }
-		public static int levelCount { get { return Engine.SceneCount; } }
-		public static bool isLoadingLevel { get { return Engine.pendingLevel >= 0; } }
-		public static int targetFrameRate = -1;
-		public static string dataPath { get { return AppContext.BaseDirectory; } }
-		public static string persistentDataPath { get { return Path.GetDirectoryName(PlayerPrefs.path) ?? "."; } }
 
 		public static void LoadLevel(int index) { Engine.RequestLoad(index, false, null); }
 		public static void LoadLevel(string name) { Engine.RequestLoad(Index(name), false, null); }
-		public static void LoadLevelAdditive(int index) { Engine.RequestLoad(index, true, null); }
-		public static void LoadLevelAdditive(string name) { Engine.RequestLoad(Index(name), true, null); }
 		public static AsyncOperation LoadLevelAsync(int index) { return Async(index, false); }
 		public static AsyncOperation LoadLevelAsync(string name) { return Async(Index(name), false); }
 		public static AsyncOperation LoadLevelAdditiveAsync(int index) { return Async(index, true); }
@@ -80,7 +69,6 @@ namespace UnityEngine
 	{
 		public bool isDone { get; internal set; }
 		public float progress { get { return isDone ? 1f : 0f; } }
-		public int priority;
 	}
 
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
@@ -97,33 +85,29 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
-		None = 0, Backspace = 8, Tab = 9, Return = 13, Pause = 19, Escape = 27, Space = 32,
-		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		Delete = 127,
-		Keypad0 = 256, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
-		UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-		Menu = 319,
-		Mouse0 = 323, Mouse1, Mouse2
+		Escape = 27, Space = 32,
+		Alpha0 = 48,
+		A = 97, D = 100, E, Q = 113,
+		Keypad0 = 256, Keypad4 = 260, Keypad6 = 262, Keypad7, Keypad9 = 265,
+		Menu = 319
 	}
 
 	public static class Input
 	{
-		internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+		internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
 		internal static readonly bool[] mouseHeld = new bool[3], mouseDown = new bool[3], mouseUp = new bool[3];
 		internal static List<Touch> touchList = new List<Touch>();
 		public static Vector3 mousePosition { get; internal set; }
-		public static bool multiTouchEnabled = true;
 
 		internal static void Reset()
 		{
-			held.Clear(); down.Clear(); up.Clear(); touchList.Clear();
+			held.Clear(); up.Clear(); touchList.Clear();
 			for (int i = 0; i < 3; i++) mouseHeld[i] = mouseDown[i] = mouseUp[i] = false;
 			mousePosition = Vector3.zero;
 		}
 		internal static void EndFrame()
 		{
-			down.Clear(); up.Clear();
+			up.Clear();
 			for (int i = 0; i < 3; i++) mouseDown[i] = mouseUp[i] = false;
 			List<Touch> next = new List<Touch>();
 			foreach (Touch t in touchList)
@@ -145,38 +129,25 @@ namespace UnityEngine
 		}
 
 		public static bool GetKey(KeyCode k) { return held.Contains(k); }
-		public static bool GetKeyDown(KeyCode k) { return down.Contains(k); }
 		public static bool GetKeyUp(KeyCode k) { return up.Contains(k); }
-		public static bool GetKey(string k) { return GetKey(Parse(k)); }
-		public static bool GetKeyDown(string k) { return GetKeyDown(Parse(k)); }
 		public static bool GetKeyUp(string k) { return GetKeyUp(Parse(k)); }
 		public static bool GetMouseButton(int b) { return mouseHeld[b]; }
 		public static bool GetMouseButtonDown(int b) { return mouseDown[b]; }
 		public static bool GetMouseButtonUp(int b) { return mouseUp[b]; }
-		public static bool anyKey { get { return held.Count > 0 || mouseHeld[0]; } }
 		public static int touchCount { get { return touchList.Count; } }
 		public static Touch GetTouch(int i) { return touchList[i]; }
-		public static Touch[] touches { get { return touchList.ToArray(); } }
 	}
 
 	public static class Screen
 	{
 		public static int width { get; private set; } = 960;
 		public static int height { get; private set; } = 640;
-		public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; }
-		public static bool fullScreen = true;
-		public static int sleepTimeout;
-		public static float dpi { get { return 160f; } }
 	}
 
 	public static class SystemInfo
 	{
 		public static string deviceName { get { return "Stand-in device"; } }
-		public static string deviceModel { get { return "Stand-in"; } }
 		public static string graphicsDeviceName { get { return "Stand-in renderer"; } }
-		public static string operatingSystem { get { return "Android OS (stand-in)"; } }
-		public static string deviceUniqueIdentifier { get { return "0000"; } }
-		public static int systemMemorySize { get { return 1024; } }
 	}
 
 	public static class Debug
@@ -188,16 +159,7 @@ namespace UnityEngine
 		public static void LogWarning(object message) { Log("Warning: " + message); }
 		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { Log("Error: " + message); }
-		public static void LogError(object message, Object context) { LogError(message); }
-		public static void LogException(Exception e) { LogError(e); }
 		public static void Break() { }
-		public static void DrawLine(Vector3 a, Vector3 b) { }
-		public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
-		public static void DrawLine(Vector3 a, Vector3 b, Color c, float d) { }
-		public static void DrawRay(Vector3 a, Vector3 b) { }
-		public static void DrawRay(Vector3 a, Vector3 b, Color c) { }
-		public static void DrawRay(Vector3 a, Vector3 b, Color c, float d) { }
-		public static bool isDebugBuild { get { return false; } }
 	}
 
 	/// <summary>Kept in one file between runs: written by Save and at exit, read on first use.</summary>
@@ -233,7 +195,6 @@ namespace UnityEngine
 			int i;
 			return Values().TryGetValue(key, out e) && e.ValueKind == JsonValueKind.Number && e.TryGetInt32(out i) ? i : def;
 		}
-		public static float GetFloat(string key) { return GetFloat(key, 0f); }
 		public static float GetFloat(string key, float def)
 		{
 			JsonElement e;
@@ -247,7 +208,6 @@ namespace UnityEngine
 		}
 		public static bool HasKey(string key) { return Values().ContainsKey(key); }
 		public static void DeleteKey(string key) { Values().Remove(key); }
-		public static void DeleteAll() { Values().Clear(); }
 		public static void Save()
 		{
 			string dir = Path.GetDirectoryName(file);
