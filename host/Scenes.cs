@@ -48,6 +48,8 @@ public static class Scenes
 		Transform root = Obj("Persistent").transform;
 		scrTimeKeeper sTK = Add<scrTimeKeeper>(Obj("TimeKeeper", root));
 		Add<scrGameLevelAsyncManager>(sTK.gameObject);
+		// the Android back and menu keys pause the game; pressed again while paused, they ask to quit
+		Add<scrAndroidKeyHandler>(sTK.gameObject, k => { k.backScript = sTK; k.backFunctionName = "Pause"; k.backSound = Add<AudioSource>(sTK.gameObject); });
 
 		GameObject audio = Obj("Audio", root);
 		scrAudioMute sfx = Sfx(audio);

@@ -52,4 +52,20 @@ public class HostTests : Sim
 		OpenSinglePlayer();
 		Assert.Equal("Do you want to continue to Practice Range?", GameObject.Find("/Persistent/prefabMainMenu/Popup/dialog/body").GetComponent<SpriteText>().Text);
 	}
+
+	[Fact]
+	public void TheBackKeyPausesThenAsksBeforeItQuits()
+	{
+		Launch();
+		scrTimeKeeper tk = Object.FindObjectOfType<scrTimeKeeper>();
+		Program.Do("key escape");
+		Assert.True(tk.b_paused);
+		Program.Do("key menu");
+		Assert.Contains(I18n.GetI18nStringFromTag("CONFIRM_QUIT_GAME"), string.Join("\n", log));
+		Program.Do("answer No");
+		Assert.False(Engine.quitRequested);
+		Program.Do("key escape");
+		Program.Do("answer Yes");
+		Assert.True(Engine.quitRequested);
+	}
 }
