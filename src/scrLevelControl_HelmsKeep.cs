@@ -93,7 +93,7 @@ public class scrLevelControl_HelmsKeep : scrLevelControlBase {
 		}
 		else if(levelRunning) {
 			if(gameStarted) {
-				hasFinished = false;
+				hasFinished = unitsKilled >= killCount;
 				// Spawning is off when timeTillSpawn is negative. Each spawn shortens the interval
 				// by 0.2s until it drops to 0.2s or below, e.g. 7.0 becomes 6.8, then 6.6, and so
 				// on.

@@ -8,7 +8,7 @@ public class scrRocket : MonoBehaviour
 	public float fireDelay;
 	public float goalSlerpDelay;
 	public float speed = 20.0f;
-	public float turnRate = 3.0f;
+	public float turnRate = 15.0f;
 	public float hitRadius = 1.0f;
 	public float lifeTime = 5.0f;
 	

@@ -366,12 +366,15 @@ namespace UnityEngine.Simulation
 		public static void Touch(int finger, TouchPhase phase, Vector2 at)
 		{
 			int i = Input.touchList.FindIndex(t => t.fingerId == finger);
-			Touch touch = i >= 0 ? Input.touchList[i] : new Touch { fingerId = finger, position = at, tapCount = 1 };
+			// a touch that begins within 0.5 s and 20 px of where the last one lifted is one more tap of it
+			bool again = Time.realtimeSinceStartup - Input.lastTapTime < 0.5f && (at - Input.lastTap.position).magnitude < 20f;
+			Touch touch = i >= 0 ? Input.touchList[i] : new Touch { fingerId = finger, position = at, tapCount = again ? Input.lastTap.tapCount + 1 : 1 };
 			touch.deltaPosition = at - touch.position;
 			touch.position = at;
 			touch.phase = phase;
 			touch.deltaTime = frameStep;
 			if (i >= 0) Input.touchList[i] = touch; else Input.touchList.Add(touch);
+			if (phase == TouchPhase.Ended) { Input.lastTap = touch; Input.lastTapTime = Time.realtimeSinceStartup; }
 		}
 
 		// ---- the frame loop ----

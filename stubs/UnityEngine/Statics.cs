@@ -97,11 +97,13 @@ namespace UnityEngine
 		internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
 		internal static readonly bool[] mouseHeld = new bool[3], mouseDown = new bool[3], mouseUp = new bool[3];
 		internal static List<Touch> touchList = new List<Touch>();
+		internal static Touch lastTap;
+		internal static float lastTapTime = -1f;
 		public static Vector3 mousePosition { get; internal set; }
 
 		internal static void Reset()
 		{
-			held.Clear(); up.Clear(); touchList.Clear();
+			held.Clear(); up.Clear(); touchList.Clear(); lastTapTime = -1f;
 			for (int i = 0; i < 3; i++) mouseHeld[i] = mouseDown[i] = mouseUp[i] = false;
 			mousePosition = Vector3.zero;
 		}

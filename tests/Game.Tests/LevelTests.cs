@@ -6,48 +6,6 @@ using Xunit;
 /// <summary>Level controllers running their rules over the game's own units: kills, spawns, stages, losses.</summary>
 public class LevelTests : LevelSim
 {
-	/// <summary>An enemy unit standing at x,z under parent that walks to the given points, as a level's scene holds it.</summary>
-	static Interaction_Patrol Unit(string name, Transform parent, float x, float z, params Vector3[] patrol)
-	{
-		GameObject go = new GameObject(name);
-		go.tag = "enemyUnit";
-		go.transform.parent = parent;
-		go.transform.position = new Vector3(x, 0f, z);
-		Crumble(go);
-		go.AddComponent<SteeringAgentComponent>();
-		Interaction_Patrol p = go.AddComponent<Interaction_Patrol>();
-		p.m_patrolPoints = patrol.Select(v => { Transform t = new GameObject("point").transform; t.position = v; return t; }).ToArray();
-		return p;
-	}
-
-	static GameObject Root(string name, Transform parent)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent;
-		return go;
-	}
-
-	/// <summary>The units standing under parent (spawned copies; templates are kept inactive).</summary>
-	static Interaction_Patrol[] Active(GameObject parent)
-	{
-		return parent.GetComponentsInChildren<Interaction_Patrol>().Where(p => p != null && p.gameObject.active).ToArray();
-	}
-
-	/// <summary>What the hit that takes a unit's last life does.</summary>
-	static void Kill(Component unit) { unit.GetComponent<scrCrumble3>().lives = 0; }
-
-	/// <summary>The level takes control, then (after beforeStart) the game starts.</summary>
-	void Begin(scrLevelControlBase level, System.Action beforeStart = null)
-	{
-		Engine.Step();
-		level.StartControl();
-		Engine.Step(2);
-		if (beforeStart != null) beforeStart();
-		Engine.Step();
-		tk.StartGame();
-		Engine.Step();
-	}
-
 	[Fact]
 	public void AKillLevelIgnoresKillsBeforeTheStartAndEndsOnTheNthKill()
 	{

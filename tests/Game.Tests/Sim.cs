@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.Simulation;
@@ -60,5 +61,47 @@ public abstract class LevelSim : Sim
 		scrCrumble3 c = go.AddComponent<scrCrumble3>();
 		c.lodThis = c.lodCrumble = c.lodCrumbleDebris = new GameObject[0];
 		return c;
+	}
+
+	/// <summary>An enemy unit standing at x,z under parent that walks to the given points, as a level's scene holds it.</summary>
+	protected static Interaction_Patrol Unit(string name, Transform parent, float x, float z, params Vector3[] patrol)
+	{
+		GameObject go = new GameObject(name);
+		go.tag = "enemyUnit";
+		go.transform.parent = parent;
+		go.transform.position = new Vector3(x, 0f, z);
+		Crumble(go);
+		go.AddComponent<SteeringAgentComponent>();
+		Interaction_Patrol p = go.AddComponent<Interaction_Patrol>();
+		p.m_patrolPoints = patrol.Select(v => { Transform t = new GameObject("point").transform; t.position = v; return t; }).ToArray();
+		return p;
+	}
+
+	protected static GameObject Root(string name, Transform parent)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.parent = parent;
+		return go;
+	}
+
+	/// <summary>The units standing under parent (spawned copies; templates are kept inactive).</summary>
+	protected static Interaction_Patrol[] Active(GameObject parent)
+	{
+		return parent.GetComponentsInChildren<Interaction_Patrol>().Where(p => p != null && p.gameObject.active).ToArray();
+	}
+
+	/// <summary>What the hit that takes a unit's last life does.</summary>
+	protected static void Kill(Component unit) { unit.GetComponent<scrCrumble3>().lives = 0; }
+
+	/// <summary>The level takes control, then (after beforeStart) the game starts.</summary>
+	protected void Begin(scrLevelControlBase level, System.Action beforeStart = null)
+	{
+		Engine.Step();
+		level.StartControl();
+		Engine.Step(2);
+		if (beforeStart != null) beforeStart();
+		Engine.Step();
+		tk.StartGame();
+		Engine.Step();
 	}
 }
