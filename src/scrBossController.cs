@@ -142,12 +142,12 @@ public class scrBossController : MonoBehaviour
 			this.specialTicker -= this.sTK.f_deltaTime;
 			if (this.specialTicker < 0f)
 			{
-				// Keeps calling UnitDied every frame after the timer runs out, since nothing
-				// clears dying.
+				// Reports the death once, when the timer runs out.
 				if (this.ipMyself.m_controlBase != null)
 				{
 					this.ipMyself.m_controlBase.UnitDied(this.ipMyself);
 				}
+				this.dying = false;
 			}
 			else if (this.specialTicker < 2f)
 			{

@@ -164,6 +164,7 @@ public class scrBossController_Android : MonoBehaviour
 				{
 					this.ipMyself.m_controlBase.UnitDied(this.ipMyself);
 				}
+				this.dying = false;
 			}
 			else if (this.specialTicker < 2f)
 			{

@@ -186,7 +186,7 @@ public class UnitWeaponTests : LevelSim
 
 	static scrCrumble3 Body(MonoBehaviour boss) { return ((dynamic)boss).crMyself; }
 
-	/// <summary>Once the body has no lives: the death plays, the boss sinks and only then its level counts it.</summary>
+	/// <summary>Once the body has no lives: the death plays, the boss sinks and only then its level counts it, once.</summary>
 	void DiesSinksAndIsCounted(MonoBehaviour boss)
 	{
 		Assert.True(Engine.StepUntil(() => Body(boss).lives == 0, 120));
@@ -196,6 +196,8 @@ public class UnitWeaponTests : LevelSim
 		Assert.True(Engine.StepUntil(() => log.Exists(l => l.Contains(" 1/50 ")), 300));
 		Assert.InRange(Time.time - diedAt, 8f, 8.2f);
 		Assert.InRange(boss.transform.position.y - y, -4.2f, -3.8f);
+		Engine.Step(60);
+		Assert.DoesNotContain(log, l => l.Contains(" 2/50 "));   // counted once
 		Assert.Empty(Engine.errors);
 	}
 
