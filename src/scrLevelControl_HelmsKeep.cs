@@ -103,7 +103,7 @@ public class scrLevelControl_HelmsKeep : scrLevelControlBase {
 						timeTillSpawn -= 0.2f;
 					// The speed modifier only grows when a unit actually spawns, so a full roster
 					// or the kill cap stops the ramp. Each spawn adds 0.015, so after 20 spawns
-					// new units move at 1.3.
+					// new units move at 1.3 times their prefab speed.
 					if(SpawnNewUnit(gameSpeedMod)) {
 						gameSpeedMod += 0.015f;
 					}
@@ -291,7 +291,7 @@ public class scrLevelControl_HelmsKeep : scrLevelControlBase {
 				newUnit.transform.parent = runners[rIndex].transform.parent;
 				Interaction_Patrol newUnitPatrol = newUnit.GetComponentInChildren<Interaction_Patrol>();
 				SteeringAgentComponent sa = newUnitPatrol.GetComponent<SteeringAgentComponent>();
-				sa.m_maxSpeed = speedModifier;
+				sa.m_maxSpeed *= speedModifier;
 				newUnitPatrol.m_controlBase = this;
 				if(crown.isCaptured) {
 					newUnitPatrol.FreeWander();

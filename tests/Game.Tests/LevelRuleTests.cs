@@ -159,6 +159,7 @@ public class LevelRuleTests : LevelSim
 		{
 			root = Root("Raiders", l.transform);
 			l.runners = new[] { Unit("raider", root.transform, 0f, 0f).gameObject };
+			l.runners[0].GetComponent<SteeringAgentComponent>().m_maxSpeed = 4f;
 			l.killCount = 2;
 			l.pbGateHealth = new GameObject("gate").AddComponent<UIProgressBar>();
 			l.pbGateHealth.Value = 1f;
@@ -169,6 +170,7 @@ public class LevelRuleTests : LevelSim
 		Begin(level);
 		Engine.Step(150);
 		Assert.Equal(2, Active(root).Length);
+		Assert.All(Active(root), p => Assert.Equal(4f, p.GetComponent<SteeringAgentComponent>().m_maxSpeed));   // the opening raiders keep their speed
 		OnlyTheLastEnds(level, Active(root));
 		Assert.Empty(Engine.errors);
 	}
