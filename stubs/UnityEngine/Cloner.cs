@@ -14,18 +14,28 @@ namespace UnityEngine
 	{
 		static readonly Assembly engineAssembly = typeof(Object).Assembly;
 
+		/// <summary>A new script as AddComponent makes it: constructed, its serialized fields never null.</summary>
 		internal static Component New(Type type)
 		{
-			ConstructorInfo ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-			Component c = (Component)(ctor != null ? ctor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(type));
+			Component c = (Component)Construct(type);
 			Defaults(c, 0);
 			return c;
 		}
 
+		// runs the parameterless constructor (field initializers) where there is one
+		static object Construct(Type type)
+		{
+			ConstructorInfo ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+			return ctor != null ? ctor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(type);
+		}
+
+		// the engine's and the plug-ins' own types keep all their fields; scripts only their serialized ones
+		static bool StandIn(Assembly a) { return a == engineAssembly || a.GetName().Name == "Plugins"; }
+
 		// The engine's serializer never leaves a script's serialized string, array, list or [Serializable] field null.
 		internal static void Defaults(object o, int depth)
 		{
-			for (Type t = o.GetType(); t != null && t.Assembly != engineAssembly && t.Assembly.GetName().Name != "Plugins"; t = t.BaseType)
+			for (Type t = o.GetType(); t != null && !StandIn(t.Assembly); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					if (!Serialized(f) || f.GetValue(o) != null) continue;
@@ -73,7 +83,7 @@ namespace UnityEngine
 			foreach (Component c in src.components)
 			{
 				if (c is Transform || c.destroyed) continue;
-				Component n = New(c.GetType());
+				Component n = (Component)Construct(c.GetType());
 				n.go = go;
 				go.components.Add(n);
 				map[c] = n;
@@ -87,7 +97,7 @@ namespace UnityEngine
 		static bool Serialized(FieldInfo f)
 		{
 			if (f.IsStatic || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
-			if (f.DeclaringType.Assembly == engineAssembly || f.DeclaringType.Assembly.GetName().Name == "Plugins") return true;
+			if (StandIn(f.DeclaringType.Assembly)) return true;
 			return f.IsPublic || f.IsDefined(typeof(SerializeField), false);
 		}
 
@@ -125,9 +135,7 @@ namespace UnityEngine
 			}
 			if (t.IsDefined(typeof(SerializableAttribute), false) && !(v is IEnumerable))
 			{
-				object n = RuntimeHelpers.GetUninitializedObject(t);
-				ConstructorInfo ctor = t.GetConstructor(Type.EmptyTypes);
-				if (ctor != null) n = ctor.Invoke(null);
+				object n = Construct(t);
 				for (Type bt = t; bt != null && bt != typeof(object); bt = bt.BaseType)
 					foreach (FieldInfo f in bt.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 						if (!f.IsStatic && !f.IsInitOnly) f.SetValue(n, Copy(f.GetValue(v), map, depth + 1));

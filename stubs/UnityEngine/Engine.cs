@@ -277,18 +277,18 @@ namespace UnityEngine.Simulation
 			if (go != null)
 			{
 				foreach (Transform child in go.transform.Children()) DestroyNow(child.gameObject);
-				foreach (Component c in go.components.ToArray()) DestroyComponent(c, true);
+				foreach (Component c in go.components.ToArray()) DestroyComponent(c);
 				go.transform.Detach();
 				go.destroyed = true;
 				objects.Remove(go);
 				return;
 			}
 			Component comp = o as Component;
-			if (comp != null && !(comp is Transform)) { DestroyComponent(comp, false); comp.gameObject.components.Remove(comp); return; }
+			if (comp != null && !(comp is Transform)) { DestroyComponent(comp); comp.gameObject.components.Remove(comp); return; }
 			o.destroyed = true;
 		}
 
-		static void DestroyComponent(Component c, bool withObject)
+		static void DestroyComponent(Component c)
 		{
 			if (c.destroyed) return;
 			MonoBehaviour mb = c as MonoBehaviour;
@@ -399,8 +399,7 @@ namespace UnityEngine.Simulation
 		static void Frame()
 		{
 			Time.BeginFrame(frameStep);
-			foreach (MonoBehaviour mb in Behaviours())
-				if (!mb.started && Live(mb)) { mb.started = true; Call(mb, "Start", null, false); }
+			foreach (MonoBehaviour mb in Behaviours()) if (Live(mb)) StartOnce(mb);
 			fixedAccumulator += frameStep * Time.timeScale;
 			while (fixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0)
 			{
@@ -415,7 +414,7 @@ namespace UnityEngine.Simulation
 			foreach (MonoBehaviour mb in Behaviours())
 			{
 				if (!Live(mb)) continue;
-				if (!mb.started) { mb.started = true; Call(mb, "Start", null, false); }
+				StartOnce(mb);
 				if (Live(mb)) Call(mb, "Update", null, false);
 			}
 			RunInvocations();
@@ -424,6 +423,13 @@ namespace UnityEngine.Simulation
 			AfterFrame();
 			Input.EndFrame();
 			EndOfFrame();
+		}
+		// Start comes once, before the script's first FixedUpdate or Update (a script enabled mid-frame starts then)
+		static void StartOnce(MonoBehaviour mb)
+		{
+			if (mb.started) return;
+			mb.started = true;
+			Call(mb, "Start", null, false);
 		}
 		static partial void PhysicsStep(float dt);
 		static partial void AfterFrame();
