@@ -254,7 +254,7 @@ public static class Scenes
 		scrTowerBehaviour player = Tower(layout, "Player Tower", x, 0f);
 		player.inGamePanelName = "pSingle";
 		player.endAmmoOut = true;
-		GameObject floater = Obj("floater", player.transform);
+		GameObject floater = Obj("floater", player.common.transform);
 		GameObject text = Obj("score floater", floater.transform);
 		text.active = false;
 		player.floater = Add<scrSpriteTextFloater>(floater, f => f.textTemplate = Add<SpriteText>(text));

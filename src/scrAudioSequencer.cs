@@ -73,7 +73,7 @@ public class scrAudioSequencer : MonoBehaviour
 			gotoMusic = -1;
 		} else if (gotoMusic == 2 && !mm.fadingOut){ 
 			levelMusicPlaying = true;
-			mm.PlayAmbientSound(currMusicIndex);
+			mm.PlayAmbientSound(1 + currMusicIndex);
 			gotoMusic = -1;
 		}
 

@@ -17,8 +17,8 @@ public class scrFpsHud : MonoBehaviour
 
     void Update()
     {
-        timeleft -= Time.deltaTime;
-        accum += Time.deltaTime;
+        timeleft -= Time.deltaTime / Time.timeScale;
+        accum += Time.deltaTime / Time.timeScale;
         ++frames;
 
         // Interval ended - update GUI text and start new interval 

@@ -596,15 +596,13 @@ public class scrGameLevelAsyncManager : MonoBehaviour
 	{
 		if (GameCenterBinding.isGameCenterAvailable() && GameCenterBinding.isPlayerAuthenticated())
 		{
-			// currAsyncLevel here still holds the level from the previous call, since it is
-			// assigned a few lines below.
+			currAsyncLevel = levelData;
 			Google.analytics.logEvent("/Siegecraft Android v1", "Game", "Play", "Async Return to Game " + currAsyncLevel.sceneToLoad, 1);
 			Google.analytics.logPageView("/Siegecraft Android v1 Async Return to Game " + currAsyncLevel.sceneToLoad);
 			
 
 			gamecenterAlias = GameCenterBinding.playerAlias();
 			myPlayerId = GameCenterBinding.playerIdentifier();
-			currAsyncLevel = levelData;
 			gameData.playerIds [0] = currMatch.participants [0].playerId;
 			gameData.playerIds [1] = currMatch.participants [1].playerId;
 
@@ -646,11 +644,9 @@ public class scrGameLevelAsyncManager : MonoBehaviour
 			name = gameData.playerNames[1];
 		}
 
-		// Outcomes are set and the match ended right away; the popup then calls the same method
-		// again when dismissed.
+		// Outcomes are set and the match ended right away; the popup only tells of it.
 		resignedPopUpDone(name);
 
-		dialog.ButtonPressed += resignedPopUpDone;
 		dialog.ShowDialog(name + " resigned", "Opponent Gave Up", true);
 	}
 

@@ -188,7 +188,7 @@ public class scrLevelSelectZone : MonoBehaviour {
 		iGoldIcecreams = info.iGoldIcecreams;
 		
 		string prestring = "score.";
-		if (l < 10)
+		if ((l+1) < 10)
 			prestring += "0";
 		
 		// Score keys are one-based like the gold keys: l = 0 reads "score.01.0.1.score".

@@ -11,19 +11,26 @@ public class scrMenuCameraControl : MonoBehaviour
 	// Update is called once per frame
 	private void Update ()
 	{
-		
+		if (scrollTimer > 0f)
+		{
+			float step = Mathf.Min(Time.deltaTime, scrollTimer);
+			scrollTimer -= step;
+			scrollCamera.transform.position += scrollVectors[scrollIndex] * (step / scrollTimes[scrollIndex]);
+		}
 	}
 	
 	/// <summary>
-	/// Only sets the timer from scrollTimes[0]; scrollTimes needs at least two entries.
+	/// Moves scrollCamera by scrollVectors[0] over scrollTimes[0] (down: entry 1); both need at least two entries.
 	/// </summary>
 	public void ScrollCameraUp()
 	{
+		scrollIndex = 0;
 		scrollTimer = scrollTimes[0];
 	}
 	
 	public void ScrollCameraDown()
 	{
+		scrollIndex = 1;
 		scrollTimer = scrollTimes[1];
 	}
 	
@@ -33,4 +40,5 @@ public class scrMenuCameraControl : MonoBehaviour
 	
 	protected float scrollOffset;
 	protected float scrollTimer;
+	protected int scrollIndex;
 }

@@ -374,6 +374,8 @@ namespace UnityEngine.Simulation
 			touch.phase = phase;
 			touch.deltaTime = frameStep;
 			if (i >= 0) Input.touchList[i] = touch; else Input.touchList.Add(touch);
+			// as on a touch device, the first touch is also the left mouse button and the mouse position
+			if (Input.touchList[0].fingerId == finger) Mouse(phase, at);
 			if (phase == TouchPhase.Ended) { Input.lastTap = touch; Input.lastTapTime = Time.realtimeSinceStartup; }
 		}
 

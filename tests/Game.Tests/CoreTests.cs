@@ -78,9 +78,9 @@ public class CoreTests : Sim
 	}
 
 	[Fact]
-	public void LevelMusicStartsOnlyOnceTheMenuMusicHasFadedOut()
+	public void LevelMusicStartsOnlyOnceTheMenuMusicHasFadedOutAndResumingPlaysTheTrackThatWasPlaying()
 	{
-		LevelMusicManager mm = Make<LevelMusicManager>("music", m => m.clips = new ManagedAudioClip[] { new ManagedAudioClip(null, LevelMusicManager.TAG_MENU, 1), new ManagedAudioClip(null, "resume", 1), new ManagedAudioClip(null, "level", 1) });
+		LevelMusicManager mm = Make<LevelMusicManager>("music", m => m.clips = new ManagedAudioClip[] { new ManagedAudioClip(null, LevelMusicManager.TAG_MENU, 1), new ManagedAudioClip(null, "ambient", 1), new ManagedAudioClip(null, "level A", 1), new ManagedAudioClip(null, "level B", 1) });
 		scrAudioSequencer seq = Make<scrAudioSequencer>("sequencer", s => s.mm = mm);
 		Engine.Step(2);
 		Assert.Equal(LevelMusicManager.TAG_MENU, mm.audioTag);
@@ -89,7 +89,26 @@ public class CoreTests : Sim
 		Assert.True(mm.fadingOut);
 		Assert.Equal(LevelMusicManager.TAG_MENU, mm.audioTag);
 		Engine.Step(3);
-		Assert.Equal("level", mm.audioTag);
+		Assert.Equal("level A", mm.audioTag);
+		int fade = Mathf.CeilToInt(mm.fadeTime / Engine.frameStep) + 2;
+		seq.ResumeLevelMusic();
+		Engine.Step(fade);
+		Assert.Equal("level A", mm.audioTag);
+		seq.PlayLevelMusic();
+		Engine.Step(fade);
+		seq.ResumeLevelMusic();
+		Engine.Step(fade);
+		Assert.Equal("level B", mm.audioTag);
+	}
+
+	[Fact]
+	public void TheFpsHudShowsFramesPerRealSecondWhileTheLevelRunsFast()
+	{
+		SpriteText label = new GameObject("fps", typeof(MeshRenderer)).AddComponent<SpriteText>();   // the HUD tints its renderer
+		Make<scrFpsHud>("hud", h => h.label = label);
+		Time.timeScale = 1.25f;
+		Engine.Step(20);
+		Assert.Equal("30.00 FPS", label.Text);
 	}
 
 	[Fact]

@@ -57,6 +57,20 @@ public class FlowTests : Sim
 		Assert.Equal("< " + tk.FormatTimeShort(20f), Label("Score Single/player/player 1 time target"));
 	}
 
+	[Fact]
+	public void AHitsScoreFloatsUpFadesAndIsGone()
+	{
+		PlayPractice();
+		Program.Do(HitShot);
+		SpriteText floater = null;
+		Assert.True(Engine.StepUntil(() => (floater = ((SpriteText[])UnityEngine.Object.FindObjectsOfType(typeof(SpriteText))).FirstOrDefault(t => t.Text == "+200")) != null, 300));
+		Vector3 shown = floater.transform.position;
+		Engine.Step(3);
+		Assert.True(floater.transform.position.y > shown.y);
+		Assert.True(floater.color.a < 1f);
+		Assert.True(Engine.StepUntil(() => !floater, 600));
+	}
+
 	// the built host, run as a player would run it, with a preferences file that outlives the process
 	static string RunHost(string prefs, params string[] input)
 	{
@@ -107,8 +121,13 @@ public class FlowTests : Sim
 		Transform cam = UnityEngine.Object.FindObjectOfType<scrOrbitCameraController>().gameCamera.transform;
 		Vector3 gameView = cam.position;
 		tk.gameObject.SendMessage("Pause");
-		Program.Do("mouse 300 300 600 300");
-		Assert.True((cam.position - gameView).magnitude > 1f);
+		// a finger drives the mouse as on a touch device
+		foreach (string drag in new[] { "touch 300 300 600 300", "mouse 600 300 300 300" })
+		{
+			Vector3 before = cam.position;
+			Program.Do(drag);
+			Assert.True((cam.position - before).magnitude > 1f, drag);
+		}
 		tk.Pause(true);
 		Assert.True(Engine.StepUntil(() => cam.position == gameView, 90));
 	}
@@ -223,8 +242,14 @@ public class FlowTests : Sim
 
 	static T Ui<T>(string name) where T : Component { return new GameObject(name).AddComponent<T>(); }
 
-	[Fact]
-	public void AnOnlineTurnIsRecordedWhenItsShotEndsAndItsDataRebuildsTheLevelWhenTheMatchIsOpenedAgain()
+	// ---- online play: the match keeper, its dialog, the menu holding the level's data and a layout with one target ----
+	scrGameLevelAsyncManager glam;
+	scrGameLevelLayout layout;
+	scrCrumble3 target;
+	SpriteText score;
+	scrPopupDialog dialog;
+
+	void OnlineLevel()
 	{
 		Make<scrGameSetup>("menu", s =>
 		{
@@ -232,47 +257,93 @@ public class FlowTests : Sim
 			Make<UIPanel>("Async_Standard").transform.parent = s.panelManager.transform;
 			s.powerUpDisplaysAsync = s.loadingScreen = new GameObject("displays");
 		});
-		scrGameLevelAsyncData level = Make<scrGameLevelAsyncData>("Async Valley", l => { l.transform.parent = GameObject.Find("menu").transform; l.maxTurns = 10; });
-		SpriteText score = Ui<SpriteText>("score 1");
-		scrGameLevelAsyncManager glam = Make<scrGameLevelAsyncManager>("keeper", a =>
+		Make<scrGameLevelAsyncData>("Async Valley", l => { l.transform.parent = GameObject.Find("menu").transform; l.maxTurns = 10; });
+		score = Ui<SpriteText>("score 1");
+		dialog = Make<scrPopupDialog>("dialog", d =>
+		{
+			d.dialog = new GameObject("dialogBox");
+			d.sptTitle = Ui<SpriteText>("title");
+			d.sptBody = Ui<SpriteText>("body");
+			d.btnYes = d.btnNo = d.btnOkay = Ui<UIButton>("button");
+		});
+		glam = Make<scrGameLevelAsyncManager>("keeper", a =>
 		{
 			a.gameObject.AddComponent<scrTimeKeeper>();
+			a.dialog = dialog;
 			a.replayToggle = Ui<UIButton>("replay toggle");
 			a.replayButton = a.replayAllButton = new GameObject("replay");
 			a.replayState = a.lblPlayerName_1 = a.lblPlayerName_2 = a.lblPlayerScore_2 = a.lblWinText = Ui<SpriteText>("labels");
 			a.lblPlayerScore_1 = score;
 			a.sptPlayerWinner_1 = a.sptPlayerWinner_2 = a.sptPlayerDraw = a.sptPlayerBackground_1 = a.sptPlayerBackground_2 = Ui<PackedSprite>("sprites");
 		});
-		scrGameLevelLayout layout = Make<scrGameLevelLayout>("Layout Async", l => l.teams = new[] { Tower("Left"), Tower("Right") });
-		scrCrumble3 target = Make<scrCrumble3>("keep target", c => { c.tag = "asyncTarget"; c.lives = 3; c.lodThis = c.lodCrumble = c.lodCrumbleDebris = new GameObject[0]; });
+		layout = Make<scrGameLevelLayout>("Layout Async", l => l.teams = new[] { Tower("Left"), Tower("Right") });
+		target = Make<scrCrumble3>("keep target", c => { c.tag = "asyncTarget"; c.lives = 3; c.lodThis = c.lodCrumble = c.lodCrumbleDebris = new GameObject[0]; });
 		Engine.Step();
+	}
+
+	/// <summary>A new match whose first turn takes a life of the target; the turn goes to the open seat. Returns the match.</summary>
+	GKTurnBasedMatch FirstTurnPlayed()
+	{
+		GKTurnBasedMatch match = null;
+		GameCenterTurnBasedManager.newMatchCreated += m => match = m;
+		// a new match, then the first turn as the level select and the level load start it
+		GameCenterTurnBasedBinding.findMatch(2, 2, true);
+		Assert.True(glam.StartAsyncGame(UnityEngine.Object.FindObjectOfType<scrGameLevelAsyncData>()));
+		glam.SetupAsyncGameLayout(layout);
+		Assert.False(scrGameLevelAsyncManager.IsAsyncInputInactive());
+		// the player's shot, as the catapult and the scoring tower report it; it takes a life and ends
+		GameObject stone = new GameObject("stone");
+		stone.active = false;
+		glam.PlayerLaunchedShot(stone.AddComponent<scrBullet>(), 12.3f, layout.teams[0].transform, "Catapult");
+		Assert.True(scrGameLevelAsyncManager.IsAsyncInputInactive());
+		glam.PointsReceived(layout.teams[0], 200);
+		target.lives--;
+		Engine.Step();
+		// the turn goes to the open seat with the data the manager sends (that call is on its iPhone path only)
+		GameCenterTurnBasedBinding.endTurnWithNextParticipant("", (byte[])Engine.Call(glam, "matchDataStringAsBytes", null, false));
+		return match;
+	}
+
+	[Fact]
+	public void AnOnlineTurnIsRecordedWhenItsShotEndsAndItsDataRebuildsTheLevelWhenTheMatchIsOpenedAfterARestart()
+	{
+		OnlineLevel();
 		try
 		{
-			// a new match, then the first turn as the level select and the level load start it
-			GameCenterTurnBasedBinding.findMatch(2, 2, true);
-			Assert.True(glam.StartAsyncGame(level));
-			glam.SetupAsyncGameLayout(layout);
-			Assert.False(scrGameLevelAsyncManager.IsAsyncInputInactive());
-			// the player's shot, as the catapult and the scoring tower report it; it takes a life and ends
-			GameObject stone = new GameObject("stone");
-			stone.active = false;
-			glam.PlayerLaunchedShot(stone.AddComponent<scrBullet>(), 12.3f, layout.teams[0].transform, "Catapult");
-			Assert.True(scrGameLevelAsyncManager.IsAsyncInputInactive());
-			glam.PointsReceived(layout.teams[0], 200);
-			target.lives--;
-			Engine.Step();
-			// the turn goes to the open seat with the data the manager sends (that call is on its iPhone path only)
-			GameCenterTurnBasedBinding.endTurnWithNextParticipant("", (byte[])Engine.Call(glam, "matchDataStringAsBytes", null, false));
-			// opened again: the data is read back and the level rebuilt from it, the opponent to play
-			target.lives = 3;
-			score.Text = "";
-			GameCenterTurnBasedBinding.loadMatchData();
+			GKTurnBasedMatch match = FirstTurnPlayed();
+			// a new process: the scene built afresh, and the match picked again in the match maker
+			Engine.Reset();
+			scrGameLevelAsyncManager.SetAsyncExited();
+			OnlineLevel();
+			Engine.Call(glam, "newMatchCreated", match, true);
 			Assert.Contains("found object: Async Valley", log);
+			Assert.True(scrGameLevelAsyncManager.IsAsyncActive());
+			Assert.DoesNotContain("Label body: Match data is corrupted, deleting match.", log);
+			// the level is rebuilt from the data, the opponent to play
 			glam.SetupAsyncGameLayout(layout);
 			Assert.Equal(2, target.lives);
 			Assert.Equal("200", score.Text);
 			Assert.True(scrGameLevelAsyncManager.IsAsyncInputInactive());
 			Assert.Empty(Engine.errors);
+		}
+		finally { scrGameLevelAsyncManager.SetAsyncExited(); }
+	}
+
+	[Fact]
+	public void AnOpponentWhoQuitLosesTheMatchOnceUnderTheirNameAndDismissingThePopupChangesNothing()
+	{
+		OnlineLevel();
+		try
+		{
+			GKTurnBasedMatch match = FirstTurnPlayed();
+			match.participants[1].status = GKTurnBasedParticipantStatus.Done;
+			GameCenterTurnBasedBinding.loadMatchData();
+			glam.SetupAsyncGameLayout(layout);
+			dialog.PressYes();
+			Assert.Equal(GKTurnBasedMatchOutcome.Won, match.participants[0].matchOutcome);
+			Assert.Equal(GKTurnBasedMatchOutcome.Quit, match.participants[1].matchOutcome);
+			Assert.Equal("player 2 resigned from the match.", match.message);
+			Assert.Equal(GKTurnBasedMatchStatus.Ended, match.status);
 		}
 		finally { scrGameLevelAsyncManager.SetAsyncExited(); }
 	}

@@ -95,6 +95,17 @@ public class MenuTests : Sim
 	}
 
 	[Fact]
+	public void TheTenthLevelsDetailShowsTheBestScoresSavedForLevelTen()
+	{
+		PlayerPrefs.SetString("score.10.0.1.name", "ann");
+		PlayerPrefs.SetInt("score.10.0.1.score", 777);
+		scrLevelSelectZone zone = Zone(1, 2, 3, 4, 5, 6, 7, 8, 9, 10);
+		Engine.Step();
+		zone.ShowLevelZoneDetail(9);
+		Assert.Equal("ann - 777", zone.labelEndlessScore.Text);
+	}
+
+	[Fact]
 	public void ALaunchMarksTheLevelPlayedAndLoadsItsFrenzySceneOneDelayAfterTheFirstPress()
 	{
 		Scenes("menu", "one endless", "one frenzy", "two endless", "two frenzy");
@@ -374,6 +385,28 @@ public class MenuTests : Sim
 	}
 
 	// ---- shop and menu widgets ----
+	[Fact]
+	public void TheMenuCameraScrollsUpAndDownByItsVectorsOverTheirTimes()
+	{
+		Camera cam = Make<Camera>("Menu Camera");
+		scrMenuCameraControl scroller = Make<scrMenuCameraControl>("scroller", c =>
+		{
+			c.scrollCamera = cam;
+			c.scrollVectors = new[] { new Vector3(0f, 10f, 0f), new Vector3(0f, -4f, 2f) };
+			c.scrollTimes = new[] { 1f, 0.5f };
+		});
+		Engine.Step();
+		scroller.SendMessage("ScrollCameraUp");
+		Engine.Step(15);
+		Assert.Equal(5f, cam.transform.position.y, 3);
+		Engine.Step(30);
+		Assert.Equal(10f, cam.transform.position.y, 3);
+		scroller.SendMessage("ScrollCameraDown");
+		Engine.Step(30);
+		Assert.Equal(6f, cam.transform.position.y, 3);
+		Assert.Equal(2f, cam.transform.position.z, 3);
+	}
+
 	[Fact]
 	public void TheShopScrollerShowsOnePageOfItemsAtATimeAndOnlyTheArrowsThatLeadSomewhere()
 	{
