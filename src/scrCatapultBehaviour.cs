@@ -155,13 +155,14 @@ public class scrCatapultBehaviour : MonoBehaviour
     
     private void OnDisable()
     {
-        // DestroyImmediate removes the leftover arrow copy and the second arrow piece at once,
-        // while the weapon is being disabled.
+        // DestroyImmediate removes the leftover arrow copy, the second arrow piece and the preview
+        // blob at once, while the weapon is being disabled.
         if (lastArrow != null)
         {
             GameObject.DestroyImmediate(lastArrow);
         }
         GameObject.DestroyImmediate(arrowMat2);
+        GameObject.DestroyImmediate(trajectoryBlob);
     }
 
     private void InitMe()
@@ -342,8 +343,8 @@ public class scrCatapultBehaviour : MonoBehaviour
 				aimGuide.SetPosition (i, bulletPosition); 
 				trajectoryBlob.SetActiveRecursively(false);
 				// The mask has every bit set except bit 20, so the preview ray ignores that one
-				// layer. The ray checks only 2 units per step.
-				if(Physics.Raycast(currPos,bulletPosition - currPos,out hit, 2.0f, -1048577))
+				// layer. The ray covers the whole step.
+				if(Physics.Raycast(currPos,bulletPosition - currPos,out hit, (bulletPosition - currPos).magnitude, -1048577))
 				{
 					// Triggers, including the preview blob itself, do not end the preview arc.
 					// Only a solid hit marks the landing point.
@@ -352,9 +353,9 @@ public class scrCatapultBehaviour : MonoBehaviour
 						aimGuide.SetPosition(i, hit.point);
 						trajectoryBlob.transform.position = hit.point;
 						trajectoryBlob.SetActiveRecursively(true);
-						// Trims the line to the points before the hit. The hit point replaces the
-						// point at index i, which is then cut off.
-						aimGuide.SetVertexCount (i);
+						// Trims the line to the points up to the hit. The hit point replaces the
+						// point at index i, which ends the line.
+						aimGuide.SetVertexCount (i + 1);
 						break;
 					}
 				}
@@ -373,14 +374,14 @@ public class scrCatapultBehaviour : MonoBehaviour
 				bulletPosition += (shotVel - new Vector3(0, m_gravity * i , 0));
 				aimGuide.SetPosition (i, bulletPosition);
 				trajectoryBlob.SetActiveRecursively(false);
-				if(Physics.Raycast(currPos,bulletPosition - currPos,out hit, 2.0f, -1048577))
+				if(Physics.Raycast(currPos,bulletPosition - currPos,out hit, (bulletPosition - currPos).magnitude, -1048577))
 				{
 					if( hit.collider.isTrigger == false )
 					{
 						aimGuide.SetPosition(i, hit.point);
 						trajectoryBlob.transform.position = hit.point;
 						trajectoryBlob.SetActiveRecursively(true);
-						aimGuide.SetVertexCount (i);
+						aimGuide.SetVertexCount (i + 1);
 						break;
 					}
 				}
@@ -399,14 +400,14 @@ public class scrCatapultBehaviour : MonoBehaviour
 				bulletPosition += (shotVel - new Vector3(0, m_gravity * i , 0));
 				aimGuide.SetPosition (i, bulletPosition);
 				trajectoryBlob.SetActiveRecursively(false);
-				if(Physics.Raycast(currPos,bulletPosition - currPos,out hit, 2.0f, -1048577))
+				if(Physics.Raycast(currPos,bulletPosition - currPos,out hit, (bulletPosition - currPos).magnitude, -1048577))
 				{
 					if( hit.collider.isTrigger == false )
 					{
 						aimGuide.SetPosition(i, hit.point);
 						trajectoryBlob.transform.position = hit.point;
 						trajectoryBlob.SetActiveRecursively(true);
-						aimGuide.SetVertexCount (i);
+						aimGuide.SetVertexCount (i + 1);
 						break;
 					}
 				}

@@ -31,9 +31,9 @@ public class scrCrumble : MonoBehaviour
 				if (matCrumble != null)
 				{
 					Color newCol = matCrumble.color;
-					// Alpha rises from 0 to 1 over the second after dieDelay; at 3.5 s the alpha
+					// Alpha falls from 1 to 0 over the second after dieDelay; at 3.5 s the alpha
 					// is 0.5.
-					newCol.a = dieTimer - dieDelay;
+					newCol.a = 1 - (dieTimer - dieDelay);
 					matCrumble.color = newCol;
 				}
 			}
@@ -50,7 +50,7 @@ public class scrCrumble : MonoBehaviour
 		{
 			// Returns true only when the piece crumbled, so callers can tell a break from a
 			// glancing hit.
-			gameObject.active = false;
+			lodSolid.active = false;
 			lodCrumble.SetActiveRecursively(true);
 			dying = true;
 			return true;

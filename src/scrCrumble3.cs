@@ -217,15 +217,15 @@ public class scrCrumble3 : MonoBehaviour
 			//half the points as a penalty when hitting the own tower, double points otherwise
 			if (points > 0)
 			{
-				// Own tower gets minus half the base points; 100 becomes -50. An enemy tower gets
-				// double; 100 becomes 200.
+				// Own tower gets minus half the points scored (kill or per-hit); 100 becomes -50.
+				// An enemy tower gets double; 100 becomes 200.
 				if (hitTower == tower)
 				{
-					points = -(this.points/2);
+					points = -(points/2);
 				}
 				else
 				{
-					points = this.points*2;
+					points = points*2;
 				}
 				
 				// A null hitTower would throw here.

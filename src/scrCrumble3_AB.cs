@@ -160,11 +160,11 @@ public class scrCrumble3_AB : MonoBehaviour
 				// double; 100 becomes 200.
 				if (hitTower == tower)
 				{
-					points = -(this.points/2);
+					points = -(points/2);
 				}
 				else
 				{
-					points = this.points*2;
+					points = points*2;
 				}
 				
 				points = hitTower.AddPoints(points, 3);					//dont play bonus sound, play normal launch sound

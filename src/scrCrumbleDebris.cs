@@ -34,8 +34,8 @@ public class scrCrumbleDebris : MonoBehaviour
 			if (dieTimer > dieDelay)
 			{
 				Color newCol = renderer.material.color;
-				// Alpha equals the seconds past dieDelay, so the fade ends at 1 one second later.
-				newCol.a = dieTimer - dieDelay;
+				// Alpha falls by the seconds past dieDelay, so the fade ends at 0 one second later.
+				newCol.a = 1 - (dieTimer - dieDelay);
 				renderer.material.color = newCol;
 			}
 			if (dieTimer > dieDelay + 1)

@@ -68,9 +68,9 @@ public class scrPowerUp : MonoBehaviour {
 		// choose a random type
 		int newPu;
 		if( randomType ) {
-			// The offset keeps Random.value=1 from giving index 4, so the index is always 0 to 3
-			// and crystals needs four materials.
-			newPu = Mathf.FloorToInt( ( Random.value-0.001f )*4 );
+			// Scaling by just under 4 keeps Random.value=1 from giving index 4, so the index is
+			// always 0 to 3 and crystals needs four materials.
+			newPu = Mathf.FloorToInt( Random.value*( 4-0.001f ) );
 		} else {
 			// PowerUpType is numbered from 1, so the material index is the type minus one.
 			newPu = ((int)puType)-1;
@@ -133,7 +133,7 @@ public class scrPowerUp : MonoBehaviour {
 			// choose a random type
 			int newPu;
 			if( randomType ) {
-				newPu = Mathf.FloorToInt( ( Random.value-0.001f )*4 );
+				newPu = Mathf.FloorToInt( Random.value*( 4-0.001f ) );
 			} else {
 				newPu = ((int)puType)-1;
 			}

@@ -308,12 +308,15 @@ public class scrTowerBehaviour : MonoBehaviour
     {
         // Resets the streak when killStreakThresh seconds pass without a scoring hit, e.g. 10 s
         // after the last hit.
-        if (lblChainMulti != null && chainMultiplier > 0 && sTK.f_time > lastHitTime + killStreakThresh)
+        if (chainMultiplier > 0 && sTK.f_time > lastHitTime + killStreakThresh)
         {
             comboMultiplier = 0;
             chainMultiplier = 0;
             lastWeaponType = -1;
-            lblChainMulti.Text = string.Empty;
+            if (lblChainMulti != null)
+            {
+                lblChainMulti.Text = string.Empty;
+            }
         }
     }
 
@@ -470,9 +473,8 @@ public class scrTowerBehaviour : MonoBehaviour
             layouts[currLayout].SetActiveRecursively(true);
         }
 
-        // Assumes at least one layout; with an empty array currLayout stays 0 and this line
-        // throws.
-        scrCrumble3[] crumbleTargets = layouts[currLayout].GetComponentsInChildren<scrCrumble3>(true);
+        // Without a layout there are no objectives to gather.
+        scrCrumble3[] crumbleTargets = layouts.Length > 0 ? layouts[currLayout].GetComponentsInChildren<scrCrumble3>(true) : new scrCrumble3[0];
         foreach (scrCrumble3 crumb in crumbleTargets)
         {
             if (gld.destroyUnits)

@@ -105,8 +105,8 @@ public class EngineTests : Sim
 			c.upgradeWeaponObjects = new[] { model };
 		});
 		catapult.SendMessage("UpdateTrajectoryGuide", 0f);
-		// the arc goes 0.75 m forward a step; step 15's 2 m ray (from z = 8.5) reaches the face at z = 9.5
-		Assert.Equal(15, guide.positionCount);
+		// the arc goes 0.75 m forward a step from z = -2; step 16's ray (from z = 9.25) meets the face at z = 9.5, the line's last point
+		Assert.Equal(17, guide.positionCount);
 		Assert.Equal(9.5f, GameObject.Find("Sphere").transform.position.z, 3);
 		Assert.Empty(Engine.errors);
 	}

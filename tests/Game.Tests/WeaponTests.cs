@@ -424,11 +424,12 @@ public class WeaponTests : Sim
 	public void EarlierPiecesBreakOnlyOnAFastEnoughHitAndTheLivesPieceScoresItsHitsAndItsFall()
 	{
 		GameObject rubble = Template<MeshRenderer>("Rubble").gameObject;
-		scrCrumble first = Make<scrCrumble>("Piece 1", c => { c.lodCrumble = rubble; c.threshCrumble = 2f; });
+		GameObject solid = new GameObject("Solid");
+		scrCrumble first = Make<scrCrumble>("Piece 1", c => { c.lodSolid = solid; c.lodCrumble = rubble; c.threshCrumble = 2f; });
 		Assert.False(first.doCollision(1.5f));
-		Assert.True(first.gameObject.active);
+		Assert.True(solid.active);
 		Assert.True(first.doCollision(3f));
-		Assert.False(first.gameObject.active);
+		Assert.False(solid.active);
 		Assert.True(rubble.active);
 
 		GameObject[] crumbled = { Template<MeshRenderer>("Half").gameObject, Template<MeshRenderer>("Half").gameObject };
@@ -460,5 +461,76 @@ public class WeaponTests : Sim
 		Assert.True(Engine.StepUntil(() => shrinking == null, Second / 2 + 2));
 		Engine.Step(10 * Second);
 		Assert.Equal(Vector3.one, still.transform.localScale);
+	}
+
+	// ---- fades, chains, crystals and towers without a layout ----
+
+	[Fact]
+	public void ACrumbledPieceAndPushedDebrisFadeFromOpaqueAfterTheirDelayAndAreThenDestroyed()
+	{
+		Material mat = new Material((Shader)null);
+		GameObject rubble = Template<MeshRenderer>("Rubble").gameObject;
+		scrCrumble piece = Make<scrCrumble>("Piece", c => { c.lodSolid = new GameObject("Solid"); c.lodCrumble = rubble; c.matCrumble = mat; });
+		scrCrumbleDebris debris = Make<scrCrumbleDebris>("Debris", d => d.gameObject.AddComponent<MeshRenderer>());
+		Engine.Step();
+		Assert.True(piece.doCollision(5f));
+		debris.transform.position = new Vector3(0f, 0f, 1f);
+		Engine.Step(3 * Second + 3);
+		Assert.InRange(mat.color.a, 0.8f, 1f);
+		Assert.InRange(debris.renderer.material.color.a, 0.8f, 1f);
+		Engine.Step(Second / 2);
+		Assert.InRange(mat.color.a, 0.2f, 0.6f);
+		Assert.True(Engine.StepUntil(() => rubble == null && debris == null, Second / 2 + 2));
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void AChainHitOnAPiecePayingPerHitPaysDoubleItsHitPointsNotItsKill()
+	{
+		scrTowerBehaviour owner = Make<scrTowerBehaviour>("Enemy tower", t => t.inGamePanelName = "");
+		scrTowerBehaviour hitter = Make<scrTowerBehaviour>("Player tower", t => t.inGamePanelName = "");
+		scrCrumble3 wall = null;
+		Engine.Build(() => { wall = Piece("Wall", 0f, 3, owner.transform); wall.scorePerHit = true; wall.pointsPerHit = 10; });
+		Engine.Step(Second + 10);
+		wall.doDelayedCollision(100f, hitter, null, 0.5f);
+		Assert.True(Engine.StepUntil(() => wall.lives == 2, Second));
+		Assert.Equal(20, hitter.GetScore());
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void ACrystalTakesItsFirstColourWhenTheRandomDrawIsZero()
+	{
+		Material[] crystals = new int[4].Select(i => new Material((Shader)null)).ToArray();
+		scrPowerUp crystal = Make<scrPowerUp>("Crystal", p =>
+		{
+			p.gameObject.AddComponent<MeshRenderer>();
+			p.crystals = crystals;
+			p.startSpawned = true;
+		});
+		int seed = 0;
+		do UnityEngine.Random.seed = ++seed; while (UnityEngine.Random.value >= 0.001f);   // a draw of (almost) zero
+		UnityEngine.Random.seed = seed;
+		Engine.Step();
+		Assert.Same(crystals[0], crystal.renderer.material);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void ATowerWithoutLayoutsStillSetsUpItsModules()
+	{
+		Make<scrGameSetup>("Menu", s => { s.loadingScreen = new GameObject("loading"); s.powerUpDisplaysSingle = new GameObject("PowerUps"); });
+		GameObject module = Template<MeshRenderer>("Module").gameObject;
+		scrTowerBehaviour tower = Make<scrTowerBehaviour>("Tower", t =>
+		{
+			t.inGamePanelName = "";
+			t.common = new GameObject("Common");
+			t.layouts = new GameObject[0];
+			t.modules = new[] { module };
+		});
+		Engine.Step();
+		tower.Init(Engine.Serialized(new GameLevelData()), 0);
+		Assert.True(tower.GetComponentInChildren<MeshRenderer>().gameObject.active);
+		Assert.Empty(Engine.errors);
 	}
 }
