@@ -254,9 +254,8 @@ public class scrLevelControl_THD_HighNoon
 
       spawnCount++;
       int spawnerIdx1 = Mathf.FloorToInt( Random.value * (runners.Length - 0.01f) );
-      // Rerolls until the index differs from the last spawn. With a single spawner this never
-      // ends.
-      while(spawnerIdx1==lastSpawnIndex) {
+      // Rerolls until the index differs from the last spawn, unless there is a single spawner.
+      while(spawnerIdx1==lastSpawnIndex && runners.Length > 1) {
         spawnerIdx1 = Mathf.FloorToInt( Random.value * (runners.Length - 0.01f) );
       }
 

@@ -466,7 +466,8 @@ public class scrLevelControl_Viking_OdinsTreasure: scrLevelControlBase
         yield return new WaitForSeconds(delay);
 
         if (sTK.b_gameOver == false &&
-            levelRunning == true)
+            levelRunning == true &&
+            witchesSpawned < maxWitchesSpawned)
         {
             SpawnNewWitch(idx);
         }

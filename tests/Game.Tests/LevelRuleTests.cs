@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Simulation;
 using Xunit;
@@ -290,6 +291,25 @@ public class LevelRuleTests : LevelSim
 		Engine.Step(2);
 		Assert.True(level.isFinished());
 		Assert.Equal(-99, level.GetTimeBonus());
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void ASingleUfoTemplateKeepsSendingUfos()
+	{
+		var level = Make<scrLevelControl_THD_HighNoon>("Level", l =>
+		{
+			l.runnersRoot = Root("UFOs", l.transform);
+			Unit("ufo", l.runnersRoot.transform, 0f, 50f);
+			l.cowsRoot = Root("Cows", l.transform);
+			Unit("cow", l.cowsRoot.transform, 10f, 0f).tag = "friendlyUnit";
+			l.sfxLevelSpecific = Sfx();
+			l.killCount = 3;
+			l.timeTillSpawnBase = 0.5f;
+		});
+		Begin(level);
+		Assert.True(Task.Run(() => Engine.Step(300)).Wait(30000));   // with one template the second spawn must not reroll forever
+		Assert.Equal(2, Active(level.runnersRoot).Length);
 		Assert.Empty(Engine.errors);
 	}
 
