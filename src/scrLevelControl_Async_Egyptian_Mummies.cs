@@ -218,9 +218,8 @@ public class scrLevelControl_Async_Egyptian_Mummies : scrLevelControlBase{
       spawnCount++;
       
       int i=Mathf.FloorToInt(Random.value*(runners.Length-0.01f));
-      // Never repeats the previous template. With only one runner, this loop cannot exit once
-      // lastSpawnIndex is set.
-      while (i==lastSpawnIndex) {
+      // Never repeats the previous template, unless there is only one runner.
+      while (i==lastSpawnIndex && runners.Length > 1) {
         i=Mathf.FloorToInt(Random.value*(runners.Length-0.01f));
       }
       lastSpawnIndex=i;

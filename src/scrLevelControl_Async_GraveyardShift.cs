@@ -201,8 +201,8 @@ public class scrLevelControl_Async_GraveyardShift : scrLevelControlBase
 		{
 			++spawnCount;
 			int index = Mathf.FloorToInt(Random.value*(runners.Length-0.01f));
-			// Rerolls to avoid repeating the last spawn point; with one runner this loops forever.
-			while(index == lastSpawnIndex)
+			// Rerolls to avoid repeating the last spawn point, unless there is only one runner.
+			while(index == lastSpawnIndex && runners.Length > 1)
 				index = Mathf.FloorToInt(Random.value*(runners.Length-0.01f));
 			lastSpawnIndex = index;
 			GameObject o = Instantiate(runners[index]) as GameObject;
