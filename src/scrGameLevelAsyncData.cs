@@ -49,6 +49,37 @@ public class GameLevelAsyncData {
     private int s2i(string v) { return int.Parse(v); }
     
     /// <summary>
+    /// Text holding a comma or a quote is written in quotes with each quote doubled, as in CSV;
+    /// other text is written as it is.
+    /// </summary>
+    private string t2s(string v) { return (v != null && (v.Contains(",") || v.Contains("\""))) ? "\"" + v.Replace("\"", "\"\"") + "\"" : v; }
+    
+    /// <summary>
+    /// Splits at the commas outside quotes; a field that starts with a quote runs to its closing
+    /// quote, and two quotes inside it stand for one. Quotes that t2s cannot have written mean
+    /// data from before quoting, which is split at every comma as it was written.
+    /// </summary>
+    private string[] split(string s) {
+        List<string> fields = new List<string>();
+        System.Text.StringBuilder field = new System.Text.StringBuilder();
+        bool quoted = false;
+        for(int i=0; i<s.Length; i++) {
+            if(quoted) {
+                if(s[i] != '"') field.Append(s[i]);
+                else if(i+1 < s.Length && s[i+1] == '"') { field.Append('"'); i++; }
+                else if(i+1 < s.Length && s[i+1] != ',') return s.Split(',');
+                else quoted = false;
+            }
+            else if(s[i] == ',') { fields.Add(field.ToString()); field.Length = 0; }
+            else if(s[i] == '"' && (i == 0 || s[i-1] == ',')) quoted = true;
+            else field.Append(s[i]);
+        }
+        if(quoted) return s.Split(',');
+        fields.Add(field.ToString());
+        return fields.ToArray();
+    }
+    
+    /// <summary>
     /// Rejects a negative count or one that needs more fields than remain after the count field, so
     /// a corrupt line fails with FormatException before a huge array is allocated. The check is a
     /// lower bound only: it uses the smallest size an item can have.
@@ -62,16 +93,16 @@ public class GameLevelAsyncData {
     }
     
     /// <summary>
-    /// Field order here must match Deserialize exactly, since reading is purely positional. No
-    /// escaping is done, so a comma inside matchId, the level path, a name, an id or a weapon name
-    /// shifts every later field.
+    /// Field order here must match Deserialize exactly, since reading is purely positional. Text
+    /// fields go through t2s, so a comma inside matchId, the level path, a name, an id or a weapon
+    /// name stays in its field.
     /// </summary>
     public string Serialize() {
         string str = "";
         string sep = ",";
         
-        str += matchId + sep + levelToLoadObjectPath + sep + i2s(currPlayerIndex) + sep + i2s(currTurn) + sep;
-        str += playerNames[0] + sep + playerNames[1] + sep + playerIds[0] + sep + playerIds[1] + sep;
+        str += t2s(matchId) + sep + t2s(levelToLoadObjectPath) + sep + i2s(currPlayerIndex) + sep + i2s(currTurn) + sep;
+        str += t2s(playerNames[0]) + sep + t2s(playerNames[1]) + sep + t2s(playerIds[0]) + sep + t2s(playerIds[1]) + sep;
         str += i2s(weaponUpgradesPlayer1[0]) + sep + i2s(weaponUpgradesPlayer1[1]) + sep;
         str += i2s(weaponUpgradesPlayer2[0]) + sep + i2s(weaponUpgradesPlayer2[1]) + sep;
         str += i2s(playerScores[0]) + sep + i2s(playerScores[1]);
@@ -81,7 +112,7 @@ public class GameLevelAsyncData {
         str += sep + targets.Length; 
         
         foreach(AsyncDestructibleObject target in targets) {
-            str += sep + target.name;
+            str += sep + t2s(target.name);
             // Only x, y, z of rotation are written, so a Quaternion's w is not stored.
             str += sep + f2s(target.position.x) + sep + f2s(target.position.y) + sep + f2s(target.position.z);
             str += sep + f2s(target.rotation.x) + sep + f2s(target.rotation.y) + sep + f2s(target.rotation.z);
@@ -94,7 +125,7 @@ public class GameLevelAsyncData {
             str += sep + i2s(ts.playerIndex);
             str += sep + i2s(ts.turn);
             str += sep + i2s(ts.playerScore);
-            str += sep + ts.weaponNameUsed;
+            str += sep + t2s(ts.weaponNameUsed);
             str += sep + f2s(ts.weaponForward.x) + sep + f2s(ts.weaponForward.y) + sep + f2s(ts.weaponForward.z);
             str += sep + f2s(ts.weaponStrength);
             // Variable-length list: count first, then one field per entry.
@@ -110,7 +141,7 @@ public class GameLevelAsyncData {
 
     public void Deserialize(string s) {
         int index = 0;
-        string[] s2 = s.Split(',');
+        string[] s2 = split(s);
         
         matchId = s2[index]; index++;
         levelToLoadObjectPath = s2[index]; index++;

@@ -201,6 +201,7 @@ public class scrGameLevelAsyncManager : MonoBehaviour
 		else
 		{
 			matchWaitingForAnswer = null;
+			continueGameWithoutLoad = false;
 		}
 
 		dialog.ButtonPressed -= LoadSameLevelButtonPressedDelegate;
@@ -210,6 +211,8 @@ public class scrGameLevelAsyncManager : MonoBehaviour
 
 	void loadMatchesDidFinishEvent(List<GKTurnBasedMatch> list)
 	{
+		// Only a match the player chose in the prompt is loaded from the list.
+		if (matchWaitingForAnswer == null) return;
 
 		// stored which match is currently being loaded!
 		currMatch = matchWaitingForAnswer;
@@ -308,8 +311,10 @@ public class scrGameLevelAsyncManager : MonoBehaviour
 					sGS.CompleteGameSetupAsync(gameData);
 				}
 			}
-			catch
+			catch (System.Exception e)
 			{
+				// Only a failure to read the data means it is corrupted; other errors are passed on.
+				if (!(e is System.FormatException || e is System.IndexOutOfRangeException || e is System.OverflowException)) throw;
 				dialog.ShowDialog("Error", "Match data is corrupted, deleting match.", true);
 				GameCenterTurnBasedBinding.removeCurrentMatch();
 				_asyncActive = false;
@@ -1054,7 +1059,7 @@ public class scrGameLevelAsyncManager : MonoBehaviour
 		{
 			// A player who isn't current must quit out of turn; in turn, outcomes are set and the
 			// match is ended instead.
-			if (currMatch.currentParticipant.playerId != myPlayerId)
+			if (currMatch.currentParticipant == null || currMatch.currentParticipant.playerId != myPlayerId)
 			{
 				// Out of turn method
 				GameCenterTurnBasedBinding.participantQuitOutOfTurnWithOutcome(GKTurnBasedMatchOutcome.Quit);
@@ -1183,7 +1188,7 @@ public class scrGameLevelAsyncManager : MonoBehaviour
 		}
 		else
 		{
-			_asyncInputActive = (gameData.currPlayerIndex == myPlayerIndex);
+			_asyncInputActive = (gameData.currPlayerIndex == myPlayerIndex) && !_asyncGameOver;
 			if (_asyncInputActive)
 			{
 				// Input stays off until the dialog is dismissed, so a tap on it doesn't fire a

@@ -348,6 +348,72 @@ public class FlowTests : Sim
 		finally { scrGameLevelAsyncManager.SetAsyncExited(); }
 	}
 
+	[Fact]
+	public void MatchDataKeepsTextWithCommasAndQuotesInItsFieldsAndReadsDataWrittenUnquoted()
+	{
+		GameLevelAsyncData data = new GameLevelAsyncData { matchId = "m,1", levelToLoadObjectPath = "Async Valley", playerScores = new[] { 200, 0 } };
+		data.playerNames = new[] { "Ann, the \"Bold\"", "\"Bo" };
+		data.targets = new[] { new AsyncDestructibleObject { name = "keep, east", lives = 3 } };
+		data.gameTurns.Add(new AsyncTurnState { turn = 1, weaponNameUsed = "Catapult, left", lives = new[] { 2 } });
+		GameLevelAsyncData read = new GameLevelAsyncData();
+		read.Deserialize(data.Serialize());
+		Assert.Equal(new[] { "m,1", "Ann, the \"Bold\"", "\"Bo", "keep, east", "Catapult, left" },
+			new[] { read.matchId, read.playerNames[0], read.playerNames[1], read.targets[0].name, read.gameTurns[0].weaponNameUsed });
+		Assert.Equal(new[] { 200, 0 }, read.playerScores);
+		Assert.Equal(2, read.gameTurns[0].lives[0]);
+		// data as a match wrote it before text was quoted, a name opening with a quote included
+		read.Deserialize("m1,Async Valley,1,2,\"Bo,Player 2,G:1,,0,0,-99,-99,200,0,1,keep,0,0,0,0,0,100,3,1,0,1,200,Catapult,0,0,100,1230,1,2,0");
+		Assert.Equal(new[] { "\"Bo", "Player 2", "keep", "Catapult" }, new[] { read.playerNames[0], read.playerNames[1], read.targets[0].name, read.gameTurns[0].weaponNameUsed });
+		Assert.Equal(2, read.gameTurns[0].lives[0]);
+	}
+
+	[Fact]
+	public void ReplayingTheLastShotOfAMatchTheOpponentQuitGivesNoTurn()
+	{
+		OnlineLevel();
+		try
+		{
+			GKTurnBasedMatch match = FirstTurnPlayed();
+			// the opponent quits with the turn back at this player; the match ends as the level opens
+			match.currentParticipant = match.participants[0];
+			match.participants[1].status = GKTurnBasedParticipantStatus.Done;
+			GameCenterTurnBasedBinding.loadMatchData();
+			glam.SetupAsyncGameLayout(layout);
+			dialog.PressYes();
+			glam.ReplayLastShot();
+			Assert.Equal(3, target.lives);
+			glam.ProgressReplay();   // the replayed shot has landed
+			dialog.PressYes();
+			Assert.DoesNotContain("Label title: Your turn", log);
+			Assert.True(scrGameLevelAsyncManager.IsAsyncInputInactive());
+		}
+		finally { scrGameLevelAsyncManager.SetAsyncExited(); }
+	}
+
+	[Fact]
+	public void ResigningBeforeAnOpponentJoinsQuitsOutOfTurnAndTheMatchListLoadedUnpromptedPicksNoMatch()
+	{
+		// what quitting the level back to the menu uses: the game manager and the menu's intro camera
+		Make<scrGameManager>("game manager", g => g.defaultGameLevelToLoad = new GameLevelData());
+		Camera cam = Make<Camera>("camera", c => c.gameObject.AddComponent<Animation>().clip = new AnimationClip("intro", 10f));
+		Make<scrOrbitCameraController>("orbit", o => { o.enabled = false; o.gameCamera = cam; o.camClips = new[] { cam.animation }; });
+		OnlineLevel();
+		try
+		{
+			GKTurnBasedMatch match = FirstTurnPlayed();
+			match.currentParticipant = null;   // no opponent has joined yet
+			glam.ResignAsyncGame();
+			dialog.PressYes();
+			Assert.Equal(GKTurnBasedMatchOutcome.Quit, match.participants[0].matchOutcome);
+			Assert.Equal(GKTurnBasedParticipantStatus.Done, match.participants[0].status);
+			Assert.False(scrGameLevelAsyncManager.IsAsyncActive());
+			// back in the menu, the player's matches are listed with no match picked in a prompt
+			glam.GetAllAsyncGames();
+			Assert.DoesNotContain(log, l => l.StartsWith("loaded match: "));
+		}
+		finally { scrGameLevelAsyncManager.SetAsyncExited(); }
+	}
+
 	static scrTowerBehaviour Tower(string name)
 	{
 		scrTowerBehaviour tower = Ui<scrTowerBehaviour>(name);

@@ -72,11 +72,12 @@ public class PluginTests : Sim
 	}
 
 	[Fact]
-	public void NewMatchShowsTheAsyncLevelSelectAndCorruptMatchDataDeletesTheMatch()
+	public void NewMatchShowsTheAsyncLevelSelectAndCorruptMatchDataDeletesTheMatchButAFailedSetupDoesNot()
 	{
 		UIPanelManager menu = Make<UIPanelManager>("menu");
 		UIPanel asyncSelect = Make<UIPanel>("Async_Standard", p => p.transform.parent = menu.transform);
-		Make<scrGameSetup>("setup", s => s.panelManager = menu);
+		scrGameSetup setup = Make<scrGameSetup>("setup", s => s.panelManager = menu);
+		Make<scrGameLevelAsyncData>("Async Valley", l => l.transform.parent = setup.transform);
 		scrPopupDialog dialog = Make<scrPopupDialog>("dialog", d =>
 		{
 			d.dialog = new GameObject("dialogBox");
@@ -88,6 +89,11 @@ public class PluginTests : Sim
 		Engine.Step();
 		GameCenterTurnBasedBinding.findMatch(2, 2, true);
 		Assert.Same(asyncSelect, menu.CurrentPanel);
+		// sound data whose level setup fails (this menu has no loading screen): the error is passed on, the match kept
+		string data = new GameLevelAsyncData { matchId = "m", levelToLoadObjectPath = "Async Valley", targets = new AsyncDestructibleObject[0] }.Serialize();
+		GameCenterTurnBasedBinding.endTurnWithNextParticipant(GameCenterBinding.playerIdentifier(), Encoding.UTF8.GetBytes(data));
+		Assert.Throws<NullReferenceException>(() => GameCenterTurnBasedBinding.loadMatchData());
+		Assert.DoesNotContain("Label body: Match data is corrupted, deleting match.", log);
 		GameCenterTurnBasedBinding.endTurnWithNextParticipant(GameCenterBinding.playerIdentifier(), Encoding.UTF8.GetBytes("corrupt"));
 		GameCenterTurnBasedBinding.loadMatchData();
 		Assert.Contains("Label body: Match data is corrupted, deleting match.", log);
