@@ -29,7 +29,7 @@ public class AutoGridLayout : GridLayoutGroup
 			}
 			// With 7 children and 3 columns, 7/3 rounds up to 3 rows, so the last row is partly
 			// empty.
-			rows = Mathf.CeilToInt((float)base.transform.childCount / columns);
+			rows = Mathf.Max(1, Mathf.CeilToInt((float)base.transform.childCount / columns));
 		}
 		else
 		{
@@ -38,7 +38,7 @@ public class AutoGridLayout : GridLayoutGroup
 			{
 				rows = 1f;
 			}
-			columns = Mathf.CeilToInt((float)base.transform.childCount / rows);
+			columns = Mathf.Max(1, Mathf.CeilToInt((float)base.transform.childCount / rows));
 		}
 		// Only the gaps between rows take spacing. With height 300, 3 rows, spacing 10 and padding
 		// 5+5, the available height is 300-20-10=270, giving cells 90 tall.

@@ -1,9 +1,10 @@
 using UnityEngine;
 
 /// <summary>
-/// Component data holding an AudioClip with a tag and a priority.
+/// Data holding an AudioClip with a tag and a priority.
 /// </summary>
-public class ManagedAudioClip : Component {
+[System.Serializable]
+public class ManagedAudioClip {
 
 	public AudioClip audioClip;
 	public string audioTag;

@@ -59,7 +59,7 @@ public class scrAudioMute : MonoBehaviour
 	public void SetMasterVolume(float vol){ 
 		
 		if(special != null){
-			special.volume = special.volume * vol / masterVolume;
+			special.volume = masterVolume > 0 ? special.volume * vol / masterVolume : vol;
 		}
 		
 		masterVolume = vol;

@@ -7,6 +7,7 @@ public class scrCameraShakeOnDisable : MonoBehaviour
 		
 		scrOrbitCameraController cam = FindObjectOfType(typeof(scrOrbitCameraController)) as scrOrbitCameraController;
 		
-		cam.Shake();
+		if (cam != null)
+			cam.Shake();
 	}
 }

@@ -196,7 +196,7 @@ public class scrGameManager : MonoBehaviour {
 
 	            // While the apps screen is counting its duration, the rest of setup is held back
 	            // by the return.
-	            if (theAppsScreen!=null && m_TheAppsScreenTimeCounted < m_TheAppsScreenDuration)
+	            if (theAppsScreen!=null && m_TheAppsScreenTimeCounted <= m_TheAppsScreenDuration)
 	            {
 	                m_TheAppsScreenTimeCounted += Time.deltaTime;
 	                if (m_TheAppsScreenTimeCounted >= m_TheAppsScreenDuration)
@@ -449,7 +449,7 @@ public class scrGameManager : MonoBehaviour {
     {
         string logText = "Updating levels player prefs. Current level = [" + gameLevelData.gameData.Serialize() + "]. ";
 
-        if (gameLevelData.nextLevel != null)
+        if (gameLevelData.nextLevel != null && gameLevelData.nextLevel.gameData != null)
         {
             logText = logText + "Next level = [" + gameLevelData.nextLevel.gameData.Serialize() + "].";
         }

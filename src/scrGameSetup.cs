@@ -807,7 +807,7 @@ public class scrGameSetup : MonoBehaviour
 			LevelDone();
 			return;
 		}
-		if (currGame.nextLevel.gameData.locked)
+		if (currGame.nextLevel.gameData == null || currGame.nextLevel.gameData.locked)
 		{
 			LevelDone();
 			return;

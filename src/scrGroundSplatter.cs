@@ -79,6 +79,9 @@ public class scrGroundSplatter : MonoBehaviour
 	{
 		if(!ready) Start();
 		
+		mat1.color = color1;									//undo an earlier fade
+		mat2.color = color2;
+		
 		if(tex1.Length > 0){
 			splat1.active = true;
 			mat1.mainTexture = tex1[Mathf.FloorToInt(Random.value * (tex1.Length - 0.0001f))];

@@ -238,20 +238,18 @@ public class scrOrbitCameraController : MonoBehaviour {
 
 	/// <summary>
 	/// Returns true once the camera has reached the saved pose. It snaps only when both the angle
-	/// is within 0.15 degrees or the position within 0.2 units (0.04 squared), so either gap being
-	/// small ends the glide.
+	/// is within 0.15 degrees and the position within 0.2 units (0.04 squared); either gap being
+	/// large keeps the glide going.
 	/// </summary>
 	private bool ReturnToSavedCamera() {
 		
-		if (Quaternion.Angle(gameCamera.transform.rotation, currAngle) > 0.15f) {
-			if ((gameCamera.transform.position - currPos).sqrMagnitude > 0.04f) {
-				// Speed builds from the 0.01 reset toward 5, giving a slow start that accelerates.
-				mlerp = Mathf.Lerp(mlerp, 5.0f, sTK.f_realDeltaTime * 3.0f);
-				gameCamera.transform.rotation = Quaternion.Slerp(gameCamera.transform.rotation, currAngle, sTK.f_realDeltaTime * mlerp);
-				gameCamera.transform.position = Vector3.Lerp(gameCamera.transform.position, currPos, sTK.f_realDeltaTime * mlerp);
-				
-				return false;
-			}
+		if (Quaternion.Angle(gameCamera.transform.rotation, currAngle) > 0.15f || (gameCamera.transform.position - currPos).sqrMagnitude > 0.04f) {
+			// Speed builds from the 0.01 reset toward 5, giving a slow start that accelerates.
+			mlerp = Mathf.Lerp(mlerp, 5.0f, sTK.f_realDeltaTime * 3.0f);
+			gameCamera.transform.rotation = Quaternion.Slerp(gameCamera.transform.rotation, currAngle, sTK.f_realDeltaTime * mlerp);
+			gameCamera.transform.position = Vector3.Lerp(gameCamera.transform.position, currPos, sTK.f_realDeltaTime * mlerp);
+			
+			return false;
 		}
 		
 		gameCamera.transform.rotation = currAngle;

@@ -29,6 +29,8 @@ public class scrPanelControlSequencer : MonoBehaviour {
 			if (sTK == null)
 				Debug.Log ("ERROR STK IS NULL!", gameObject);
 			ticker = sTK.f_realDeltaTime;
+			if (ticker == 0)
+				ticker = 0.001f;
 		}
 	}
 	

@@ -119,7 +119,7 @@ public class scrParticleEffect : MonoBehaviour {
 	
 	
 	void Update () {
-		if(Input.GetKeyUp(KeyCode.Space)){
+		if(Application.isEditor && Input.GetKeyUp(KeyCode.Space)){
 			TriggerEffect(gameObject);
 		}
 		// A ticker of zero or below means idle; nothing below runs until TriggerEffect arms it.
@@ -136,13 +136,12 @@ public class scrParticleEffect : MonoBehaviour {
 		}
 		bool done=true;
 		// A non-negative delay means the entry has not fired yet. Firing negates it, so 0.5
-		// becomes -0.5 and keeps its magnitude for the later flip back.
+		// becomes -0.5 and keeps its magnitude for the later flip back; a 0 becomes -0.00001,
+		// as -0 would still read as not fired.
 		for(int i=0; i<emittersOneShotDelay.Length; i++){
 			if(emittersOneShotDelay[i]>=0){
 				if(ticker>emittersOneShotDelay[i]){
-					// A delay of 0 stays 0 when negated, so such an entry keeps re-firing each
-					// frame until the sequence ends.
-					emittersOneShotDelay[i]*=-1;
+					emittersOneShotDelay[i]=-Mathf.Max(emittersOneShotDelay[i],0.00001f);
 					emittersOneShot[i].gameObject.SetActiveRecursively(true);
 					emittersOneShot[i].Emit();
 				}
@@ -153,7 +152,7 @@ public class scrParticleEffect : MonoBehaviour {
 			for(int i=0; i<sfxDelay.Length; i++){
 				if(sfxDelay[i]>=0){
 					if(ticker>sfxDelay[i]){
-						sfxDelay[i]*=-1;
+						sfxDelay[i]=-Mathf.Max(sfxDelay[i],0.00001f);
 						sfx.PlaySFX(sfxIndex[i]);
 					}
 					done=false;
@@ -163,14 +162,14 @@ public class scrParticleEffect : MonoBehaviour {
 		for(int i=0; i<emittersTimedDelay.Length; i++){
 			if(emittersTimedDelay[i]>=0){
 				if(ticker>emittersTimedDelay[i]){
-					emittersTimedDelay[i]*=-1;
+					emittersTimedDelay[i]=-Mathf.Max(emittersTimedDelay[i],0.00001f);
 					emittersTimed[i].gameObject.SetActiveRecursively(true);
 					emittersTimed[i].emit=true;
 				}
 				done=false;
 			}else if(emittersTimedLength[i]>=0){
 				if(ticker>-emittersTimedDelay[i]+emittersTimedLength[i]){
-					emittersTimedLength[i]*=-1;
+					emittersTimedLength[i]=-Mathf.Max(emittersTimedLength[i],0.00001f);
 					emittersTimed[i].emit=false;
 				}
 				done=false;
@@ -183,7 +182,7 @@ public class scrParticleEffect : MonoBehaviour {
 					// Casts 5 units down from 2 above the effect, so ground up to 3 below the
 					// effect is found.
 					if(Physics.Raycast(new Ray(transform.position+new Vector3(0,2,0), -Vector3.up), out hitInfo, 5, 1<<11 | 1<<17)){
-						groundSplattersDelay[i]*=-1;
+						groundSplattersDelay[i]=-Mathf.Max(groundSplattersDelay[i],0.00001f);
 						// Persistent splats are cloned and parented to what was hit, so the pooled
 						// template can be reset and reused.
 						if(groundSplattersPersist[i]){
@@ -198,7 +197,7 @@ public class scrParticleEffect : MonoBehaviour {
 							groundSplatters[i].DoSplatter();
 						}
 					}else{
-						groundSplattersDelay[i]*=-1;
+						groundSplattersDelay[i]=-Mathf.Max(groundSplattersDelay[i],0.00001f);
 						groundSplatters[i].Init();
 					}
 				}
@@ -208,13 +207,13 @@ public class scrParticleEffect : MonoBehaviour {
 		for(int i=0; i<propObjectsDelay.Length; i++){
 			if(propObjectsDelay[i]>=0){
 				if(ticker>propObjectsDelay[i]){
-					propObjectsDelay[i]*=-1;
+					propObjectsDelay[i]=-Mathf.Max(propObjectsDelay[i],0.00001f);
 					propObjects[i].gameObject.SetActiveRecursively(true);
 				}
 				done=false;
 			}else if(propObjectsLength[i]>=0){
 				if(ticker>-propObjectsDelay[i]+propObjectsLength[i]){
-					propObjectsLength[i]*=-1;
+					propObjectsLength[i]=-Mathf.Max(propObjectsLength[i],0.00001f);
 					propObjects[i].gameObject.SetActiveRecursively(false);
 				}
 				done=false;

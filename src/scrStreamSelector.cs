@@ -15,11 +15,11 @@ public class scrStreamSelector : MonoBehaviour {
 
 	// Use this for initialization
 	void OnEnable () {
-        if(ogl2stream[0] != null)
+        if(ogl2stream[0] != null && lmWater.value == 0)
         {
             Water w = ogl2stream[0].GetComponent("Water") as Water;
-            // Keeps the water's original reflection mask so NormalReflections can restore it
-            // later.
+            // Keeps the water's original reflection mask, read on the first enable only, so
+            // NormalReflections can restore it later.
             lmWater = w.m_ReflectLayers;
         }
         if (overrideHW)

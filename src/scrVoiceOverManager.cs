@@ -16,7 +16,7 @@ public VoiceOverData[] voices;
 
 void Start()
 {
-	lastPlayTime = 0f;
+	lastPlayTime = -5f;
 }
 
 	// Update is called once per frame

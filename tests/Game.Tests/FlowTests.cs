@@ -97,6 +97,19 @@ public class FlowTests : Sim
 	}
 
 	[Fact]
+	public void ALevelWhoseNextLevelHasNoDataIsSavedAsTheLastLevel()
+	{
+		scrGameLevelData level = new GameObject("level").AddComponent<scrGameLevelData>();
+		level.gameData.sceneToLoad = "scValley";
+		level.nextLevel = new GameObject("next").AddComponent<scrGameLevelData>();
+		level.nextLevel.gameData = null;
+		PlayerPrefs.SetString(scrGameManager.PLAYER_PREFS_NEXT_LEVEL_DATA, "scValley");
+		new GameObject("game").AddComponent<scrGameManager>().UpdateLevelsPlayerPrefs(level);
+		Assert.Equal(level.gameData.Serialize(), PlayerPrefs.GetString(scrGameManager.PLAYER_PREFS_CURRENT_LEVEL_DATA));
+		Assert.False(PlayerPrefs.HasKey(scrGameManager.PLAYER_PREFS_NEXT_LEVEL_DATA));
+	}
+
+	[Fact]
 	public void AFiredPowerUpUsesItsSavedStockAndAnEmptySlotFallsBackToTheStandardShot()
 	{
 		PlayerPrefs.SetInt(ProjectileType.pjt_Fireball.ToString(), 1);
@@ -211,6 +224,7 @@ public class FlowTests : Sim
 			splat.transform.parent = e.transform;
 			splat.splat1 = new GameObject("splat1", typeof(MeshRenderer));
 			splat.splat2 = new GameObject("splat2", typeof(MeshRenderer));
+			splat.splat1.transform.parent = splat.splat2.transform.parent = splat.transform;
 			splat.tex1 = new[] { new Texture2D() };
 			splat.fadeDelay = 2f;
 			e.groundSplatters = new[] { splat };
@@ -233,11 +247,39 @@ public class FlowTests : Sim
 			scrGroundSplatter splat = effects.particlePool[slot].groundSplatters[0];
 			Engine.Step(5);
 			Assert.True(splat.splat1.active);
+			Assert.Equal(1f, splat.splat1.renderer.material.color.a);   // a splat laid again shows unfaded
 			Assert.Equal(new Vector3(5f, 0f, 3f), splat.transform.position);
 			Engine.Step(Mathf.CeilToInt(2f / Engine.frameStep) + 1);
 			Assert.False(splat.splat1.active);
 		}
 		Assert.Equal(0, piece.lives);
+	}
+
+	[Fact]
+	public void AnEffectFiresItsUndelayedEmitterOnceAndEndsSoItCanRunAgainButTheSpaceKeyLeavesItAlone()
+	{
+		Make<scrTimeKeeper>("keeper");
+		ParticleEmitter sparks = null;
+		scrParticleEffect fx = Make<scrParticleEffect>("sparks", e =>
+		{
+			sparks = new GameObject("emitter").AddComponent<ParticleEmitter>();
+			sparks.emit = false;
+			sparks.minEmission = sparks.maxEmission = 1f;
+			e.emittersOneShot = new[] { sparks };
+			e.emittersOneShotDelay = new[] { 0f };
+		});
+		Engine.Step();
+		for (int run = 1; run <= 2; run++)
+		{
+			fx.TriggerEffect(null);
+			Engine.Step(5);
+			Assert.Equal(run, sparks.particleCount);
+		}
+		Engine.Key("space", true);
+		Engine.Step();
+		Engine.Key("space", false);
+		Engine.Step(5);
+		Assert.Equal(2, sparks.particleCount);
 	}
 
 	static T Ui<T>(string name) where T : Component { return new GameObject(name).AddComponent<T>(); }

@@ -136,6 +136,22 @@ public class MenuTests : Sim
 		Assert.InRange(SecondsUntil(() => Application.loadedLevelName == "level", 1f), 0.45f, 0.55f);
 	}
 
+	/// <summary>Starts a panel sequence from its Start, before the time keeper has counted a frame.</summary>
+	class SequenceOnStart : MonoBehaviour
+	{
+		public scrPanelControlSequencer sequence;
+		void Start() { sequence.TriggerSequence(); }
+	}
+
+	[Fact]
+	public void APanelSequenceStartedOnTheFirstFrameShowsItsPanelAfterItsDelay()
+	{
+		Make<scrTimeKeeper>("keeper");
+		scrPanelControlSequencer seq = Make<scrPanelControlSequencer>("sequence", s => { s.panelControls = new[] { Shows("Gold") }; s.delays = new[] { 0.5f }; });
+		Make<SequenceOnStart>("starter", s => s.sequence = seq);
+		Assert.InRange(SecondsUntil(() => log.Contains("Panel: Gold"), 1f), 0.45f, 0.55f);
+	}
+
 	[Fact]
 	public void AButtonLoadsItsSceneByBuildIndexAndReloadBuildsTheCurrentSceneAfresh()
 	{
