@@ -196,7 +196,7 @@ public class scrLevelControl_CrescentMoonBay : scrLevelControlBase
 		if(!hasFinished)
 		{
 			// Caps live boats at 15 regardless of killCount.
-			if(enemies.Count < 15)
+			if(enemies.Count < 15 && boats.Length > 0)
 			{
 				// Subtracting 0.01 keeps the index below Length when Random.value is 1.
 				int index = Mathf.FloorToInt(Random.value*(boats.Length-0.01f));

@@ -131,7 +131,7 @@ public class scrLevelControl_Egyptian_Mummies : scrLevelControlBase{
               hasFinished=true;
             }
           }
-        } else if (sTK.b_gameStarted) {
+        } else if (!gameStarted && sTK.b_gameStarted) {
           gameStarted=true;
          CommenceGame(); 
          MessageManager.Instance().Message("objectiveHeader",I18n.GetI18nStringFromTag("EGYPT_04_MUMMIES_SURROUNDING"));
@@ -220,9 +220,8 @@ public class scrLevelControl_Egyptian_Mummies : scrLevelControlBase{
       spawnCount++;
       
       int i=Mathf.FloorToInt(Random.value*(runners.Length-0.01f));
-      // Never repeats the previous template. With only one runner, this loop cannot exit once
-      // lastSpawnIndex is set.
-      while (i==lastSpawnIndex) {
+      // Never repeats the previous template, unless there is only one.
+      while (i==lastSpawnIndex && runners.Length>1) {
         i=Mathf.FloorToInt(Random.value*(runners.Length-0.01f));
       }
       lastSpawnIndex=i;

@@ -176,7 +176,7 @@ public class scrLevelControl_Egyptian_Pyramids : scrLevelControlBase
 					}
 				}
 			}
-			else if (sTK.b_gameStarted)
+			else if (!gameStarted && sTK.b_gameStarted)
 			{
 				gameStarted = true;
 

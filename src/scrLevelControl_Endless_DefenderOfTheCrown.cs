@@ -334,9 +334,9 @@ public class scrLevelControl_Endless_DefenderOfTheCrown : scrLevelControlBase
 
     private bool SpawnNewUnit(float speedModifier)
     {
-        // Returns false when the level is finished or the cap is reached. Update then neither
-        // bumps the speed factor nor spawns.
-        if(!hasFinished && enemies.Count < maxEnemies)
+        // Returns false when the level is finished, the cap is reached or there are no runners.
+        // Update then neither bumps the speed factor nor spawns.
+        if(!hasFinished && enemies.Count < maxEnemies && runners.Length > 0)
         {
             // Picks an index from 0 to Length-1. Subtracting 0.01 keeps a Random.value of 1.0 from
             // producing Length.

@@ -147,8 +147,6 @@ public class scrLevelControl_Endless_FrozenDead : scrLevelControlBase
         {
             if (gameStarted && !hasFinished)
             {
-                // unitsKilled is never increased in this class, so this check depends on the value
-                // set in DoStartControl.
                 hasFinished = unitsKilled >= killCount;
 
                 if (hasFinished)
@@ -216,7 +214,7 @@ public class scrLevelControl_Endless_FrozenDead : scrLevelControlBase
                     }
                 }
             }
-            else if(sTK.b_gameStarted)
+            else if(!gameStarted && sTK.b_gameStarted)
             {
                 gameStarted = true;
                 CommenceGame();
@@ -265,6 +263,7 @@ public class scrLevelControl_Endless_FrozenDead : scrLevelControlBase
         if (sTK.b_gameOver || !gameStarted || hasFinished) // If the game is over then shouldn't be able to do this 
             return;
 
+        unitsKilled++;
         enemies.Remove(unit);
         unit.CancelNavigation();
         Destroy(unit.gameObject, 3.0f);

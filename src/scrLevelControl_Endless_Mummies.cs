@@ -160,7 +160,7 @@ public class scrLevelControl_Endless_Mummies : scrLevelControlBase
 					}
 				}
 			}
-			else if ( sTK.b_gameStarted ) {
+			else if ( !gameStarted && sTK.b_gameStarted ) {
 				gameStarted = true;
 				CommenceGame();
 				MessageManager.Instance().Message( "objectiveHeader", I18n.StringFromTag( "ONLY_BEGINNING" ) );
@@ -207,6 +207,7 @@ public class scrLevelControl_Endless_Mummies : scrLevelControlBase
 		if ( !gameStarted || hasFinished || sTK.b_gameOver ) {
 			return;
 		}
+		unitsKilled++;
 		enemies.Remove( unit );
 		unit.CancelNavigation();
 		

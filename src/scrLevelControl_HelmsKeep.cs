@@ -283,9 +283,9 @@ public class scrLevelControl_HelmsKeep : scrLevelControlBase {
 		// The roster cap and the total cap on killCount are both checked here. Once bornCount
 		// reaches killCount, every later call returns false.
 		if(!hasFinished && enemies.Count < maxEnemies) {
-			if(bornCount < killCount) {
+			if(bornCount < killCount && runners.Length > 0) {
 				// Subtracting 0.01 keeps the index below runners.Length even when Random.value
-				// returns 1.0. An empty runners array would give index -1.
+				// returns 1.0.
 				int rIndex = Mathf.FloorToInt(UnityEngine.Random.value * (runners.Length-0.01f));
 				GameObject newUnit = Instantiate(runners[rIndex]) as GameObject;
 				newUnit.transform.parent = runners[rIndex].transform.parent;

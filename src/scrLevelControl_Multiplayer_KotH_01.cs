@@ -147,7 +147,7 @@ public class scrLevelControl_Multiplayer_KotH_01 : scrLevelControlBase {
 					}
 				}
 			} else {
-				if(sTK.b_gameStarted) {
+				if(!gameStarted && sTK.b_gameStarted) {
 					gameStarted = true;
 					CommenceGame();
 					MessageManager.Instance().Message(

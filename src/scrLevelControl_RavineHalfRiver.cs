@@ -343,7 +343,7 @@ public class scrLevelControl_RavineHalfRiver: scrLevelControlBase
 
 	private void SpawnNewUnit()
 	{
-		if (enemies.Count < maxEnemies)
+		if (enemies.Count < maxEnemies && runners.Length > 0)
 		{
 			// Subtracting 0.01 keeps the index in range when Random.value is 1.
 			int spawnIndex = Mathf.FloorToInt(UnityEngine.Random.value * (runners.Length-0.01f));

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Simulation;
 using Xunit;
@@ -152,5 +153,97 @@ public class LevelTests : LevelSim
 		Kill(boss);
 		Assert.True(Engine.StepUntil(level.isFinished, 5));
 		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void LevelsWithNoSpawnTemplatesStartAndSpawnNothing()
+	{
+		var bay = Make<scrLevelControl_CrescentMoonBay>("Bay", l => l.crews = l.boats = l.fires = new GameObject[0]);
+		var ravine = Make<scrLevelControl_RavineHalfRiver>("Ravine", l =>
+		{
+			l.runners = l.fires = l.lightning = new GameObject[0];
+			l.troll = new GameObject("troll");
+		});
+		Begin(bay, ravine.StartControl);
+		Engine.Step(120);
+		Assert.Empty(Object.FindObjectsOfType(typeof(Interaction_Patrol)));
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void AMummyLevelWithOneRunnerTemplateSpawnsAgainAndAgain()
+	{
+		GameObject runners = null;
+		var level = Make<scrLevelControl_Egyptian_Mummies>("Level", l =>
+		{
+			runners = l.runnersRoot = Root("Runners", l.transform);
+			Unit("mummy", runners.transform, 0f, 50f);
+			l.catapult_stage1 = l.crossbow_stage1 = Crumble(new GameObject("siege"));
+			l.timeTillSpawnBase = 0.5f;
+		});
+		Begin(level);
+		// run apart, so that a spawn that never returns fails the test
+		Task<bool> spawns = Task.Run(() => Engine.StepUntil(() => Active(runners).Length == 3, 600));
+		Assert.True(spawns.Wait(20000) && spawns.Result);
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void EndlessWavesAreWonOnTheKillCountthKill()
+	{
+		GameObject zombies = null;
+		var level = Make<scrLevelControl_Endless_FrozenDead>("Level", l =>
+		{
+			zombies = l.runnersRoot = Root("Zombies", l.transform);
+			Unit("zombie", zombies.transform, 0f, 50f);
+			l.waves = new[] { new EndlessWaveData { waveSpawnCount = 3, waveSpawnInterval = 0.5f, waveMoveSpeed = 1f } };
+			l.killCount = 2;
+			l.timeTillSpawnBase = 0.5f;
+			l.catapult_stage1 = l.crossbow_stage1 = Crumble(new GameObject("siege"));
+			l.sfxZombies = Sfx();
+		});
+		Begin(level);
+		Assert.True(Engine.StepUntil(() => Active(zombies).Length == 2, 90));
+		Kill(Active(zombies)[0]);
+		Engine.Step(2);
+		Assert.False(level.isFinished());
+		Kill(Active(zombies)[1]);
+		Engine.Step(2);
+		Assert.True(level.isFinished());
+		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void EndlessMummiesAreWonByKillsAndTheOpeningShowsOnce()
+	{
+		GameObject mummies = null;
+		var level = Make<scrLevelControl_Endless_Mummies>("Level", l =>
+		{
+			mummies = l.runnersRoot = Root("Mummies", l.transform);
+			Unit("mummy", mummies.transform, 0f, 50f);
+			l.waves = new[] { new EgyptianEndlessWaveData { waveSpawnCount = 3, waveSpawnInterval = 0.5f, waveMoveSpeed = 1f } };
+			l.killCount = 2;
+			l.timeTillSpawnBase = 0.5f;
+			l.catapult_stage1 = l.crossbow_stage1 = Crumble(new GameObject("siege"));
+			l.sfxZombies = Sfx();
+		});
+		Begin(level);
+		Assert.True(Engine.StepUntil(() => Active(mummies).Length == 2, 90));
+		Engine.Step(120);   // the opening message has gone
+		int shown = log.Count;
+		foreach (Interaction_Patrol p in Active(mummies)) Kill(p);
+		Engine.Step(30);
+		Assert.True(level.isFinished());
+		Assert.DoesNotContain(I18n.StringFromTag("ONLY_BEGINNING"), log.Skip(shown));
+		Assert.Empty(Engine.errors);
+	}
+
+	static scrAudioMute Sfx()
+	{
+		scrAudioMute s = new GameObject("sfx").AddComponent<scrAudioMute>();
+		s.sources = new[] { s.gameObject.AddComponent<AudioSource>() };
+		s.clips = new AudioClip[3];
+		s.volumes = new float[3];
+		return s;
 	}
 }
