@@ -103,7 +103,7 @@ public class scrLevelControl_Egyptian_ScarabBoss : scrLevelControlBase
 					}
 				}
 			}
-			else if (sTK.b_gameStarted)
+			else if (!gameStarted && sTK.b_gameStarted)
 			{
 				gameStarted = true;
 				

@@ -197,7 +197,7 @@ public class scrLevelControl_Endless_CrescentMoonBay : scrLevelControlBase
 		if(!hasFinished)
 		{
 			// Caps live boats at 15 regardless of killCount.
-			if(enemies.Count < 15)
+			if(enemies.Count < 15 && boats.Length > 0)
 			{
 				int index = Mathf.FloorToInt(Random.value*(boats.Length-0.01f));
 				GameObject o = Instantiate(boats[index]) as GameObject;

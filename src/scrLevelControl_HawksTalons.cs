@@ -376,7 +376,7 @@ public class scrLevelControl_HawksTalons : scrLevelControlBase
 	//----------------------------------------------------------------
 	void SpawnNewUnit(float speedModifier)
 	{
-		if (enemies.Count < maxEnemies) {
+		if (enemies.Count < maxEnemies && runners.Length > 0) {
 			// The 0.01 offset keeps the index below Length even when Random.value returns 1.
 			int setToSpawn = Mathf.FloorToInt(Random.value * (runners.Length - 0.01f));
 			

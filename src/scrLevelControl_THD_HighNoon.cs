@@ -147,7 +147,7 @@ public class scrLevelControl_THD_HighNoon
         }
       
       }
-      else if(sTK.b_gameStarted)
+      else if(!gameStarted && sTK.b_gameStarted)
       {
         gameStarted = true;
         CommenceGame();

@@ -284,7 +284,7 @@ public class scrLevelControl_THD_SamuraiAliens : scrLevelControlBase
 
 			}
 
-			else if (sTK.b_gameStarted)
+			else if (!gameStarted && sTK.b_gameStarted)
 
 			{
 

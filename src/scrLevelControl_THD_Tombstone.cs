@@ -274,7 +274,7 @@ public class scrLevelControl_THD_Tombstone : scrLevelControlBase
 
 			}
 
-			else if (sTK.b_gameStarted)
+			else if (!gameStarted && sTK.b_gameStarted)
 
 			{
 

@@ -233,7 +233,7 @@ public class scrLevelControl_THD_TrueGrit : scrLevelControlBase
 
 			}
 
-			else if (sTK.b_gameStarted)
+			else if (!gameStarted && sTK.b_gameStarted)
 
 			{
 
