@@ -23,7 +23,7 @@ public class scrAndroidKeyHandler : MonoBehaviour
 	// Update is called once per frame
 	void Update () {
 GetGameManagerReference();
-		if(Input.GetKeyUp("escape") || (!IsIncross && Input.GetKey(KeyCode.Menu))){
+		if(Input.GetKeyUp("escape") || (!IsIncross && Input.GetKeyUp(KeyCode.Menu))){
 			if(backPanelManager != null){
 				backSound.Play();
 				if(backScript != null) backScript.SendMessage(backFunctionName);

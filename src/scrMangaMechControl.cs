@@ -131,7 +131,7 @@ public class scrMangaMechControl : MonoBehaviour {
 	void ShootRocket()
 	{
 		
-		// target is null when no other mech exists, and target.transform below needs one.
+		// target is null when no other mech exists; the rockets then fly on unguided.
 		GameObject target = FindNearestEnemyMech();
 		
 		float delay = 0.01f;
@@ -149,7 +149,7 @@ public class scrMangaMechControl : MonoBehaviour {
 				scrRocket sr;
 				go = Instantiate(rocket) as GameObject;
 				sr = go.GetComponent(typeof(scrRocket)) as scrRocket;
-				sr.targetLock = target.transform;
+				sr.targetLock = target != null ? target.transform : null;
 				go.SetActiveRecursively(true);
 				go.transform.position = tx.position;
 				sr.thrustDir = tx.forward;
@@ -164,9 +164,8 @@ public class scrMangaMechControl : MonoBehaviour {
 	void LateUpdate()
 	{
 		RaycastHit hit;
-		// Aim follows the barrel's own axis from origin to point; that vector is not normalized,
-		// so its length scales the sight.
-		Vector3 frwrd = barrelPoint.position-barrelOrigin.position;
+		// Aim follows the barrel's own axis from origin to point.
+		Vector3 frwrd = (barrelPoint.position-barrelOrigin.position).normalized;
 		
 		laserSight.SetPosition(0, barrelPoint.position);
 		// Layer mask 1 tests only the Default layer.
@@ -201,8 +200,8 @@ public class scrMangaMechControl : MonoBehaviour {
 	void Update()
 	{
 		
-	    // We are facing the joystick's direction
-	    if (moveJoystick.position != Vector2.zero) 
+	    // We are facing the joystick's direction; in the air the mech keeps falling with the stick let go
+	    if (moveJoystick.position != Vector2.zero || !character.isGrounded) 
 		{
 			Vector3 moveInput = cameraTransform.TransformDirection(new Vector3(moveJoystick.position.x, 0.0f, moveJoystick.position.y));
 			moveInput.y = 0.0f;

@@ -27,7 +27,7 @@ public class scrPathDrawController : MonoBehaviour {
 	
 	private bool mouseWasDown=false;
 	public LineRenderer pathRenderer;
-	private Vector3 lastPathPoint;
+	private Vector3[] lastPathPoint = new Vector3[5];
 	
 	public int pickerLayer;
 	public string delegateGameObjectFunctionName;
@@ -103,16 +103,16 @@ public class scrPathDrawController : MonoBehaviour {
 	private void AddPathPoint(Vector2 touch, TouchPhase phase, int finger, Transform t){
 		RecordedTouch rt = new RecordedTouch();
 		rt.pos = FindGround(touch);
-		// A point is kept only when it lies more than about 1.22 units from the last one, since
-		// 1.5 is compared against squared distance.
-		if(recordedTouches[finger].Count==0 || (rt.pos - lastPathPoint).sqrMagnitude>1.5f){
+		// A point is kept only when it hit the ground and lies more than about 1.22 units from the
+		// finger's last one, since 1.5 is compared against squared distance.
+		if(rt.pos != Vector3.zero && (recordedTouches[finger].Count==0 || (rt.pos - lastPathPoint[finger]).sqrMagnitude>1.5f)){
 			rt.time = sTK.f_time;
 			rt.finger = finger;
 			rt.phase = phase;
 			rt.tapCount = 1;
 			recordedTouches[finger].Add(rt);
 			CreateDrawPath(finger);
-			lastPathPoint = rt.pos;
+			lastPathPoint[finger] = rt.pos;
 		}
 	}
 	
@@ -124,7 +124,7 @@ public class scrPathDrawController : MonoBehaviour {
 		int count=1;
 		Touch touch;
 		int fingerID=0;
-		TouchPhase touchPhase=TouchPhase.Moved;
+		TouchPhase touchPhase=TouchPhase.Stationary;
 		int thisTapCount=1;
 		
 		// The mouse stands in for finger 0; a release sets the phase to Ended even if the button
@@ -290,7 +290,9 @@ public class scrPathDrawController : MonoBehaviour {
 		}else{
 			// Otherwise the mover keeps going along its last direction.
 			rigidbody.MovePosition( rigidbody.position + targetDir * speed * Time.deltaTime);
-			transform.rotation = Quaternion.Slerp (transform.rotation, Quaternion.LookRotation (targetDir), Time.deltaTime * smooth);
+			if(targetDir != Vector3.zero ) {
+				transform.rotation = Quaternion.Slerp (transform.rotation, Quaternion.LookRotation (targetDir), Time.deltaTime * smooth);
+			}
 		}
 	}
 	
@@ -303,15 +305,15 @@ public class scrPathDrawController : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Input is handled in the physics step, so rigidbody moves stay in step.
+	/// Input is handled once a frame, so no touch phase is missed between physics steps.
 	/// </summary>
-	void FixedUpdate(){//simed with physics
+	void Update(){
 		if(!sTK.b_paused){
 		ProcessTouches();
 		}
 	}
 	
-	void Update () {
+	void FixedUpdate () {
 	}
 	
 }

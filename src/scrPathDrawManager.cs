@@ -48,7 +48,7 @@ public class scrPathDrawManager : MonoBehaviour {
 		int count=1;
 		Touch touch;
 		int fingerID=0;
-		TouchPhase touchPhase=TouchPhase.Moved;
+		TouchPhase touchPhase=TouchPhase.Stationary;
 		int thisTapCount=1;
 		// The mouse path is never used on phone platforms, even with keyboardInput set.
 		if(keyboardInput && Application.platform!=RuntimePlatform.IPhonePlayer && Application.platform!=RuntimePlatform.Android){

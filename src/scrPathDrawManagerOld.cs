@@ -59,7 +59,7 @@ public class scrPathDrawManagerOld : MonoBehaviour {
 	// Picking new entity to follow paths //
 	public bool latchPicks = true;
 	public LineRenderer pathRenderer;
-	private Vector3 lastPathPoint;
+	private Vector3[] lastPathPoint = new Vector3[15];
 	
 	public int pickerLayer;
 	private scrPathDrawReceiverOld[] latchedRecv = new scrPathDrawReceiverOld[15];
@@ -116,8 +116,7 @@ public class scrPathDrawManagerOld : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Only layer 8 is hit; a miss returns Vector3.zero, which then counts as a real path point at
-	/// the world origin.
+	/// Only layer 8 is hit; a miss returns Vector3.zero, which AddPathPoint does not keep.
 	/// </summary>
 	private Vector3 FindGround( Vector2 touch ) {
 		// cast from the main camera through the position of the touch into the world
@@ -144,14 +143,14 @@ public class scrPathDrawManagerOld : MonoBehaviour {
 		PdmRecordedTouch touchEntry = new PdmRecordedTouch();
 		touchEntry.pos = FindGround( touch );
 		
-		// check if the point is far enough from last point
-		if( recordedTouches[finger].Count == 0 || ( touchEntry.pos-lastPathPoint ).sqrMagnitude > 1.5f  ) {
+		// check if the ground was hit and the point is far enough from the finger's last point
+		if( touchEntry.pos != Vector3.zero && ( recordedTouches[finger].Count == 0 || ( touchEntry.pos-lastPathPoint[finger] ).sqrMagnitude > 1.5f ) ) {
 			touchEntry.time = sTK.f_time;
 			touchEntry.finger = finger;
 			touchEntry.phase = phase;
 			touchEntry.tapCount = 1;
 			recordedTouches[finger].Add( touchEntry );
-			lastPathPoint = touchEntry.pos;
+			lastPathPoint[finger] = touchEntry.pos;
 		}
 	}
 	
@@ -349,12 +348,14 @@ public class scrPathDrawManagerOld : MonoBehaviour {
 					latchedTouches[fingerId] = 0;
 					latchedRecv[fingerId] = null;
 				} else if( phase == TouchPhase.Canceled ) {
-					// Canceled ends the path with no final point, and state 4 gets no FinishPath
-					// call; the slot is still freed.
+					// Canceled ends the path with no final point, and state 4 passes the phase on
+					// to its receiver; the slot is still freed.
 					if( latchedTouches[fingerId] == 1 ) {
 						FinishPath( fingerId );
 					} else if( latchedTouches[fingerId] == 3 ){
 						latchedRecv[fingerId].FinishPath( fingerId );
+					} else if( latchedTouches[fingerId] == 4 ){
+						latchedRecv[fingerId].avePhase = phase;
 					}
 					
 					if( latchedTouches[fingerId] != 0 ) {

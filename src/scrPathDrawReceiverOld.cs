@@ -154,8 +154,8 @@ public class scrPathDrawReceiverOld : MonoBehaviour {
 		RecordedTouch touchEntry = new RecordedTouch();
 		touchEntry.pos = FindGround( touch );
 		
-		// check if the point is far enough from last point
-		if( recordedTouches.Count == 0 || ( touchEntry.pos-lastPathPoint ).sqrMagnitude > 1.5f  ) {
+		// check if the ground was hit and the point is far enough from last point
+		if( touchEntry.pos != Vector3.zero && ( recordedTouches.Count == 0 || ( touchEntry.pos-lastPathPoint ).sqrMagnitude > 1.5f ) ) {
 			touchEntry.time = sTK.f_time;
 			touchEntry.finger = finger;
 			touchEntry.phase = phase;
@@ -216,8 +216,10 @@ public class scrPathDrawReceiverOld : MonoBehaviour {
 
 			// no recorded touches
 			rigidbody.MovePosition( rigidbody.position + targetDir * speed * sTK.f_deltaTime );
-			// LookRotation receives a zero direction here whenever the unit has stopped.
-			transform.rotation = Quaternion.Slerp( transform.rotation, Quaternion.LookRotation( targetDir ), sTK.f_deltaTime * smooth );
+			// A stopped unit (zero direction) keeps its heading.
+			if( targetDir != Vector3.zero ) {
+				transform.rotation = Quaternion.Slerp( transform.rotation, Quaternion.LookRotation( targetDir ), sTK.f_deltaTime * smooth );
+			}
 		}
 	}
 	

@@ -90,9 +90,10 @@ public class scrWaypointFollower : MonoBehaviour {
 			// see are we there or very close?
 			float d = ( targetPos - target.gameObject.transform.position).sqrMagnitude;
 
-			// Arrival is detected when the squared distance starts growing again, so no arrival
-			// radius is needed at any speed.
-			if ( d > lastDist )
+			// Arrival is detected when the squared distance stops shrinking (standing on the point
+			// counts too), so no arrival radius is needed at any speed; an object that turns along
+			// its facing must also no longer have the point ahead along its heading to it.
+			if ( d >= lastDist && ( !faceMovementDir || Vector3.Dot( targetPos - target.gameObject.transform.position, targetDir ) <= 0 ) )
 			{
 				
 

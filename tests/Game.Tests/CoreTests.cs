@@ -50,6 +50,43 @@ public class CoreTests : Sim
 		Assert.True(walker.transform.position.x > 0f);
 	}
 
+	static scrWaypointFollower Walker(string name, Vector3 at, params Vector3[] points)
+	{
+		return Make<scrWaypointFollower>(name, w =>
+		{
+			w.target = w.gameObject;
+			w.transform.position = at;
+			w.waypoints = System.Array.ConvertAll(points, p => { Transform t = new GameObject("point").transform; t.position = p; return t; });
+		});
+	}
+
+	[Fact]
+	public void AWaypointFollowerLeavesThePointItStandsOnLoopsBackToTheStartAndATurningOneReachesEachPoint()
+	{
+		Make<scrTimeKeeper>("Persistent");
+		// set on its first point, looping without ping-pong: out to the second point, back to the first, and out again
+		scrWaypointFollower looper = Walker("looper", Vector3.zero, Vector3.zero, new Vector3(10f, 0f, 0f));
+		looper.pingPong = false;
+		Engine.Step(15);
+		Assert.True(looper.transform.position.x > 3f);
+		Assert.True(Engine.StepUntil(() => looper.transform.position.x == 0f, 2 * 30));
+		Engine.Step(15);
+		Assert.True(looper.transform.position.x > 3f);
+
+		// facing away from its first point, which lies behind it; the second lies off to the side of the first
+		scrWaypointFollower turner = Walker("turner", new Vector3(0f, 0f, 100f), new Vector3(0f, 0f, 80f), new Vector3(20f, 0f, 80f));
+		turner.faceMovementDir = true;
+		turner.loop = false;
+		float nearest = float.MaxValue;
+		Assert.True(Engine.StepUntil(() =>
+		{
+			nearest = Mathf.Min(nearest, (turner.transform.position - new Vector3(0f, 0f, 80f)).magnitude);
+			return turner.idle;
+		}, 10 * 30));
+		Assert.InRange(nearest, 0f, 3f);
+		Assert.InRange((turner.transform.position - new Vector3(20f, 0f, 80f)).magnitude, 0f, 3f);
+	}
+
 	[Fact]
 	public void ShopAmmoLabelsShowTheStringsFileTextAndThousandsGroupedCost()
 	{

@@ -68,4 +68,17 @@ public class HostTests : Sim
 		Program.Do("answer Yes");
 		Assert.True(Engine.quitRequested);
 	}
+
+	[Fact]
+	public void HoldingTheMenuKeyPausesOnceAndDoesNotAskToQuit()
+	{
+		Launch();
+		scrTimeKeeper tk = Object.FindObjectOfType<scrTimeKeeper>();
+		Engine.Key("menu", true);
+		Engine.Step(5);
+		Engine.Key("menu", false);
+		Engine.Step();
+		Assert.True(tk.b_paused);
+		Assert.DoesNotContain(I18n.GetI18nStringFromTag("CONFIRM_QUIT_GAME"), string.Join("\n", log));
+	}
 }

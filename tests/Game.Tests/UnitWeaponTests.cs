@@ -331,6 +331,37 @@ public class UnitWeaponTests : LevelSim
 		Assert.Empty(Engine.errors);
 	}
 
+	[Fact]
+	public void TheOldPathControllerSeesEachPressAtAnyPhysicsRateAndKeepsNoPointOffTheGround()
+	{
+		scrPathDrawController mover = null;
+		Engine.Build(() =>
+		{
+			MainCamera();
+			GameObject ground = new GameObject("ground");   // 10 m across: about 270 px on screen
+			ground.layer = 8;
+			ground.AddComponent<BoxCollider>().size = new Vector3(10f, 1f, 10f);
+			ground.transform.position = new Vector3(0f, -0.5f, 0f);
+			mover = Make<scrPathDrawController>("mover", c => c.pathRenderer = c.gameObject.AddComponent<LineRenderer>());
+		});
+		Engine.Step();
+		Time.fixedDeltaTime = 0.1f;   // after the game setup's own: physics now steps slower than the frames
+		Touch(0, TouchPhase.Began, At(0f, 0f));
+		Assert.Equal(2, mover.pathRenderer.positionCount);
+		Touch(0, TouchPhase.Moved, At(80f, 0f));
+		Assert.Equal(3, mover.pathRenderer.positionCount);
+		Touch(0, TouchPhase.Moved, At(300f, 0f));   // off the ground
+		Touch(0, TouchPhase.Ended, At(300f, 100f));
+		Assert.Equal(3, mover.pathRenderer.positionCount);
+		// the mouse, after a frame with its button up, starts a new path
+		mover.keyboardInput = true;
+		Engine.Step();
+		Engine.Mouse(TouchPhase.Began, At(0f, 0f));
+		Engine.Step();
+		Assert.Equal(2, mover.pathRenderer.positionCount);
+		Assert.Empty(Engine.errors);
+	}
+
 	static void Near(Vector3 expected, Vector3 actual) { Assert.InRange((expected - actual).magnitude, 0f, 1e-3f); }
 
 	static Animation Anim(GameObject go, string clip, float length)

@@ -178,6 +178,29 @@ public class WeaponTests : Sim
 		Assert.Empty(Engine.errors);
 	}
 
+	[Fact]
+	public void WithNoOtherMechTheRocketsFlyOnUnguidedAndAMechInTheAirFallsWithTheSticksLetGo()
+	{
+		Ground();
+		Transform origin = new GameObject("Origin").transform;
+		origin.position = new Vector3(0f, 4f, 0f);
+		scrMangaMechControl mech = Mech(m =>
+		{
+			m.transform.position = new Vector3(0f, 3f, 0f);
+			m.rocket = Template<scrRocket>("Rocket").gameObject;
+			m.rocketOrigins = new[] { origin, origin };
+		});
+		Engine.Step();
+		mech.SetRocketTaps(1);
+		Assert.Equal(8, mech.rocketsLeft);
+		Engine.Step(Second);
+		scrRocket[] rockets = Object.FindObjectsOfType(typeof(scrRocket)).Cast<scrRocket>().ToArray();
+		Assert.Equal(2, rockets.Length);
+		foreach (scrRocket r in rockets) Assert.InRange(r.transform.position.z, 15f, 20f);   // straight along the origin's forward at 20 m/s
+		Assert.True(Engine.StepUntil(() => mech.transform.position.y < 1.01f, Second));
+		Assert.InRange(mech.transform.position.y, 0.99f, 1.01f);
+	}
+
 	// ---- special shots ----
 
 	/// <summary>The shot lands between a near and a far unit: the near one stands still for secs, the far one walks on.</summary>
