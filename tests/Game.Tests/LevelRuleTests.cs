@@ -28,15 +28,6 @@ public class LevelRuleTests : LevelSim
 		}
 	}
 
-	static scrAudioMute Sfx()
-	{
-		scrAudioMute s = new GameObject("sfx").AddComponent<scrAudioMute>();
-		s.sources = new[] { s.gameObject.AddComponent<AudioSource>() };
-		s.clips = new AudioClip[3];
-		s.volumes = new float[3];
-		return s;
-	}
-
 	static scrObjectiveArrow Arrow()
 	{
 		scrObjectiveArrow a = new GameObject("arrow").AddComponent<scrObjectiveArrow>();

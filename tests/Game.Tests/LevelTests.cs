@@ -237,13 +237,4 @@ public class LevelTests : LevelSim
 		Assert.DoesNotContain(I18n.StringFromTag("ONLY_BEGINNING"), log.Skip(shown));
 		Assert.Empty(Engine.errors);
 	}
-
-	static scrAudioMute Sfx()
-	{
-		scrAudioMute s = new GameObject("sfx").AddComponent<scrAudioMute>();
-		s.sources = new[] { s.gameObject.AddComponent<AudioSource>() };
-		s.clips = new AudioClip[3];
-		s.volumes = new float[3];
-		return s;
-	}
 }

@@ -77,6 +77,16 @@ public abstract class LevelSim : Sim
 		return p;
 	}
 
+	/// <summary>A level's sound effects: one source, three silent clips.</summary>
+	protected static scrAudioMute Sfx()
+	{
+		scrAudioMute s = new GameObject("sfx").AddComponent<scrAudioMute>();
+		s.sources = new[] { s.gameObject.AddComponent<AudioSource>() };
+		s.clips = new AudioClip[3];
+		s.volumes = new float[3];
+		return s;
+	}
+
 	protected static GameObject Root(string name, Transform parent)
 	{
 		GameObject go = new GameObject(name);
