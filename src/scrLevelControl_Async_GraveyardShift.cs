@@ -40,8 +40,8 @@ public class scrLevelControl_Async_GraveyardShift : scrLevelControlBase
 	
 	void Awake()
 	{
-		foreach(GameObject g in fires)
-			g.SetActiveRecursively(false);
+		foreach(GameObject fire in fires)
+			fire.SetActiveRecursively(false);
 	}
 	
 	void Start () 
@@ -102,16 +102,16 @@ public class scrLevelControl_Async_GraveyardShift : scrLevelControlBase
 		Debug.Log("doing start control");
 		levelRunning = true;
 		unitsKilled = 0;
-		foreach(GameObject o in runners)
-			o.SetActiveRecursively(false);
+		foreach(GameObject runner in runners)
+			runner.SetActiveRecursively(false);
 		foreach(Interaction_Patrol p in rushers)
 		{
 			p.m_controlBase = this;
 			enemies.Add(p);
 		}
 		foreach(Interaction_Patrol p in rushers)
-			if(((Component)p).GetComponentInChildren<Animation>() != null)
-			((Component)p).GetComponentInChildren<Animation>()["idle1"].time = Random.value * 3;					
+			if(p.GetComponentInChildren<Animation>() != null)
+			p.GetComponentInChildren<Animation>()["idle1"].time = Random.value * 3;					
 		// When an async manager is active it is expected to call StartAsyncControl itself.
 		if(!scrGameLevelAsyncManager.IsAsyncActive())
 			StartAsyncControl();
@@ -128,8 +128,8 @@ public class scrLevelControl_Async_GraveyardShift : scrLevelControlBase
 			rushers = runnersRoot.GetComponentsInChildren<Interaction_Patrol>();
 		foreach(Interaction_Patrol p in rushers)	
 		{
-			((Component)p).GetComponent<scrCrumble3>().lives = 0;
-			((Component)p).gameObject.SetActiveRecursively(false);
+			p.GetComponent<scrCrumble3>().lives = 0;
+			p.gameObject.SetActiveRecursively(false);
 		}
 		// Keeps picking random rushers until killCount distinct ones are enabled; killCount must
 		// not exceed rushers.Length or this never ends.
@@ -137,32 +137,32 @@ public class scrLevelControl_Async_GraveyardShift : scrLevelControlBase
 		{
 			// Subtracting 0.01 keeps the index below Length even when Random.value is 1.
 			int index = Mathf.FloorToInt(Random.value*(rushers.Length-0.01f));
-			scrCrumble3 p = ((Component)rushers[index]).gameObject.GetComponent<scrCrumble3>();
-			if(p.lives == 0)
+			scrCrumble3 crumble = rushers[index].gameObject.GetComponent<scrCrumble3>();
+			if(crumble.lives == 0)
 			{
-				((Component)p).gameObject.SetActiveRecursively(true);
-				((Component)p).GetComponentInChildren<Animation>()["idle1"].time = Random.value * 3;
-				p.lives = 1;
+				crumble.gameObject.SetActiveRecursively(true);
+				crumble.GetComponentInChildren<Animation>()["idle1"].time = Random.value * 3;
+				crumble.lives = 1;
 				++i;
 			}			
 		}
 		if(specials.Length == 0)
 			specials = specialsRoot.GetComponentsInChildren<scrCrumble3>();		
-		foreach(scrCrumble3 p in specials)	
+		foreach(scrCrumble3 special in specials)	
 		{
-			p.lives = 0;
-			((Component)p).gameObject.SetActiveRecursively(false);
+			special.lives = 0;
+			special.gameObject.SetActiveRecursively(false);
 		}
 		// Enables exactly two distinct specials; fewer than two specials would make this loop
 		// forever.
 		for(int i=0; i<2;)
 		{
 			int index = Mathf.FloorToInt(Random.value*(specials.Length-0.01f));
-			scrCrumble3 p = specials[index];
-			if(p.lives == 0)
+			scrCrumble3 special = specials[index];
+			if(special.lives == 0)
 			{
-				((Component)p).gameObject.SetActiveRecursively(true);
-				p.lives = 1;
+				special.gameObject.SetActiveRecursively(true);
+				special.lives = 1;
 				++i;
 			}			
 		}		
@@ -186,7 +186,7 @@ public class scrLevelControl_Async_GraveyardShift : scrLevelControlBase
 		
 		// Only objects tagged enemyUnit count toward unitsKilled, but every unit leaves the
 		// enemies list.
-		if(((Component)unit).gameObject.tag == "enemyUnit")
+		if(unit.gameObject.tag == "enemyUnit")
 			++unitsKilled;
 
 		enemies.Remove(unit);
@@ -205,12 +205,12 @@ public class scrLevelControl_Async_GraveyardShift : scrLevelControlBase
 			while(index == lastSpawnIndex && runners.Length > 1)
 				index = Mathf.FloorToInt(Random.value*(runners.Length-0.01f));
 			lastSpawnIndex = index;
-			GameObject o = Instantiate(runners[index]) as GameObject;
-			o.transform.parent = runners[index].transform.parent;
-			o.transform.position = runners[index].transform.position + new Vector3(Random.value*2, 0 , Random.value*2);
-			Interaction_Patrol p = o.GetComponentInChildren<Interaction_Patrol>();
-			p.m_controlBase = this;
-			enemies.Add(p);
+			GameObject newRunner = Instantiate(runners[index]) as GameObject;
+			newRunner.transform.parent = runners[index].transform.parent;
+			newRunner.transform.position = runners[index].transform.position + new Vector3(Random.value*2, 0 , Random.value*2);
+			Interaction_Patrol newUnit = newRunner.GetComponentInChildren<Interaction_Patrol>();
+			newUnit.m_controlBase = this;
+			enemies.Add(newUnit);
 		}
 	}
 	
@@ -233,11 +233,11 @@ public class scrLevelControl_Async_GraveyardShift : scrLevelControlBase
 		float time = sTK.GetGameTimeF();
 		// Each full 15 seconds beyond 120 seconds of game time is worth 1000, e.g. 200 seconds
 		// gives 5000; below 120 gives 0.
-		int rv = (int)( (time - (15*8))/15 ) * (1000);
+		int timeBonus = (int)( (time - (15*8))/15 ) * (1000);
 		// The time star needs more than 4000, so at least 195 seconds.
-		tStar = rv>4000;
-		if(rv>0)
-			return rv; 
+		tStar = timeBonus>4000;
+		if(timeBonus>0)
+			return timeBonus; 
 		return 0;
 	}
 	
@@ -247,13 +247,13 @@ public class scrLevelControl_Async_GraveyardShift : scrLevelControlBase
 	/// </summary>
 	public override int GetAccuracyBonus()
 	{
-		scrTowerBehaviour b = GetComponent<scrTowerBehaviour>();
-		float v = b.GetAccuracy();
-		if(v<0.15f)
+		scrTowerBehaviour tower = GetComponent<scrTowerBehaviour>();
+		float accuracy = tower.GetAccuracy();
+		if(accuracy<0.15f)
 			return 0;
-		if(v<0.35f)
+		if(accuracy<0.35f)
 			return 2500;
-		if(v<0.5f)
+		if(accuracy<0.5f)
 			return 5000;
 		aStar = true;
 		return 10000;
@@ -264,11 +264,11 @@ public class scrLevelControl_Async_GraveyardShift : scrLevelControlBase
 	/// </summary>
 	public override int GetStarCount()
 	{
-		int rv = 1;
+		int starCount = 1;
 		if(aStar)
-			++rv;
+			++starCount;
 		if(tStar)
-			++rv;
-		return rv;
+			++starCount;
+		return starCount;
 	}	
 }
