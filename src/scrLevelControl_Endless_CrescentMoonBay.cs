@@ -44,8 +44,8 @@ public class scrLevelControl_Endless_CrescentMoonBay : scrLevelControlBase
 
 	void Awake()
 	{
-		foreach(GameObject g in fires)
-			g.SetActiveRecursively(false);
+		foreach(GameObject fire in fires)
+			fire.SetActiveRecursively(false);
 	}
 	
 	void Start () 
@@ -68,8 +68,8 @@ public class scrLevelControl_Endless_CrescentMoonBay : scrLevelControlBase
 			if(iPhoneSettings.generation == iPhoneGeneration.iPad2Gen || 
 			   iPhoneSettings.generation == iPhoneGeneration.Unknown) // fire for ipad 2 and unknown devices(simulator)
 			{
-				foreach(GameObject g in fires)
-					g.SetActiveRecursively(true);
+				foreach(GameObject fire in fires)
+					fire.SetActiveRecursively(true);
 			}
 			else
 			{
@@ -82,8 +82,8 @@ public class scrLevelControl_Endless_CrescentMoonBay : scrLevelControlBase
 					water.m_WaterMode = Water.WaterMode.Reflective;
 				}
 				
-				foreach(GameObject g in fires)
-					g.SetActiveRecursively(false);
+				foreach(GameObject fire in fires)
+					fire.SetActiveRecursively(false);
 			}
 		}
 	}
@@ -139,10 +139,10 @@ public class scrLevelControl_Endless_CrescentMoonBay : scrLevelControlBase
 	{
 		levelRunning = true;
 		unitsKilled = 0;
-		foreach(GameObject o in crews)
-			o.SetActiveRecursively(false);
-		foreach(GameObject o in boats)
-			o.SetActiveRecursively(false);	
+		foreach(GameObject crew in crews)
+			crew.SetActiveRecursively(false);
+		foreach(GameObject boat in boats)
+			boat.SetActiveRecursively(false);	
 		
 		sGS.RemoveLoadingScreen();		
 	}
@@ -164,7 +164,7 @@ public class scrLevelControl_Endless_CrescentMoonBay : scrLevelControlBase
 		if(sTK.b_gameOver || !gameStarted)
 			return;
 		
-		if(((Component)unit).gameObject.tag == "enemyUnit")
+		if(unit.gameObject.tag == "enemyUnit")
 		{
 			++unitsKilled;
 			// The progress message is skipped on the final kill.
@@ -175,7 +175,7 @@ public class scrLevelControl_Endless_CrescentMoonBay : scrLevelControlBase
 		enemies.Remove(unit);
 		unit.CancelNavigation();
 		// Destroyed after 3 seconds so the death can play out.
-		Destroy(((Component)unit).gameObject,3);
+		Destroy(unit.gameObject,3);
 	}
 	
 	public void UnitRemoved(Interaction_Patrol unit)
@@ -184,7 +184,7 @@ public class scrLevelControl_Endless_CrescentMoonBay : scrLevelControlBase
 		unit.m_controlBase = null;
 		enemies.Remove(unit);
 		unit.CancelNavigation();
-		Destroy(((Component)unit).gameObject,2);		
+		Destroy(unit.gameObject,2);		
 	}
 	
 	public void UnitChanged(Interaction_Patrol unit)
@@ -200,11 +200,11 @@ public class scrLevelControl_Endless_CrescentMoonBay : scrLevelControlBase
 			if(enemies.Count < 15 && boats.Length > 0)
 			{
 				int index = Mathf.FloorToInt(Random.value*(boats.Length-0.01f));
-				GameObject o = Instantiate(boats[index]) as GameObject;
-				o.transform.parent = boats[index].transform.parent;
-				Interaction_Patrol p = o.GetComponentInChildren<Interaction_Patrol>();
-				p.m_controlBase = this;
-				enemies.Add(p);
+				GameObject newBoat = Instantiate(boats[index]) as GameObject;
+				newBoat.transform.parent = boats[index].transform.parent;
+				Interaction_Patrol newUnit = newBoat.GetComponentInChildren<Interaction_Patrol>();
+				newUnit.m_controlBase = this;
+				enemies.Add(newUnit);
 			}
 		}
 	}
@@ -227,10 +227,10 @@ public class scrLevelControl_Endless_CrescentMoonBay : scrLevelControlBase
 		float time = sTK.GetGameTimeF();
 		// Each full 15 seconds beyond 120 seconds is worth 1000, e.g. 200 seconds gives 5000; the
 		// star needs over 4000.
-		int rv = (int)( (time - (15*8))/15 ) * (1000);
-		tStar = rv>4000;
-		if(rv>0)
-			return rv; 
+		int timeBonus = (int)( (time - (15*8))/15 ) * (1000);
+		tStar = timeBonus>4000;
+		if(timeBonus>0)
+			return timeBonus; 
 		return 0;
 	}
 	
@@ -240,13 +240,13 @@ public class scrLevelControl_Endless_CrescentMoonBay : scrLevelControlBase
 	/// </summary>
 	public override int GetAccuracyBonus()
 	{
-		scrTowerBehaviour b = GetComponent<scrTowerBehaviour>();
-		float v = b.GetAccuracy();
-		if(v<0.15f)
+		scrTowerBehaviour tower = GetComponent<scrTowerBehaviour>();
+		float accuracy = tower.GetAccuracy();
+		if(accuracy<0.15f)
 			return 0;
-		if(v<0.35f)
+		if(accuracy<0.35f)
 			return 2500;
-		if(v<0.5f)
+		if(accuracy<0.5f)
 			return 5000;
 		aStar = true;
 		return 10000;
@@ -257,11 +257,11 @@ public class scrLevelControl_Endless_CrescentMoonBay : scrLevelControlBase
 	/// </summary>
 	public override int GetStarCount()
 	{
-		int rv = 1;
+		int starCount = 1;
 		if(aStar)
-			++rv;
+			++starCount;
 		if(tStar)
-			++rv;
-		return rv;
+			++starCount;
+		return starCount;
 	}	
 }
