@@ -454,7 +454,7 @@ public class scrLevelControl_ForKingAndCountry : scrLevelControlBase
 		// The value is truncated to whole 15s steps above 120s, at 1000 each. For example, 200s
 		// gives (80/15)=5 steps and a bonus of 5000. Any time of 120s or less gives 0 after
 		// clamping.
-		int tBonus = (int)(1000*((int)((gameTime - 120f) / 15f)));
+		int tBonus = 1000*((int)((gameTime - 120f) / 15f));
 		// The time star needs more than 4000, which means at least 5 steps, or a game time of 195s
 		// or more.
 		tStar = (tBonus > 4000)?true:false;
@@ -475,9 +475,8 @@ public class scrLevelControl_ForKingAndCountry : scrLevelControlBase
 		if (unitsEscaped >= escapeCount) {
 			return -99;
 		}
-		// This local variable hides the sTK field and refers to the tower, not the timekeeper.
-		scrTowerBehaviour sTK = GetComponent<scrTowerBehaviour>();
-		float accuracy = sTK.GetAccuracy();
+		scrTowerBehaviour towerBehaviour = GetComponent<scrTowerBehaviour>();
+		float accuracy = towerBehaviour.GetAccuracy();
 		if (accuracy < 0.15f) {
 			return 0;
 		}
