@@ -426,7 +426,7 @@ public class scrLevelControl_HawksTalons : scrLevelControlBase
 		// The value is truncated to whole 15s steps above 120s, at 1000 each. For example, 200s
 		// gives 5 steps and a bonus of 5000, while 120s or less gives 0. The star needs more than
 		// 4000.
-		int tBonus = (int)(1000*((int)((gameTime - 120f) / 15f)));
+		int tBonus = 1000*((int)((gameTime - 120f) / 15f));
 		tStar = (tBonus > 4000)?true:false;
 		return (tBonus>0)?tBonus:0;
 	}
@@ -439,9 +439,8 @@ public class scrLevelControl_HawksTalons : scrLevelControlBase
 		if (catapult.lives == 0 && crossbow.lives == 0) {
 			return -99;
 		}
-		// This local variable hides the sTK field and refers to the tower.
-		scrTowerBehaviour sTK = GetComponent<scrTowerBehaviour>();
-		float accuracy = sTK.GetAccuracy();
+		scrTowerBehaviour towerBehaviour = GetComponent<scrTowerBehaviour>();
+		float accuracy = towerBehaviour.GetAccuracy();
 		if (accuracy < 0.15f) {
 			return 0;
 		}
