@@ -66,9 +66,9 @@ public class scrLevelControl_Endless_DefenderOfTheCrown : scrLevelControlBase
         voManager = FindObjectOfType(typeof(scrVoiceOverManager)) as scrVoiceOverManager;
         camManager = FindObjectOfType(typeof(scrOrbitCameraController)) as scrOrbitCameraController;
 
-        foreach (Interaction_Patrol g in guards)
+        foreach (Interaction_Patrol guard in guards)
         {
-            g.SetActive(false);
+            guard.SetActive(false);
         }
         
         gateAlive = true;
@@ -77,10 +77,10 @@ public class scrLevelControl_Endless_DefenderOfTheCrown : scrLevelControlBase
         firstTimeCrown = true;
         enemies = new List<Interaction_Patrol>();
 
-        string name = SystemInfo.graphicsDeviceName;
+        string deviceName = SystemInfo.graphicsDeviceName;
         // Tegra devices get three times the enemy cap. The two PlayerPrefs flags below override
         // the detection, and the non-Tegra flag wins when both are set.
-        bool tegra = name.ToLower().Contains("tegra");
+        bool tegra = deviceName.ToLower().Contains("tegra");
 
         if (PlayerPrefs.GetInt("tegraOverride", 0) == 1)
             tegra = true;
@@ -131,14 +131,14 @@ public class scrLevelControl_Endless_DefenderOfTheCrown : scrLevelControlBase
 
                 timeTickSpawn += sTK.f_deltaTime;
 
-                foreach (Interaction_Patrol g in guards)
+                foreach (Interaction_Patrol guard in guards)
                 {
                     // Guards are deactivated by their own logic. They are destroyed here and their
                     // navigation is cancelled first.
-                    if (g != null && !g.isActive())
+                    if (guard != null && !guard.isActive())
                     {
-                        g.CancelNavigation();
-                        Destroy(g.gameObject);
+                        guard.CancelNavigation();
+                        Destroy(guard.gameObject);
                     }
                 }
 
@@ -177,17 +177,17 @@ public class scrLevelControl_Endless_DefenderOfTheCrown : scrLevelControlBase
                         // its speed.
                         if(!hadCrown)
                         {
-                            foreach(Interaction_Patrol g in enemies) // Get all patrols and get them to wander around
+                            foreach(Interaction_Patrol enemy in enemies) // Get all patrols and get them to wander around
                             {
-                                if (!g.hasItem)
+                                if (!enemy.hasItem)
                                 {
-                                    g.FreeWander();
+                                    enemy.FreeWander();
                                 }
                                 else
                                 {
-                                    getCrownUnit = g;
-                                    SteeringAgentComponent hIHasCrown = g.GetComponent<SteeringAgentComponent>();
-                                    hIHasCrown.m_maxSpeed = hIHasCrown.m_maxSpeed * 0.75f;
+                                    getCrownUnit = enemy;
+                                    SteeringAgentComponent carrierAgent = enemy.GetComponent<SteeringAgentComponent>();
+                                    carrierAgent.m_maxSpeed = carrierAgent.m_maxSpeed * 0.75f;
                                 }
                             }
                         }
@@ -201,11 +201,11 @@ public class scrLevelControl_Endless_DefenderOfTheCrown : scrLevelControlBase
                             goReturnZone.active = false;
                             hasFinished = true;
 
-                            scrTowerBehaviour hTower = GetComponent<scrTowerBehaviour>();
+                            scrTowerBehaviour tower = GetComponent<scrTowerBehaviour>();
                             // The carrier is handed to the tower as its last killed objective.
                             // This relies on getCrownUnit having been set by the time the crown is
                             // returned.
-                            hTower.lastKilledObjective = getCrownUnit.GetComponent<scrCrumble3>();
+                            tower.lastKilledObjective = getCrownUnit.GetComponent<scrCrumble3>();
 
                             arrReturn.Deactivate();
                             getCrownUnit.PausePatrol(true);
@@ -225,27 +225,27 @@ public class scrLevelControl_Endless_DefenderOfTheCrown : scrLevelControlBase
                         // The starting distance matches the wider radius, so any collider found
                         // can become the nearest.
                         float dist = 30.0f * 30.0f;
-                        float dD;
-                        Collider colD = null;
+                        float sqrDist;
+                        Collider closest = null;
 
                         foreach(Collider col in colliders)
                         {
-                            dD = (col.transform.position - crown.transform.position).sqrMagnitude;
-                            if(dD < dist)
+                            sqrDist = (col.transform.position - crown.transform.position).sqrMagnitude;
+                            if(sqrDist < dist)
                             {
-                                dist = dD;
-                                colD = col;
+                                dist = sqrDist;
+                                closest = col;
                             }
                         }
 
-                        if(colD != null)
+                        if(closest != null)
                         {
                             // Only one unit is sent toward the dropped crown. If none is found,
                             // hadCrown stays true and the search runs again next frame.
                             hadCrown = false;
-                            Interaction_Patrol iColP = colD.GetComponent<Interaction_Patrol>();
-                            iColP.MoveToGameObject(crown.gameObject);
-                            getCrownUnit = iColP;
+                            Interaction_Patrol newCarrier = closest.GetComponent<Interaction_Patrol>();
+                            newCarrier.MoveToGameObject(crown.gameObject);
+                            getCrownUnit = newCarrier;
                         }
                     }
                 }
@@ -268,9 +268,9 @@ public class scrLevelControl_Endless_DefenderOfTheCrown : scrLevelControlBase
         SpawnNewUnitDelayed(6f, 1);
 
 
-        foreach (Interaction_Patrol g in guards)
+        foreach (Interaction_Patrol guard in guards)
         {
-            g.SetActive(true);
+            guard.SetActive(true);
         }
     }
 
@@ -340,12 +340,12 @@ public class scrLevelControl_Endless_DefenderOfTheCrown : scrLevelControlBase
         {
             // Picks an index from 0 to Length-1. Subtracting 0.01 keeps a Random.value of 1.0 from
             // producing Length.
-            int q = Mathf.FloorToInt(Random.value * (runners.Length - 0.01f));
-            GameObject newRun = Instantiate(runners[q]) as GameObject;
-            newRun.transform.parent = runners[q].transform.parent;
-            Interaction_Patrol newUnit = newRun.GetComponentInChildren<Interaction_Patrol>();
-            SteeringAgentComponent gSAC = newUnit.GetComponent<SteeringAgentComponent>();
-            gSAC.m_maxSpeed = gSAC.m_maxSpeed * speedModifier;
+            int index = Mathf.FloorToInt(Random.value * (runners.Length - 0.01f));
+            GameObject newRunner = Instantiate(runners[index]) as GameObject;
+            newRunner.transform.parent = runners[index].transform.parent;
+            Interaction_Patrol newUnit = newRunner.GetComponentInChildren<Interaction_Patrol>();
+            SteeringAgentComponent agent = newUnit.GetComponent<SteeringAgentComponent>();
+            agent.m_maxSpeed = agent.m_maxSpeed * speedModifier;
             newUnit.m_controlBase = this;
             // Units spawned after the crown is taken wander instead of heading for the gate.
             if(crown.isCaptured)
@@ -376,25 +376,25 @@ public class scrLevelControl_Endless_DefenderOfTheCrown : scrLevelControlBase
 
     public override int GetTimeBonus()
     {
-        float awardedTime = sTK.GetGameTimeF();
+        float gameTime = sTK.GetGameTimeF();
         // 1000 points per full 15 seconds beyond 120 seconds. For example, 200 seconds gives
         // (80/15)=5 steps, so 5000 points and the time star. The star needs more than 4000 points,
         // which means at least 195 seconds.
-        int score = 1000 * (int)((awardedTime - 120) / 15);
+        int score = 1000 * (int)((gameTime - 120) / 15);
         tStar = score > 4000;
         return score > 0 ? score : 0;
     }
 
     public override int GetAccuracyBonus()
     {
-        scrTowerBehaviour gTower = GetComponent<scrTowerBehaviour>();
-        float tAccu = gTower.GetAccuracy();
+        scrTowerBehaviour tower = GetComponent<scrTowerBehaviour>();
+        float accuracy = tower.GetAccuracy();
 
-        if(tAccu < 0.15f)
+        if(accuracy < 0.15f)
             return 0;
-        else if (tAccu < 0.35f)
+        else if (accuracy < 0.35f)
             return 2500;
-        else if (tAccu < 0.5f)
+        else if (accuracy < 0.5f)
             return 5000;
 
         // Accuracy of 0.5 or more earns the top bonus and the accuracy star.
