@@ -69,9 +69,9 @@ public class scrLevelControl_Endless_FrozenDead : scrLevelControlBase
 
     void Awake()
     {
-        foreach (GameObject f in fires)
+        foreach (GameObject fire in fires)
         {
-            f.SetActiveRecursively(false);
+            fire.SetActiveRecursively(false);
         }
     }
 
@@ -80,23 +80,23 @@ public class scrLevelControl_Endless_FrozenDead : scrLevelControlBase
     { 
         // The runner templates are taken from every patrol under runnersRoot and hidden, so they
         // only serve as prefabs to clone.
-        Interaction_Patrol[] allPats = runnersRoot.GetComponentsInChildren<Interaction_Patrol>();
-        runners = new GameObject[allPats.Length];
-        int c = 0;
-        foreach(Interaction_Patrol p in allPats)
+        Interaction_Patrol[] runnerPatrols = runnersRoot.GetComponentsInChildren<Interaction_Patrol>();
+        runners = new GameObject[runnerPatrols.Length];
+        int runnerIndex = 0;
+        foreach(Interaction_Patrol p in runnerPatrols)
         {
-            runners[c++] = p.gameObject;
+            runners[runnerIndex++] = p.gameObject;
             p.gameObject.SetActiveRecursively(false);
         }
 
-        foreach (GameObject w in witches)
+        foreach (GameObject witch in witches)
         {
-            w.SetActiveRecursively(false);
+            witch.SetActiveRecursively(false);
         }
 
-        foreach (GameObject t in trolls)
+        foreach (GameObject troll in trolls)
         {
-            t.SetActiveRecursively(false);
+            troll.SetActiveRecursively(false);
         }
 
         if (runners.Length > 0)
@@ -121,8 +121,8 @@ public class scrLevelControl_Endless_FrozenDead : scrLevelControlBase
         currWaveWitchSpan = waves[0].waveSpawnSpecial1 > 0 ? waves[0].waveSpawnCount / waves[0].waveSpawnSpecial1 : 0;
         currWaveTrollSpan = waves[0].waveSpawnSpecial2 > 0 ? waves[0].waveSpawnCount / waves[0].waveSpawnSpecial2 : 0;
 
-        string name = SystemInfo.graphicsDeviceName;
-        bool tegra = name.ToLower().Contains("tegra");
+        string deviceName = SystemInfo.graphicsDeviceName;
+        bool tegra = deviceName.ToLower().Contains("tegra");
 
         if (PlayerPrefs.GetInt("tegraOverride", 0) == 1)
             tegra = true;
@@ -290,21 +290,21 @@ public class scrLevelControl_Endless_FrozenDead : scrLevelControlBase
     {
         spawnCount++;
 
-        int q = Mathf.FloorToInt(Random.value * (runners.Length - 0.01f));
+        int index = Mathf.FloorToInt(Random.value * (runners.Length - 0.01f));
         // Avoids using the same spawn point twice in a row when there is more than one. With a
         // single runner, index 0 is simply reused.
-        while(runners.Length > 1 && q == lastSpawnIndex)
-            q = Mathf.FloorToInt(Random.value * (runners.Length - 0.01f));
+        while(runners.Length > 1 && index == lastSpawnIndex)
+            index = Mathf.FloorToInt(Random.value * (runners.Length - 0.01f));
 
-        lastSpawnIndex = q;
-        GameObject newRun = Instantiate(runners[q]) as GameObject;
-        newRun.transform.parent = runners[q].transform.parent;
-        newRun.transform.position = runners[q].transform.position + new Vector3(Random.value * 2, 0, Random.value * 2);
-        Interaction_Patrol newUnit = newRun.GetComponentInChildren<Interaction_Patrol>();
+        lastSpawnIndex = index;
+        GameObject newRunner = Instantiate(runners[index]) as GameObject;
+        newRunner.transform.parent = runners[index].transform.parent;
+        newRunner.transform.position = runners[index].transform.position + new Vector3(Random.value * 2, 0, Random.value * 2);
+        Interaction_Patrol newUnit = newRunner.GetComponentInChildren<Interaction_Patrol>();
         newUnit.m_controlBase = this;
-        SteeringAgentComponent gSAC = newUnit.GetComponent<SteeringAgentComponent>();
+        SteeringAgentComponent agent = newUnit.GetComponent<SteeringAgentComponent>();
         // Speed is set outright, not scaled, and each completed cycle of waves adds 1.
-        gSAC.m_maxSpeed = waves[currWaveIndex].waveMoveSpeed + currWaveRedo;
+        agent.m_maxSpeed = waves[currWaveIndex].waveMoveSpeed + currWaveRedo;
         enemies.Add(newUnit);
     }
 
@@ -312,15 +312,15 @@ public class scrLevelControl_Endless_FrozenDead : scrLevelControlBase
     {
         spawnCount++;
 
-        int q = Mathf.FloorToInt(Random.value * (witches.Length - 0.01f));
-        GameObject newRun = Instantiate(witches[q]) as GameObject;
-        newRun.transform.parent = witches[q].transform.parent;
-        newRun.transform.position = witches[q].transform.position + new Vector3(Random.value * 2, 0, Random.value * 2);
-        Interaction_Patrol newUnit = newRun.GetComponentInChildren<Interaction_Patrol>();
+        int index = Mathf.FloorToInt(Random.value * (witches.Length - 0.01f));
+        GameObject newWitch = Instantiate(witches[index]) as GameObject;
+        newWitch.transform.parent = witches[index].transform.parent;
+        newWitch.transform.position = witches[index].transform.position + new Vector3(Random.value * 2, 0, Random.value * 2);
+        Interaction_Patrol newUnit = newWitch.GetComponentInChildren<Interaction_Patrol>();
         newUnit.m_controlBase = this;
-        SteeringAgentComponent gSAC = newUnit.GetComponent<SteeringAgentComponent>();
+        SteeringAgentComponent agent = newUnit.GetComponent<SteeringAgentComponent>();
         // Witches move at twice the wave speed, plus the cycle bonus.
-        gSAC.m_maxSpeed = waves[currWaveIndex].waveMoveSpeed * 2 + currWaveRedo;
+        agent.m_maxSpeed = waves[currWaveIndex].waveMoveSpeed * 2 + currWaveRedo;
         enemies.Add(newUnit);
     }
 
@@ -328,11 +328,11 @@ public class scrLevelControl_Endless_FrozenDead : scrLevelControlBase
     {
         spawnCount++;
         
-        int q = Mathf.FloorToInt(Random.value * (trolls.Length - 0.01f));
-        GameObject newRun = Instantiate(trolls[q]) as GameObject;
-        newRun.transform.parent = trolls[q].transform.parent;
-        newRun.transform.position = trolls[q].transform.position + new Vector3(Random.value * 2, 0, Random.value * 2);
-        Interaction_Patrol newUnit = newRun.GetComponentInChildren<Interaction_Patrol>();
+        int index = Mathf.FloorToInt(Random.value * (trolls.Length - 0.01f));
+        GameObject newTroll = Instantiate(trolls[index]) as GameObject;
+        newTroll.transform.parent = trolls[index].transform.parent;
+        newTroll.transform.position = trolls[index].transform.position + new Vector3(Random.value * 2, 0, Random.value * 2);
+        Interaction_Patrol newUnit = newTroll.GetComponentInChildren<Interaction_Patrol>();
         newUnit.m_controlBase = this;
         // Trolls keep the speed from their prefab.
         enemies.Add(newUnit);
@@ -355,24 +355,24 @@ public class scrLevelControl_Endless_FrozenDead : scrLevelControlBase
 
     public override int GetTimeBonus()
     {
-        float awardedTime = sTK.GetGameTimeF();
+        float gameTime = sTK.GetGameTimeF();
         // Same time bonus as the crown level: 1000 per 15 seconds over 120, and the star requires
         // more than 4000.
-        int score = 1000 * (int)((awardedTime - 120) / 15);
+        int score = 1000 * (int)((gameTime - 120) / 15);
         tStar = score > 4000;
         return score > 0 ? score : 0;
     }
 
     public override int GetAccuracyBonus()
     {
-        scrTowerBehaviour gTower = GetComponent<scrTowerBehaviour>();
-        float tAccu = gTower.GetAccuracy();
+        scrTowerBehaviour tower = GetComponent<scrTowerBehaviour>();
+        float accuracy = tower.GetAccuracy();
 
-        if (tAccu < 0.15f)
+        if (accuracy < 0.15f)
             return 0;
-        else if (tAccu < 0.35f)
+        else if (accuracy < 0.35f)
             return 2500;
-        else if (tAccu < 0.5f)
+        else if (accuracy < 0.5f)
             return 5000;
 
         aStar = true;
