@@ -62,7 +62,7 @@ public class scrLevelControl_HelmsKeep : scrLevelControlBase {
 		enemies = new List<Interaction_Patrol>();
 		string gpu = SystemInfo.graphicsDeviceName;
 		bool isTegra = gpu.ToLower().Contains("tegra");
-		int tegra = -1;
+		int tegraLevel = -1;
 		if(PlayerPrefs.GetInt("tegraOverride", 0) == 1) {
 			isTegra = true;
 		}
@@ -71,14 +71,14 @@ public class scrLevelControl_HelmsKeep : scrLevelControlBase {
 		}
 		if(isTegra == true) {
 			if(gpu.Contains("2"))
-				tegra = 2;
+				tegraLevel = 2;
 			else if(gpu.Contains("3"))
-				tegra = 3;
+				tegraLevel = 3;
 		}
 		
 		// Only devices detected as Tegra 3 get three times as many concurrent enemies and a halved
 		// first spawn interval.
-		if(isTegra && tegra >= 3) {
+		if(isTegra && tegraLevel >= 3) {
 			maxEnemies *= 3;
 			timeTillSpawn *= 0.5f;
 		}
@@ -172,10 +172,10 @@ public class scrLevelControl_HelmsKeep : scrLevelControlBase {
 						if(crown.isReturned) {
 							goReturnZone.active = false;
 							hasFinished = true;
-							scrTowerBehaviour towerEnemy = GetComponent<scrTowerBehaviour>();
+							scrTowerBehaviour tower = GetComponent<scrTowerBehaviour>();
 							// Both getCrownUnit and its scrCrumble3 component must exist once the
 							// crown is returned.
-							towerEnemy.lastKilledObjective = getCrownUnit.GetComponent<scrCrumble3>();
+							tower.lastKilledObjective = getCrownUnit.GetComponent<scrCrumble3>();
 							arrReturn.Deactivate();
 							getCrownUnit.PausePatrol(true);
 							voManager.PlayVoiceOver(VoiceOverRace.vor_Viking, VoiceOverType.vot_Taunt, 0f, true);
@@ -188,12 +188,12 @@ public class scrLevelControl_HelmsKeep : scrLevelControlBase {
 						if(overlap.Length == 0)
 							overlap = Physics.OverlapSphere(crown.transform.position, 30f, 262144);
 						float distance = 900;
-						float tmp;
+						float sqrDist;
 						Collider closest = null;
 						foreach(Collider c in overlap) {
-							tmp = (c.transform.position - crown.transform.position).sqrMagnitude;
-							if(tmp < distance) {
-								distance = tmp;
+							sqrDist = (c.transform.position - crown.transform.position).sqrMagnitude;
+							if(sqrDist < distance) {
+								distance = sqrDist;
 								closest = c;
 							}
 						}
@@ -335,8 +335,8 @@ public class scrLevelControl_HelmsKeep : scrLevelControlBase {
 	public override int GetAccuracyBonus() {
 		if(unitsKilled < killCount)
 			return -99;
-		scrTowerBehaviour towerEnemy = GetComponent<scrTowerBehaviour>();
-		float acc = towerEnemy.GetAccuracy();
+		scrTowerBehaviour tower = GetComponent<scrTowerBehaviour>();
+		float acc = tower.GetAccuracy();
 		
 		if(acc < 0.15f)
 			return 0;
