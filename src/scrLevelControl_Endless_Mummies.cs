@@ -58,15 +58,15 @@ public class scrLevelControl_Endless_Mummies : scrLevelControlBase
 	
 		// The runners array is rebuilt from the children of runnersRoot, so any inspector value is
 		// replaced.
-		Interaction_Patrol[] tempRunners = runnersRoot.GetComponentsInChildren<Interaction_Patrol>();
-		runners = new GameObject[ tempRunners.Length ];
+		Interaction_Patrol[] runnerPatrols = runnersRoot.GetComponentsInChildren<Interaction_Patrol>();
+		runners = new GameObject[ runnerPatrols.Length ];
 		int count = 0;
-		foreach ( Interaction_Patrol i in tempRunners ) {
-			runners[ count++ ] = i.gameObject;
-			i.gameObject.SetActiveRecursively( false );
+		foreach ( Interaction_Patrol runner in runnerPatrols ) {
+			runners[ count++ ] = runner.gameObject;
+			runner.gameObject.SetActiveRecursively( false );
 		}
-		foreach ( GameObject i in scarabBosses ) {
-			i.SetActiveRecursively( false );
+		foreach ( GameObject boss in scarabBosses ) {
+			boss.SetActiveRecursively( false );
 		}
 		if ( runners.Length > 0 ) {
 			timeTillSpawn = timeTillSpawnBase;
@@ -282,10 +282,10 @@ public class scrLevelControl_Endless_Mummies : scrLevelControlBase
 		float gameTime = sTK.GetGameTimeF();
 		// At 200 s, (80 / 15) truncates to 5, giving 5000. The star needs more than 4000, which
 		// means 195 s or more. Under 2 minutes the result is 0 or negative, so 0 is returned.
-		int time = 1000 * (int)(( gameTime - 120 ) / 15); // 1000 bonus for every 15 seconds over 2 minutes
-		tStar = time > 4000;		
-		if ( time > 0 ) {
-			return time;
+		int timeBonus = 1000 * (int)(( gameTime - 120 ) / 15); // 1000 bonus for every 15 seconds over 2 minutes
+		tStar = timeBonus > 4000;		
+		if ( timeBonus > 0 ) {
+			return timeBonus;
 		}
 		return 0;
 	}
