@@ -156,11 +156,11 @@ public class scrLevelControl_Async_Egyptian_Mummies : scrLevelControlBase{
       // The -0.01 keeps Random.value of 1.0 inside the array. With 20 rushers, the index range is
       // 0..19.
       int i=Mathf.FloorToInt(Random.value*(rushers.Length-0.01f));
-      scrCrumble3 thisC=rushers[i].gameObject.GetComponent<scrCrumble3>();
-      if (thisC.lives==0) {
-        thisC.gameObject.SetActiveRecursively(true);
-        thisC.GetComponentInChildren<Animation>()["idle1"].time=Random.value*3.0f;
-        thisC.lives=1;
+      scrCrumble3 crumble=rushers[i].gameObject.GetComponent<scrCrumble3>();
+      if (crumble.lives==0) {
+        crumble.gameObject.SetActiveRecursively(true);
+        crumble.GetComponentInChildren<Animation>()["idle1"].time=Random.value*3.0f;
+        crumble.lives=1;
         setCount++;
       }
     }
