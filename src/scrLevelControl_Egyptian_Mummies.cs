@@ -243,10 +243,10 @@ public class scrLevelControl_Egyptian_Mummies : scrLevelControlBase{
       
       int i=Mathf.FloorToInt(Random.value*(scarabBosses.Length-0.01f));
     
-      GameObject newRunner = Instantiate(scarabBosses[i]) as GameObject;
-      newRunner.transform.parent=scarabBosses[i].transform.parent;
-      newRunner.transform.position = scarabBosses[i].transform.position + new Vector3(Random.value*2.0f,0,Random.value*2.0f);
-      Interaction_Patrol newUnit=newRunner.GetComponentInChildren<Interaction_Patrol>();
+      GameObject newBoss = Instantiate(scarabBosses[i]) as GameObject;
+      newBoss.transform.parent=scarabBosses[i].transform.parent;
+      newBoss.transform.position = scarabBosses[i].transform.position + new Vector3(Random.value*2.0f,0,Random.value*2.0f);
+      Interaction_Patrol newUnit=newBoss.GetComponentInChildren<Interaction_Patrol>();
       newUnit.m_controlBase=this;
       enemies.Add(newUnit);
   }
