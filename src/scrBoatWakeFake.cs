@@ -40,16 +40,15 @@ public class scrBoatWakeFake : MonoBehaviour
 		this.wake.transform.localScale = Vector3.zero;
 		this.lastPos = this.boat.transform.position;
 		this.currspeed = 0f;
-		UnityEngine.Object @object = UnityEngine.Object.FindObjectOfType(typeof(scrTimeKeeper));
-		this.sTK = @object as scrTimeKeeper;
+		this.sTK = UnityEngine.Object.FindObjectOfType(typeof(scrTimeKeeper)) as scrTimeKeeper;
 	}
 
 	private void Update()
 	{
 		// lastPos is set only in Start, so this measures distance from the starting point, not
 		// per-frame movement, and the value saturates at 1 once the boat is far enough away.
-		float num = Mathf.Clamp((this.boat.transform.position - this.lastPos).sqrMagnitude / this.fullspeed, 0f, 1f);
-		this.currspeed = Mathf.Lerp(this.currspeed, num, this.sTK.f_deltaTime);
+		float targetSpeed = Mathf.Clamp((this.boat.transform.position - this.lastPos).sqrMagnitude / this.fullspeed, 0f, 1f);
+		this.currspeed = Mathf.Lerp(this.currspeed, targetSpeed, this.sTK.f_deltaTime);
 		this.wake.transform.localScale = new Vector3(this.currspeed, 1f, this.currspeed);
 		this.wake["boatWake"].speed = this.currspeed * this.animspeed;
 		this.boat["walk"].speed = this.currspeed * this.animspeedWalk;
