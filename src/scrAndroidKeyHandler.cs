@@ -31,7 +31,7 @@ GetGameManagerReference();
 			}
 			else if(backScript != null){
 				if(backFunctionName == "Pause") {
-					scrTimeKeeper tk = (scrTimeKeeper) backScript.GetComponent<scrTimeKeeper>();
+					scrTimeKeeper tk = backScript.GetComponent<scrTimeKeeper>();
 					if (tk.b_paused) {
 				        EtceteraAndroidManager.alertButtonClickedEvent += ButtonPressedDelegate;
 				        EtceteraAndroid.showAlert( I18n.GetI18nStringFromTag( "CONFIRM_QUIT_GAME" ), string.Empty, "Yes", "No" );
