@@ -165,17 +165,17 @@ public class scrMangaMechControl : MonoBehaviour {
 	{
 		RaycastHit hit;
 		// Aim follows the barrel's own axis from origin to point.
-		Vector3 frwrd = (barrelPoint.position-barrelOrigin.position).normalized;
+		Vector3 aimDir = (barrelPoint.position-barrelOrigin.position).normalized;
 		
 		laserSight.SetPosition(0, barrelPoint.position);
 		// Layer mask 1 tests only the Default layer.
-		if (Physics.Raycast(barrelPoint.position, frwrd, out hit, laserSightDistance, 1))
+		if (Physics.Raycast(barrelPoint.position, aimDir, out hit, laserSightDistance, 1))
 		{
-			laserSight.SetPosition(1, barrelPoint.position+frwrd*hit.distance);
+			laserSight.SetPosition(1, barrelPoint.position+aimDir*hit.distance);
 		}
 		else
 		{
-			laserSight.SetPosition(1, barrelPoint.position+frwrd*laserSightDistance);
+			laserSight.SetPosition(1, barrelPoint.position+aimDir*laserSightDistance);
 		}
 		
 		// facingMagnitude is never set here, so fire comes from the A key, with debounce allowing
