@@ -141,35 +141,35 @@ public class GameLevelAsyncData {
 
     public void Deserialize(string s) {
         int index = 0;
-        string[] s2 = split(s);
+        string[] fields = split(s);
         
-        matchId = s2[index]; index++;
-        levelToLoadObjectPath = s2[index]; index++;
-        currPlayerIndex = s2i(s2[index]); index++;
-        currTurn = s2i(s2[index]); index++;
-        playerNames[0] = s2[index]; index++;
-        playerNames[1] = s2[index]; index++;
-        playerIds[0] = s2[index]; index++;
-        playerIds[1] = s2[index]; index++;
-        weaponUpgradesPlayer1[0] = s2i(s2[index]); index++;
-        weaponUpgradesPlayer1[1] = s2i(s2[index]); index++;
-        weaponUpgradesPlayer2[0] = s2i(s2[index]); index++;
-        weaponUpgradesPlayer2[1] = s2i(s2[index]); index++;
-        playerScores[0] = s2i(s2[index]); index++;
-        playerScores[1] = s2i(s2[index]); index++;
+        matchId = fields[index]; index++;
+        levelToLoadObjectPath = fields[index]; index++;
+        currPlayerIndex = s2i(fields[index]); index++;
+        currTurn = s2i(fields[index]); index++;
+        playerNames[0] = fields[index]; index++;
+        playerNames[1] = fields[index]; index++;
+        playerIds[0] = fields[index]; index++;
+        playerIds[1] = fields[index]; index++;
+        weaponUpgradesPlayer1[0] = s2i(fields[index]); index++;
+        weaponUpgradesPlayer1[1] = s2i(fields[index]); index++;
+        weaponUpgradesPlayer2[0] = s2i(fields[index]); index++;
+        weaponUpgradesPlayer2[1] = s2i(fields[index]); index++;
+        playerScores[0] = s2i(fields[index]); index++;
+        playerScores[1] = s2i(fields[index]); index++;
         
         // A target is a name, 3 position, 3 rotation and lives: 8 fields.
-        targets = new AsyncDestructibleObject[ readCount(s2, index, 8) ]; index++;
+        targets = new AsyncDestructibleObject[ readCount(fields, index, 8) ]; index++;
         for(int i=0; i<targets.Length; i++) {
             targets[i] = new AsyncDestructibleObject();
-            targets[i].name = s2[index]; index++;
-            targets[i].position.x = s2f(s2[index]); index++;
-            targets[i].position.y = s2f(s2[index]); index++;
-            targets[i].position.z = s2f(s2[index]); index++; 
-			targets[i].rotation.x = s2f(s2[index]); index++;
-			targets[i].rotation.y = s2f(s2[index]); index++;
-			targets[i].rotation.z = s2f(s2[index]); index++; 
-            targets[i].lives = s2i(s2[index]); index++;	
+            targets[i].name = fields[index]; index++;
+            targets[i].position.x = s2f(fields[index]); index++;
+            targets[i].position.y = s2f(fields[index]); index++;
+            targets[i].position.z = s2f(fields[index]); index++; 
+			targets[i].rotation.x = s2f(fields[index]); index++;
+			targets[i].rotation.y = s2f(fields[index]); index++;
+			targets[i].rotation.z = s2f(fields[index]); index++; 
+            targets[i].lives = s2i(fields[index]); index++;	
 			// The scene object link is not serialized and must be bound again after loading.
 			targets[i].gameObject = null;	
         }          
@@ -177,22 +177,22 @@ public class GameLevelAsyncData {
         gameTurns = new List<AsyncTurnState>();
         // A turn has at least 10 fields (9 fixed plus the lives count), so 10 is the minimum used
         // for the bound.
-        int gameTurnsLen = readCount(s2, index++, 10);        
+        int gameTurnsLen = readCount(fields, index++, 10);        
         for(int i=0; i<gameTurnsLen; i++) {
             gameTurns.Add(new AsyncTurnState());
-            gameTurns[i].playerIndex = s2i(s2[index]); index++;            
-            gameTurns[i].turn = s2i(s2[index]); index++;
-            gameTurns[i].playerScore = s2i(s2[index]); index++;
-            gameTurns[i].weaponNameUsed = s2[index]; index++;
-            gameTurns[i].weaponForward.x = s2f(s2[index]); index++;
-            gameTurns[i].weaponForward.y = s2f(s2[index]); index++;
-            gameTurns[i].weaponForward.z = s2f(s2[index]); index++;
-            gameTurns[i].weaponStrength = s2f(s2[index]); index++;
-            gameTurns[i].lives = new int[readCount(s2, index, 1)]; index++;
+            gameTurns[i].playerIndex = s2i(fields[index]); index++;            
+            gameTurns[i].turn = s2i(fields[index]); index++;
+            gameTurns[i].playerScore = s2i(fields[index]); index++;
+            gameTurns[i].weaponNameUsed = fields[index]; index++;
+            gameTurns[i].weaponForward.x = s2f(fields[index]); index++;
+            gameTurns[i].weaponForward.y = s2f(fields[index]); index++;
+            gameTurns[i].weaponForward.z = s2f(fields[index]); index++;
+            gameTurns[i].weaponStrength = s2f(fields[index]); index++;
+            gameTurns[i].lives = new int[readCount(fields, index, 1)]; index++;
             for(int j=0; j<gameTurns[i].lives.Length; j++) {
-                gameTurns[i].lives[j] = s2i(s2[index]); index++;
+                gameTurns[i].lives[j] = s2i(fields[index]); index++;
             }                
-            gameTurns[i].projectileType = s2i(s2[index]); index++;
+            gameTurns[i].projectileType = s2i(fields[index]); index++;
         }
     }            
 }
