@@ -523,9 +523,8 @@ public class scrGameLevelAsyncManager : MonoBehaviour
 	public void GetAllAsyncGames()
 	{
 		GameCenterTurnBasedBinding.loadMatches();
-		string matchId = string.Empty;
 		// An empty id clears the current match so no stale match data is loaded.
-		GameCenterTurnBasedBinding.changeCurrentMatch(matchId);
+		GameCenterTurnBasedBinding.changeCurrentMatch(string.Empty);
 
 		_asyncWaitingForMatchData = true;
 	}
