@@ -21,9 +21,9 @@ public class InventorySlot{
 		GameObject prefab 					= Resources.Load("Projectiles/" + resourcesProjectilePrefab.name, typeof(GameObject)) as GameObject;
 		GameObject projectile 				= UnityEngine.Object.Instantiate(prefab) as GameObject;		
 		
-		scrProjectile projctl   			= projectile.GetComponent<scrProjectile>();
-		if(projctl != null) {
-			ProjectileLoadHelper.LoadValues(projctl, type);
+		scrProjectile projectileScript		= projectile.GetComponent<scrProjectile>();
+		if(projectileScript != null) {
+			ProjectileLoadHelper.LoadValues(projectileScript, type);
 		}
 
 		return projectile;
@@ -199,9 +199,9 @@ public class scrProjectileInventory : MonoBehaviour {
 	
 	public scrProjectile GetProjectileScript(ProjectileType pt) {
 		// Indexed by the enum value directly, so pt must be less than projectiles.Length.
-		GameObject		goTewl					= projectiles[(int)pt].GetProjectileInstance();
-		if(goTewl != null) {
-			return goTewl.GetComponent<scrProjectile>();
+		GameObject		instance				= projectiles[(int)pt].GetProjectileInstance();
+		if(instance != null) {
+			return instance.GetComponent<scrProjectile>();
 		}
 		return null;
 	}
