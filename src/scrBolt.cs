@@ -50,49 +50,48 @@ public class scrBolt : scrProjectile
 			}
 			this.hasHitTarget = true;
 		}
-		scrCrumble3 scrCrumble = other.gameObject.GetComponent("scrCrumble3") as scrCrumble3;
-		scrCrumble3 scrCrumble2 = scrCrumble;
+		scrCrumble3 crumb = other.gameObject.GetComponent("scrCrumble3") as scrCrumble3;
 		// Only targets allowing hits, and crossbow hits in particular, take damage.
-		if (scrCrumble != null && scrCrumble2.m_CanTakeHits && scrCrumble2.m_CanTakeHitsFromCrossbow)
+		if (crumb != null && crumb.m_CanTakeHits && crumb.m_CanTakeHitsFromCrossbow)
 		{
-			int num = scrCrumble2.doCollision(base.rigidbody.velocity.magnitude, base.collider.bounds.center, this.tower, this.tower.floater, this.puType);
-			if (num > 0)
+			int score = crumb.doCollision(base.rigidbody.velocity.magnitude, base.collider.bounds.center, this.tower, this.tower.floater, this.puType);
+			if (score > 0)
 			{
 				// Hitting your own tower's object costs half the points instead of earning them,
 				// e.g. 10 becomes -5.
-				if (this.tower == scrCrumble2.tower)
+				if (this.tower == crumb.tower)
 				{
-					num = -num / 2;
+					score = -score / 2;
 				}
 				// AddPoints may change the amount, so the floater shows only what it returns when
 				// positive.
-				num = this.tower.AddPoints(num, 0);
-				if (num > 0)
+				score = this.tower.AddPoints(score, 0);
+				if (score > 0)
 				{
-					this.tower.floater.NewScoreFloater(base.collider.bounds.center, num, this.tower.orbitCam.gameCamera);
+					this.tower.floater.NewScoreFloater(base.collider.bounds.center, score, this.tower.orbitCam.gameCamera);
 				}
 				if (!this.hasHitTarget)
 				{
 					this.weapon.WeaponHit();
 				}
 				this.hasHitTarget = true;
-				if (scrCrumble2.surfaceSound == SurfaceSoundType.ss_Rock)
+				if (crumb.surfaceSound == SurfaceSoundType.ss_Rock)
 				{
 					this.soundFx.PlaySFX(1);
 				}
-				else if (scrCrumble2.surfaceSound == SurfaceSoundType.ss_Wood)
+				else if (crumb.surfaceSound == SurfaceSoundType.ss_Wood)
 				{
 					this.soundFx.PlaySFX(2);
 				}
-				else if (scrCrumble2.surfaceSound == SurfaceSoundType.ss_Explosive)
+				else if (crumb.surfaceSound == SurfaceSoundType.ss_Explosive)
 				{
 					this.soundFx.PlaySFX(3);
 				}
 				this.detonated = true;
-				GameObject gameObject = UnityEngine.Object.Instantiate(this.explosionEmitter.gameObject) as GameObject;
-				gameObject.transform.position = base.collider.bounds.center;
-				gameObject.active = true;
-				gameObject.particleEmitter.Emit(50);
+				GameObject effect = UnityEngine.Object.Instantiate(this.explosionEmitter.gameObject) as GameObject;
+				effect.transform.position = base.collider.bounds.center;
+				effect.active = true;
+				effect.particleEmitter.Emit(50);
 			}
 			// The area blast runs once per bolt even if it passes through several targets.
 			if (!this.hasHit)
@@ -102,9 +101,9 @@ public class scrBolt : scrProjectile
 				{
 					Vector3 position = base.transform.position;
 					// Red power-up triples both the blast radius and the force.
-					float num2 = 3f;
-					Collider[] array = Physics.OverlapSphere(position, this.explosionRadius * num2);
-					foreach (Collider collider in array)
+					float effectPowerMod = 3f;
+					Collider[] cols = Physics.OverlapSphere(position, this.explosionRadius * effectPowerMod);
+					foreach (Collider collider in cols)
 					{
 						if (!collider)
 						{
@@ -112,31 +111,31 @@ public class scrBolt : scrProjectile
 						}
 						if (collider.rigidbody)
 						{
-							scrCrumble = (scrCrumble2 = (collider.gameObject.GetComponent("scrCrumble3") as scrCrumble3));
-							if (scrCrumble != null)
+							crumb = collider.gameObject.GetComponent("scrCrumble3") as scrCrumble3;
+							if (crumb != null)
 							{
-								int num3 = scrCrumble2.doCollision(this.power * num2, this.tower, this.tower.floater, this.puType);
-								if (num3 > 0)
+								int blastScore = crumb.doCollision(this.power * effectPowerMod, this.tower, this.tower.floater, this.puType);
+								if (blastScore > 0)
 								{
-									if (this.tower == scrCrumble2.tower)
+									if (this.tower == crumb.tower)
 									{
-										num3 = -num3 / 2;
+										blastScore = -blastScore / 2;
 									}
 									else
 									{
 										// Blast damage on other towers scores double, own tower
 										// costs half.
-										num3 *= 2;
+										blastScore *= 2;
 									}
-									num3 = this.tower.AddPoints(num3, 0);
-									if (num3 > 0)
+									blastScore = this.tower.AddPoints(blastScore, 0);
+									if (blastScore > 0)
 									{
-										this.tower.floater.NewScoreFloater(base.transform.position, num3, this.tower.orbitCam.gameCamera);
+										this.tower.floater.NewScoreFloater(base.transform.position, blastScore, this.tower.orbitCam.gameCamera);
 									}
 								}
 								this.detonated = true;
 							}
-							collider.rigidbody.AddExplosionForce(this.power * num2, position, this.explosionRadius * num2, 3f);
+							collider.rigidbody.AddExplosionForce(this.power * effectPowerMod, position, this.explosionRadius * effectPowerMod, 3f);
 						}
 					}
 				}
