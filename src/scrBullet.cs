@@ -66,37 +66,37 @@ public class scrBullet : scrProjectile
 				}
 				this.hasHitTarget = true;
 			}
-			scrCrumble3 scrCrumble;
-			if ((scrCrumble = (other.GetComponent("scrCrumble3") as scrCrumble3)) != null)
+			scrCrumble3 crumb;
+			if ((crumb = (other.GetComponent("scrCrumble3") as scrCrumble3)) != null)
 			{
-				int num = scrCrumble.doCollision(base.rigidbody.velocity.magnitude, base.collider.bounds.center, this.tower, this.tower.floater, this.puType);
-				if (num > 0)
+				int score = crumb.doCollision(base.rigidbody.velocity.magnitude, base.collider.bounds.center, this.tower, this.tower.floater, this.puType);
+				if (score > 0)
 				{
-					if (this.tower == scrCrumble.tower)
+					if (this.tower == crumb.tower)
 					{
-						num = -num / 2;
+						score = -score / 2;
 					}
 					else
 					{
 						// Direct hits on other towers score double; own tower costs half.
-						num *= 2;
+						score *= 2;
 					}
 					// Bullets pass 1 as AddPoints' second argument, bolts pass 0.
-					num = this.tower.AddPoints(num, 1);
-					if (num > 0)
+					score = this.tower.AddPoints(score, 1);
+					if (score > 0)
 					{
-						this.tower.floater.NewScoreFloater(base.transform.position, num, this.tower.orbitCam.gameCamera);
+						this.tower.floater.NewScoreFloater(base.transform.position, score, this.tower.orbitCam.gameCamera);
 					}
 					this.didDetonate = true;
-					if (scrCrumble.surfaceSound == SurfaceSoundType.ss_Rock)
+					if (crumb.surfaceSound == SurfaceSoundType.ss_Rock)
 					{
 						this.soundFx.PlaySFX(1);
 					}
-					else if (scrCrumble.surfaceSound == SurfaceSoundType.ss_Wood)
+					else if (crumb.surfaceSound == SurfaceSoundType.ss_Wood)
 					{
 						this.soundFx.PlaySFX(2);
 					}
-					else if (scrCrumble.surfaceSound == SurfaceSoundType.ss_Explosive)
+					else if (crumb.surfaceSound == SurfaceSoundType.ss_Explosive)
 					{
 						this.soundFx.PlaySFX(3);
 					}
@@ -109,13 +109,13 @@ public class scrBullet : scrProjectile
 				this.detonated = true;
 				if (this.explosionEmitter != null)
 				{
-					GameObject gameObject = UnityEngine.Object.Instantiate(this.explosionEmitter.gameObject) as GameObject;
-					gameObject.transform.position = base.transform.position;
-					gameObject.active = true;
-					gameObject.particleEmitter.Emit(50);
+					GameObject effect = UnityEngine.Object.Instantiate(this.explosionEmitter.gameObject) as GameObject;
+					effect.transform.position = base.transform.position;
+					effect.active = true;
+					effect.particleEmitter.Emit(50);
 				}
 				Vector3 position = base.transform.position;
-				float num2 = 1f;
+				float effectPowerMod = 1f;
 				if (this.hitEffect != null)
 				{
 					scrParticleEffect freeEffect = this.hitEffect.GetFreeEffect();
@@ -123,37 +123,37 @@ public class scrBullet : scrProjectile
 					freeEffect.targetPos = base.transform.position;
 					freeEffect.TriggerEffect(base.gameObject);
 				}
-				Collider[] array = Physics.OverlapSphere(position, this.explosionRadius * num2);
-				foreach (Collider collider in array)
+				Collider[] cols = Physics.OverlapSphere(position, this.explosionRadius * effectPowerMod);
+				foreach (Collider collider in cols)
 				{
 					if (!collider)
 					{
 						continue;
 					}
-					if ((scrCrumble = (collider.gameObject.GetComponent("scrCrumble3") as scrCrumble3)) != null)
+					if ((crumb = (collider.gameObject.GetComponent("scrCrumble3") as scrCrumble3)) != null)
 					{
-						int num3 = scrCrumble.doCollision(this.power * num2, this.tower, this.tower.floater, this.puType);
-						if (num3 > 0)
+						int score = crumb.doCollision(this.power * effectPowerMod, this.tower, this.tower.floater, this.puType);
+						if (score > 0)
 						{
-							if (this.tower == scrCrumble.tower)
+							if (this.tower == crumb.tower)
 							{
-								num3 = -num3 / 2;
+								score = -score / 2;
 							}
 							else
 							{
-								num3 *= 2;
+								score *= 2;
 							}
-							num3 = this.tower.AddPoints(num3, 1);
-							if (num3 > 0)
+							score = this.tower.AddPoints(score, 1);
+							if (score > 0)
 							{
-								this.tower.floater.NewScoreFloater(base.transform.position, num3, this.tower.orbitCam.gameCamera);
+								this.tower.floater.NewScoreFloater(base.transform.position, score, this.tower.orbitCam.gameCamera);
 							}
 						}
 						this.didDetonate = true;
 					}
 					if (collider.rigidbody)
 					{
-						collider.rigidbody.AddExplosionForce(this.power * num2, position, this.explosionRadius * num2, 3f);
+						collider.rigidbody.AddExplosionForce(this.power * effectPowerMod, position, this.explosionRadius * effectPowerMod, 3f);
 					}
 				}
 			}

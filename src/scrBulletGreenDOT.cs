@@ -56,8 +56,8 @@ public class scrBulletGreenDOT : scrProjectile
 			if (this.currTickTime > this.tickLength)
 			{
 				this.currTickTime = 0f;
-				Collider[] array = Physics.OverlapSphere(base.transform.position, this.damageRadius);
-				foreach (Collider collider in array)
+				Collider[] cols = Physics.OverlapSphere(base.transform.position, this.damageRadius);
+				foreach (Collider collider in cols)
 				{
 					if (!collider)
 					{
@@ -66,26 +66,26 @@ public class scrBulletGreenDOT : scrProjectile
 					// Each body in range has a damageChance chance per tick, 0.5 by default.
 					if (collider.rigidbody && UnityEngine.Random.value < this.damageChance)
 					{
-						scrCrumble3 scrCrumble;
+						scrCrumble3 crumb;
 						// Only units with patrol behaviour take tick damage, so buildings are
 						// spared.
-						if ((scrCrumble = (collider.gameObject.GetComponent("scrCrumble3") as scrCrumble3)) != null && collider.gameObject.GetComponent("Interaction_Patrol") != null)
+						if ((crumb = (collider.gameObject.GetComponent("scrCrumble3") as scrCrumble3)) != null && collider.gameObject.GetComponent("Interaction_Patrol") != null)
 						{
-							int num = scrCrumble.doCollision(this.power, this.tower, this.tower.floater, this.puType);
-							if (num > 0)
+							int score = crumb.doCollision(this.power, this.tower, this.tower.floater, this.puType);
+							if (score > 0)
 							{
-								if (this.tower == scrCrumble.tower)
+								if (this.tower == crumb.tower)
 								{
-									num = -num / 2;
+									score = -score / 2;
 								}
 								else
 								{
-									num *= 2;
+									score *= 2;
 								}
-								num = this.tower.AddPoints(num, 1);
-								if (num > 0)
+								score = this.tower.AddPoints(score, 1);
+								if (score > 0)
 								{
-									this.tower.floater.NewScoreFloater(base.transform.position, num, this.tower.orbitCam.gameCamera);
+									this.tower.floater.NewScoreFloater(base.transform.position, score, this.tower.orbitCam.gameCamera);
 								}
 							}
 						}
@@ -127,35 +127,35 @@ public class scrBulletGreenDOT : scrProjectile
 				}
 				this.hasHitTarget = true;
 			}
-			scrCrumble3 scrCrumble;
-			if ((scrCrumble = (other.GetComponent("scrCrumble3") as scrCrumble3)) != null)
+			scrCrumble3 crumb;
+			if ((crumb = (other.GetComponent("scrCrumble3") as scrCrumble3)) != null)
 			{
-				int num = scrCrumble.doCollision(base.rigidbody.velocity.magnitude, base.collider.bounds.center, this.tower, this.tower.floater, this.puType);
-				if (num > 0)
+				int score = crumb.doCollision(base.rigidbody.velocity.magnitude, base.collider.bounds.center, this.tower, this.tower.floater, this.puType);
+				if (score > 0)
 				{
-					if (this.tower == scrCrumble.tower)
+					if (this.tower == crumb.tower)
 					{
-						num = -num / 2;
+						score = -score / 2;
 					}
 					else
 					{
-						num *= 2;
+						score *= 2;
 					}
-					num = this.tower.AddPoints(num, 1);
-					if (num > 0)
+					score = this.tower.AddPoints(score, 1);
+					if (score > 0)
 					{
-						this.tower.floater.NewScoreFloater(base.transform.position, num, this.tower.orbitCam.gameCamera);
+						this.tower.floater.NewScoreFloater(base.transform.position, score, this.tower.orbitCam.gameCamera);
 					}
 					this.didDetonate = true;
-					if (scrCrumble.surfaceSound == SurfaceSoundType.ss_Rock)
+					if (crumb.surfaceSound == SurfaceSoundType.ss_Rock)
 					{
 						this.soundFx.PlaySFX(1);
 					}
-					else if (scrCrumble.surfaceSound == SurfaceSoundType.ss_Wood)
+					else if (crumb.surfaceSound == SurfaceSoundType.ss_Wood)
 					{
 						this.soundFx.PlaySFX(2);
 					}
-					else if (scrCrumble.surfaceSound == SurfaceSoundType.ss_Explosive)
+					else if (crumb.surfaceSound == SurfaceSoundType.ss_Explosive)
 					{
 						this.soundFx.PlaySFX(3);
 					}
@@ -164,12 +164,12 @@ public class scrBulletGreenDOT : scrProjectile
 			if (!this.detonated && !this.environmental)
 			{
 				this.detonated = true;
-				GameObject gameObject = UnityEngine.Object.Instantiate(this.explosionEmitter.gameObject) as GameObject;
-				gameObject.transform.position = base.transform.position;
-				gameObject.active = true;
-				gameObject.particleEmitter.Emit(50);
+				GameObject effect = UnityEngine.Object.Instantiate(this.explosionEmitter.gameObject) as GameObject;
+				effect.transform.position = base.transform.position;
+				effect.active = true;
+				effect.particleEmitter.Emit(50);
 				Vector3 position = base.transform.position;
-				float num2 = 1f;
+				float effectPowerMod = 1f;
 				if (this.hitEffect != null)
 				{
 					scrParticleEffect freeEffect = this.hitEffect.GetFreeEffect();
@@ -180,30 +180,30 @@ public class scrBulletGreenDOT : scrProjectile
 					freeEffect.TriggerEffect(base.gameObject);
 				}
 				// The first blast only damages; unlike scrBullet it pushes no rigidbodies.
-				Collider[] array = Physics.OverlapSphere(position, this.explosionRadius * num2);
-				foreach (Collider collider in array)
+				Collider[] cols = Physics.OverlapSphere(position, this.explosionRadius * effectPowerMod);
+				foreach (Collider collider in cols)
 				{
 					if (!collider)
 					{
 						continue;
 					}
-					if ((scrCrumble = (collider.gameObject.GetComponent("scrCrumble3") as scrCrumble3)) != null)
+					if ((crumb = (collider.gameObject.GetComponent("scrCrumble3") as scrCrumble3)) != null)
 					{
-						int num3 = scrCrumble.doCollision(this.power * num2, this.tower, this.tower.floater, this.puType);
-						if (num3 > 0)
+						int score = crumb.doCollision(this.power * effectPowerMod, this.tower, this.tower.floater, this.puType);
+						if (score > 0)
 						{
-							if (this.tower == scrCrumble.tower)
+							if (this.tower == crumb.tower)
 							{
-								num3 = -num3 / 2;
+								score = -score / 2;
 							}
 							else
 							{
-								num3 *= 2;
+								score *= 2;
 							}
-							num3 = this.tower.AddPoints(num3, 1);
-							if (num3 > 0)
+							score = this.tower.AddPoints(score, 1);
+							if (score > 0)
 							{
-								this.tower.floater.NewScoreFloater(base.transform.position, num3, this.tower.orbitCam.gameCamera);
+								this.tower.floater.NewScoreFloater(base.transform.position, score, this.tower.orbitCam.gameCamera);
 							}
 						}
 						this.didDetonate = true;
