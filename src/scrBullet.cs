@@ -39,15 +39,15 @@ public class scrBullet : scrProjectile
 
 	private void OnCollisionEnter(Collision other)
 	{
-		this.DoSomething(other.gameObject);
+		this.HandleContact(other.gameObject);
 	}
 
 	private void OnTriggerEnter(Collider other)
 	{
-		this.DoSomething(other.gameObject);
+		this.HandleContact(other.gameObject);
 	}
 
-	private void DoSomething(GameObject other)
+	private void HandleContact(GameObject other)
 	{
 		// Reset per contact, so only damage from this contact can register a weapon hit below.
 		this.didDetonate = false;

@@ -105,15 +105,15 @@ public class scrBulletGreenDOT : scrProjectile
 
 	private void OnCollisionEnter(Collision other)
 	{
-		this.DoSomething(other.gameObject);
+		this.HandleContact(other.gameObject);
 	}
 
 	private void OnTriggerEnter(Collider other)
 	{
-		this.DoSomething(other.gameObject);
+		this.HandleContact(other.gameObject);
 	}
 
-	private void DoSomething(GameObject other)
+	private void HandleContact(GameObject other)
 	{
 		this.didDetonate = false;
 		// Unlike scrBullet, contacts never mark this as dying so it can sit and tick.

@@ -108,15 +108,15 @@ public class scrBulletGreenDotWithMesh : scrProjectile
 	
 	void OnCollisionEnter(Collision other)
 	{
-		DoSomething(other.gameObject);
+		HandleContact(other.gameObject);
 	}
 	
 	void OnTriggerEnter(Collider other)
 	{
-		DoSomething(other.gameObject);
+		HandleContact(other.gameObject);
 	}
 	
-	private void DoSomething(GameObject other)
+	private void HandleContact(GameObject other)
 	{
 		// Reset for each contact so WeaponHit below reflects only this contact.
 		didDetonate = false;

@@ -49,15 +49,15 @@ public class scrBulletIceball : scrProjectile
 
 	void OnCollisionEnter(Collision other)
 	{
-		DoSomething(other.gameObject);
+		HandleContact(other.gameObject);
 	}
 	
 	void OnTriggerEnter(Collider other)
 	{
-		DoSomething(other.gameObject);
+		HandleContact(other.gameObject);
 	}
 
-	private void DoSomething(GameObject other)
+	private void HandleContact(GameObject other)
 	{	
 		didDetonate = false;
 		
