@@ -36,14 +36,9 @@ public class scrBossController : MonoBehaviour
 
 	private scrTimeKeeper sTK;
 
-	public scrBossController()
-	{
-	}
-
 	private void Awake()
 	{
-		UnityEngine.Object @object = UnityEngine.Object.FindObjectOfType(typeof(scrTimeKeeper));
-		this.sTK = @object as scrTimeKeeper;
+		this.sTK = UnityEngine.Object.FindObjectOfType(typeof(scrTimeKeeper)) as scrTimeKeeper;
 	}
 
 	private void Start()
@@ -120,10 +115,10 @@ public class scrBossController : MonoBehaviour
 				this.saMyself.PlayArbitraryAnimation("hits3", true);
 				// Random 1 to 2 second delay; patrol resumes 1 second after the skill and attacks
 				// wait 1.5 seconds after it.
-				float num = 1f + 1f * UnityEngine.Random.value;
-				this.ipMyself.PausePatrolDelayed(false, num + 1f);
-				this.ipMyself.SetAttackDelay(num + 1.5f);
-				this.DoSpecialSkillDelayed(0, num);
+				float skillDelay = 1f + 1f * UnityEngine.Random.value;
+				this.ipMyself.PausePatrolDelayed(false, skillDelay + 1f);
+				this.ipMyself.SetAttackDelay(skillDelay + 1.5f);
+				this.DoSpecialSkillDelayed(0, skillDelay);
 				// Next idle special is scheduled 6 to 12 seconds out.
 				this.specialTicker = 6f + UnityEngine.Random.value * 6f;
 			}

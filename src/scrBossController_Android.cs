@@ -47,14 +47,9 @@ public class scrBossController_Android : MonoBehaviour
 
 	private scrTimeKeeper sTK;
 
-	public scrBossController_Android()
-	{
-	}
-
 	private void Awake()
 	{
-		UnityEngine.Object @object = UnityEngine.Object.FindObjectOfType(typeof(scrTimeKeeper));
-		this.sTK = @object as scrTimeKeeper;
+		this.sTK = UnityEngine.Object.FindObjectOfType(typeof(scrTimeKeeper)) as scrTimeKeeper;
 	}
 
 	private void Start()
@@ -102,23 +97,22 @@ public class scrBossController_Android : MonoBehaviour
 	{
 		if (this.alive)
 		{
-			bool flag = false;
-			int num = 0;
+			bool armsStanding = false;
+			int armsLeft = 0;
 			// Counts arms still standing to drive the health bar; an empty array reads as no arms
 			// left.
-			scrCrumble3[] array = this.armLasers;
-			foreach (scrCrumble3 scrCrumble in array)
+			foreach (scrCrumble3 arm in this.armLasers)
 			{
-				if (scrCrumble.lives > 0)
+				if (arm.lives > 0)
 				{
-					flag = true;
-					num++;
+					armsStanding = true;
+					armsLeft++;
 				}
 			}
-			this.healthBar.CurrValue = num;
+			this.healthBar.CurrValue = armsLeft;
 			// hasArms is never cleared here, so the body blast and lightning shutdown repeat every
 			// frame after the arms fall.
-			if (this.hasArms && !flag)
+			if (this.hasArms && !armsStanding)
 			{
 				this.armLightning.SetActiveRecursively(false);
 				// A force of 10000 with the red power-up is meant to take the body's lives to
@@ -139,10 +133,10 @@ public class scrBossController_Android : MonoBehaviour
 				this.currLives = this.crMyself.lives;
 				this.ipMyself.PausePatrol(true);
 				this.saMyself.PlayArbitraryAnimation("hits3", true);
-				float num2 = 1f + 1f * UnityEngine.Random.value;
-				this.ipMyself.PausePatrolDelayed(false, num2 + 1f);
-				this.ipMyself.SetAttackDelay(num2 + 1.5f);
-				this.DoSpecialSkillDelayed(0, num2);
+				float skillDelay = 1f + 1f * UnityEngine.Random.value;
+				this.ipMyself.PausePatrolDelayed(false, skillDelay + 1f);
+				this.ipMyself.SetAttackDelay(skillDelay + 1.5f);
+				this.DoSpecialSkillDelayed(0, skillDelay);
 				this.specialTicker = 6f + UnityEngine.Random.value * 6f;
 			}
 			else
