@@ -30,15 +30,15 @@ public class scrPowerUpDisplay : MonoBehaviour {
 	/// <summary>
 	/// If this runs before Start, the sprite is fetched here so the call still works.
 	/// </summary>
-	public bool SetProjectile(ProjectileType pow, int team) {
+	public bool SetProjectile(ProjectileType type, int team) {
 		if(mySprite == null) {
 			mySprite 						= GetComponent<PackedSprite>();
 			mySprite.Hide(myProjectileType != ProjectileType.pjt_Standard);
 		}	
 		
 		if(team == myTeam && mySprite != null) {
-			mySprite.Hide(pow != myProjectileType);
-			return (pow == myProjectileType);		
+			mySprite.Hide(type != myProjectileType);
+			return (type == myProjectileType);		
 		}
 		return false;
 	}

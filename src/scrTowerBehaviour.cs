@@ -207,7 +207,7 @@ public class scrTowerBehaviour : MonoBehaviour
     }
 
     // setters
-    public void SetPowerUp(PowerUpType t, int a)
+    public void SetPowerUp(PowerUpType t, int shots)
     {
         // Only the red power-up has an effect; it grants three fireballs.
         if (t == PowerUpType.pu_Red)
@@ -231,19 +231,19 @@ public class scrTowerBehaviour : MonoBehaviour
     /// Every display is asked to show projectile t; the last one that accepts it becomes the ammo
     /// label target.
     /// </summary>
-    public void SetProjectile(ProjectileType t, int a)
+    public void SetProjectile(ProjectileType t, int ammo)
     {
         m_activeProjectile = t;
-        m_ammo = a;
+        m_ammo = ammo;
 
         foreach (scrPowerUpDisplay pupd in pupDisplays)
         {
             if (pupd.SetProjectile(t, teamIndex))
             {
                 m_displayPowerUp = pupd;
-                if (a > 0)
+                if (ammo > 0)
                 {
-                    m_displayPowerUp.lblAmmo.Text = "" + a;
+                    m_displayPowerUp.lblAmmo.Text = "" + ammo;
                 }
                 else
                 {
@@ -658,16 +658,16 @@ public class scrTowerBehaviour : MonoBehaviour
 
             if (inGamePanelName != string.Empty)
             {
-                float foo = UnityEngine.Random.value;
-                if (foo > 0.99f)
+                float voiceRoll = UnityEngine.Random.value;
+                if (voiceRoll > 0.99f)
                 {
                     voManager.PlayVoiceOver(teamRace, VoiceOverType.vot_EasterEgg, 1f, false);
                 }
-                else if (foo > 0.95f)
+                else if (voiceRoll > 0.95f)
                 {
                     voManager.PlayVoiceOver(teamRace, VoiceOverType.vot_ShotHit, 1f, false);
                 }
-                else if (foo > 0.9f)
+                else if (voiceRoll > 0.9f)
                 {
                     voManager.PlayVoiceOver(teamRace, VoiceOverType.vot_Taunt, 1f, false);
                 }
