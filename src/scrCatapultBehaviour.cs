@@ -820,7 +820,7 @@ public class scrCatapultBehaviour : MonoBehaviour
             {
             // the user let go: fire if the pull was long enough
 			trajectoryBlob.SetActiveRecursively(false);
-            float pathOkay = Mathf.Pow( ctl.magnitude, powPowerFact );
+            float pullStrength = Mathf.Pow( ctl.magnitude, powPowerFact );
 
 				
 			dirty = true;
@@ -830,7 +830,7 @@ public class scrCatapultBehaviour : MonoBehaviour
             
             // Release fires only past 1.5, the same threshold below which the preview is hidden,
             // so a short tap cancels rather than firing a weak shot.
-            if ( pathOkay > 1.5f )
+            if ( pullStrength > 1.5f )
             {
                 doShoot = true;
             }
