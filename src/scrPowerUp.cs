@@ -122,7 +122,7 @@ public class scrPowerUp : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 
-		sTK = ( scrTimeKeeper )FindObjectOfType( typeof( scrTimeKeeper ) ) as scrTimeKeeper;
+		sTK = FindObjectOfType( typeof( scrTimeKeeper ) ) as scrTimeKeeper;
 
 		// start spawn time of -1 implies the object should be spawned in already
 		if( startSpawned ) {
