@@ -15,7 +15,7 @@ public class scrBonusSpawn : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
-		startTime = 00.0f;
+		startTime = 0.0f;
 		mainCamera = GameObject.Find("Main Camera").camera;
 		sTK = FindObjectOfType(typeof(scrTimeKeeper)) as scrTimeKeeper;
 	}
