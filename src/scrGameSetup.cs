@@ -235,8 +235,8 @@ public class scrGameSetup : MonoBehaviour
 	{
 		// The prefs key is built from the scene and layout names, so every stored value for a level
 		// is found again in later runs; renaming either loses its high scores and stars.
-		string prefsLevelNumber = gameData.sceneToLoad + "." + gameData.levelToEnable;
-		int highScore = PlayerPrefs.GetInt(prefsLevelNumber + ".highscore0", 0);
+		string levelPrefsKey = gameData.sceneToLoad + "." + gameData.levelToEnable;
+		int highScore = PlayerPrefs.GetInt(levelPrefsKey + ".highscore0", 0);
 		if (players == 1)
 		{
 			scoreSingle.gameObject.SetActiveRecursively(true);
@@ -323,7 +323,7 @@ public class scrGameSetup : MonoBehaviour
 			if (playerFinalScore > highScore)
 			{
 				playerHS.Hide(false);
-				PlayerPrefs.SetInt(prefsLevelNumber + ".highscore0", playerFinalScore);
+				PlayerPrefs.SetInt(levelPrefsKey + ".highscore0", playerFinalScore);
 			}
 			else
 			{
@@ -337,12 +337,12 @@ public class scrGameSetup : MonoBehaviour
 			scrShopFramework.AddCoins(coinScore);
 			
 			// write the star count for the level
-			int currLevelStars = PlayerPrefs.GetInt(prefsLevelNumber + ".stars0", 0);
+			int currLevelStars = PlayerPrefs.GetInt(levelPrefsKey + ".stars0", 0);
 			
 			// get the star prefs
-			bool starScore = (PlayerPrefs.GetInt(prefsLevelNumber + ".starScore0", 0) == 1); 
-			bool starAccur = (PlayerPrefs.GetInt(prefsLevelNumber + ".starAccur0", 0) == 1); 
-			bool starTime = (PlayerPrefs.GetInt(prefsLevelNumber + ".starTime0", 0) == 1); 
+			bool starScore = (PlayerPrefs.GetInt(levelPrefsKey + ".starScore0", 0) == 1); 
+			bool starAccur = (PlayerPrefs.GetInt(levelPrefsKey + ".starAccur0", 0) == 1); 
+			bool starTime = (PlayerPrefs.GetInt(levelPrefsKey + ".starTime0", 0) == 1); 
 			
 			SpriteText playerScoreTarget = scoreHolder.Find("player/player 1 score target").gameObject.GetComponent<SpriteText>();
 			SpriteText playerAccuracyTarget = scoreHolder.Find("player/player 1 accuracy target").gameObject.GetComponent<SpriteText>();
@@ -379,17 +379,17 @@ public class scrGameSetup : MonoBehaviour
 				timePoint = ((sTK.GetGameTimeF() >= gameData.timeGoal) && tBonuses[0] != -99 || starTime);
 			}
 			
-			PlayerPrefs.SetInt(prefsLevelNumber + ".starScore0", scorePoint ? 1 : 0);
-			PlayerPrefs.SetInt(prefsLevelNumber + ".starAccur0" , accurPoint ? 1 : 0);
-			PlayerPrefs.SetInt(prefsLevelNumber + ".starTime0", timePoint ? 1 : 0);
+			PlayerPrefs.SetInt(levelPrefsKey + ".starScore0", scorePoint ? 1 : 0);
+			PlayerPrefs.SetInt(levelPrefsKey + ".starAccur0" , accurPoint ? 1 : 0);
+			PlayerPrefs.SetInt(levelPrefsKey + ".starTime0", timePoint ? 1 : 0);
 			
 			//set values in iCloud
 			
 			if(iCloudBinding.isiCloudAvailable())
 			{
-				iCloudBinding.setInt(scorePoint ? 1 : 0, prefsLevelNumber + ".starScore0");
-				iCloudBinding.setInt(accurPoint ? 1 : 0, prefsLevelNumber + ".starAccur0");
-				iCloudBinding.setInt(timePoint ? 1 : 0, prefsLevelNumber + ".starTime0");
+				iCloudBinding.setInt(scorePoint ? 1 : 0, levelPrefsKey + ".starScore0");
+				iCloudBinding.setInt(accurPoint ? 1 : 0, levelPrefsKey + ".starAccur0");
+				iCloudBinding.setInt(timePoint ? 1 : 0, levelPrefsKey + ".starTime0");
 			}
 			
 			//show the star achievment display
@@ -414,11 +414,11 @@ public class scrGameSetup : MonoBehaviour
 			// lost.
 			if(newStarCount > currLevelStars)
 			{
-				PlayerPrefs.SetInt(prefsLevelNumber + ".stars0", newStarCount);
+				PlayerPrefs.SetInt(levelPrefsKey + ".stars0", newStarCount);
 				
 				if(iCloudBinding.isiCloudAvailable())
 				{
-					iCloudBinding.setInt(newStarCount, prefsLevelNumber + ".stars0");
+					iCloudBinding.setInt(newStarCount, levelPrefsKey + ".stars0");
 				}
 			}
 			
@@ -907,7 +907,7 @@ public class scrGameSetup : MonoBehaviour
 		{
 			panelManager.BringIn(campaignName);
 			GameObject choice = GameObject.Find(campaignName);
-			levelListSingle = (UIScrollList)choice.GetComponentInChildren<UIScrollList>();
+			levelListSingle = choice.GetComponentInChildren<UIScrollList>();
 		}
 	}
 	
