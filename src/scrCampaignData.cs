@@ -107,23 +107,23 @@ public class scrCampaignData : MonoBehaviour
 		}
 	}
 	
-	private void UpdateStarAchievement(float val)
+	private void UpdateStarAchievement(float starPercent)
 	{
 		// All stars collected and not yet recorded?
-		if (val >= 99f && PlayerPrefs.GetInt(campaignGcID + ".goldweapons",0) == 0)
+		if (starPercent >= 99f && PlayerPrefs.GetInt(campaignGcID + ".goldweapons",0) == 0)
 		{
 			// If so - record this and award the gold guns
 			PlayerPrefs.SetInt(campaignGcID + ".goldweapons",1);
 			
-			scrGameSetup gameMgr = FindObjectOfType(typeof(scrGameSetup)) as scrGameSetup;
-			gameMgr.CelebrateGoldWeaponAchieved();
+			scrGameSetup gameSetup = FindObjectOfType(typeof(scrGameSetup)) as scrGameSetup;
+			gameSetup.CelebrateGoldWeaponAchieved();
 		}
 
 		// report to game center regardless
 		if (Application.platform == RuntimePlatform.IPhonePlayer)
 			if (GameCenterBinding.isGameCenterAvailable())
 				if (GameCenterBinding.isPlayerAuthenticated())
-					GameCenterBinding.reportAchievement (campaignGcID + ".stars",val);
+					GameCenterBinding.reportAchievement (campaignGcID + ".stars",starPercent);
 	}
 	
 	private void UpdateCampaignScore(int score)
