@@ -298,9 +298,9 @@ public class scrGameManager : MonoBehaviour {
         }
 
         scrGroundSplatter[] groundSplatter = (scrGroundSplatter[])FindObjectsOfType(typeof(scrGroundSplatter));
-        foreach (scrGroundSplatter gSpatter in groundSplatter)
+        foreach (scrGroundSplatter gSplatter in groundSplatter)
         {
-            Destroy(gSpatter.gameObject);
+            Destroy(gSplatter.gameObject);
         }
 
         currLevelLayoutGo = null;
@@ -360,9 +360,9 @@ public class scrGameManager : MonoBehaviour {
         }
 
         scrGroundSplatter[] groundSplatter = (scrGroundSplatter[])FindObjectsOfType(typeof(scrGroundSplatter));
-        foreach (scrGroundSplatter gSpatter in groundSplatter)
+        foreach (scrGroundSplatter gSplatter in groundSplatter)
         {
-            Destroy(gSpatter.gameObject);
+            Destroy(gSplatter.gameObject);
         }
 
         currLevelLayout.Activate(gameLevelToLoad);
