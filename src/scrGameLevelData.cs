@@ -60,30 +60,30 @@ public class GameLevelData
     public string Serialize()
     {
         string ret = "";
-        string sb = ",";
+        string separator = ",";
 
         // No field may contain a comma, because Deserialize splits on every comma and the later
         // fields would shift.
-        ret = ret + sceneToLoad + sb + levelToEnable + sb + levelNameTag + sb + objectiveString + sb;
+        ret = ret + sceneToLoad + separator + levelToEnable + separator + levelNameTag + separator + objectiveString + separator;
 
-        ret = ret + i2s(startAmmo) + sb + b2s(destroyTower) + sb + b2s(destroyFlags) + sb + b2s(destroyUnits) + sb;
+        ret = ret + i2s(startAmmo) + separator + b2s(destroyTower) + separator + b2s(destroyFlags) + separator + b2s(destroyUnits) + separator;
 
         // No separator is added after the misc count because each array part below starts with its
         // own.
-        ret = ret + i2s(scorePoints) + sb + f2s(timeLimit) + sb + destroyMiscName + sb + i2s(destroyMiscCount);
+        ret = ret + i2s(scorePoints) + separator + f2s(timeLimit) + separator + destroyMiscName + separator + i2s(destroyMiscCount);
 
         // Both arrays must be non-null here; each is written as its length followed by its items,
         // e.g. ",2,a,b".
-        ret = ret + sb + raceSelections.Length;
+        ret = ret + separator + raceSelections.Length;
         foreach (string rs in raceSelections)
         {
-            ret = ret + sb + rs;
+            ret = ret + separator + rs;
         }
 
-        ret = ret + sb + chosenRandomLayouts.Length;
+        ret = ret + separator + chosenRandomLayouts.Length;
         foreach (int crl in chosenRandomLayouts)
         {
-            ret = ret + sb + crl;
+            ret = ret + separator + crl;
         }
 
         return ret;
@@ -275,24 +275,24 @@ public class scrGameLevelData : MonoBehaviour {
 
 		while (score > 0)
 		{
-			int f = score % 1000;
+			int group = score % 1000;
 
 			// Only the leading group is left unpadded.
 			if (score < 1000)
 			{
-				s = f + s;
+				s = group + s;
 			}
-			else if (f < 10)
+			else if (group < 10)
 			{
-				s = ",00" + f + s;
+				s = ",00" + group + s;
 			}
-			else if (f < 100)
+			else if (group < 100)
 			{
-				s = ",0" + f + s;
+				s = ",0" + group + s;
 			}
 			else
 			{
-				s = "," + f + s;
+				s = "," + group + s;
 			}
 
 			score /= 1000;
