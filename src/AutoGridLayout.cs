@@ -44,7 +44,6 @@ public class AutoGridLayout : GridLayoutGroup
 		// 5+5, the available height is 300-20-10=270, giving cells 90 tall.
 		float availableHeight = base.rectTransform.rect.height - (rows - 1f) * base.spacing.y - (float)(base.padding.top + base.padding.bottom);
 		float availableWidth = base.rectTransform.rect.width - (columns - 1f) * base.spacing.x - (float)(base.padding.right + base.padding.left);
-		Vector2 cellSize = new Vector2(availableWidth / columns, availableHeight / rows);
-		base.cellSize = cellSize;
+		base.cellSize = new Vector2(availableWidth / columns, availableHeight / rows);
 	}
 }
