@@ -20,8 +20,8 @@ public class scrAspectRatio : MonoBehaviour
 	
 	void Start() 
 	{
-		float ar43 = 1.25f;
-        float ar4322 = 1.3333334f;
+		float ar54 = 1.25f;
+        float ar43 = 1.3333334f;
         float ar32 = 1.50f;
         float ar1610 = 1.6f;
 		float ar169 = 1.7777778f;
@@ -38,8 +38,8 @@ public class scrAspectRatio : MonoBehaviour
 		
 		//actual difference between common aspects is below .2f,
 		//but we are pushing it to make it more visible in-game
-		float offsetPercentage = (aspectRatio - ar4322) 
-			/ (ar169 - ar4322);
+		float offsetPercentage = (aspectRatio - ar43) 
+			/ (ar169 - ar43);
 			
 		Debug.Log("" + aspectRatio);
 		
