@@ -29,13 +29,13 @@ public class scrAudioMute : MonoBehaviour
 	void Start ()
 	{
 		slot = 0;
-		bool m = PlayerPrefs.GetInt("sfxMute", 0) == 1;
+		bool sfxMuted = PlayerPrefs.GetInt("sfxMute", 0) == 1;
 		
 		foreach(AudioSource source in sources){
-			source.mute = m;
+			source.mute = sfxMuted;
 		}
 		if(special != null){
-			special.mute = m;
+			special.mute = sfxMuted;
 		}
 	}
 	
