@@ -46,18 +46,18 @@ public class scrStreamSelector : MonoBehaviour {
             
             string gpu = SystemInfo.graphicsDeviceName;
             bool tegra = gpu.ToLower().Contains("tegra");
-            int m = -1;
+            int tegraVersion = -1;
             if (tegra)
             {
                 if (gpu.Contains("2"))
-                    m = 2;
+                    tegraVersion = 2;
                 else if (gpu.Contains("3"))
-                    m = 3;
+                    tegraVersion = 3;
             }
 
             // Any non-Tegra GPU, a Tegra below 3, or active stereo 3D falls back to the low-end
             // setup.
-            if (!tegra || (tegra && m < 3 || Nv3DVChecker.isEnabled()))
+            if (!tegra || (tegra && tegraVersion < 3 || Nv3DVChecker.isEnabled()))
             {
                 lowEndDevice = true;
             }
@@ -88,7 +88,7 @@ public class scrStreamSelector : MonoBehaviour {
             {
                 Water w = (o.GetComponent("Water") as Water);
                 // Reflects only layer 14, which cuts the cost of rendering reflections.
-                w.m_ReflectLayers = (LayerMask)(int)(1<<14);
+                w.m_ReflectLayers = (LayerMask)(1<<14);
             }
         }
     }
