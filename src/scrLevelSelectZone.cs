@@ -84,10 +84,8 @@ public class scrLevelSelectZone : MonoBehaviour {
 			if (levelNum < 10)
 				prestring += "0";
 			string idextra = prestring + ""+ levelNum;
-			int num = PlayerPrefs.GetInt(idextra+".icecream",0);
-			inf.iGoldIcecreams = num;
-			num = PlayerPrefs.GetInt(idextra+".monster",0);
-			inf.iGoldMonsterBits = num;
+			inf.iGoldIcecreams = PlayerPrefs.GetInt(idextra+".icecream",0);
+			inf.iGoldMonsterBits = PlayerPrefs.GetInt(idextra+".monster",0);
 			
 			bool exMarkTemp = (PlayerPrefs.GetInt(idextra+".hasplayed", 0) == 0);
 			// Once level 1 is marked, no later level gets a mark.
@@ -150,11 +148,11 @@ public class scrLevelSelectZone : MonoBehaviour {
 		}
 	}
 	
-	public void ShowLevelZoneDetail(int l)
+	public void ShowLevelZoneDetail(int levelIndex)
 	{
-		chosenLevelIndex = l;
+		chosenLevelIndex = levelIndex;
 		
-		scrLevelInfo info = levelData[l];
+		scrLevelInfo info = levelData[levelIndex];
 		
 		foreach (scrLevelInfo inf in levelData)
 		{
@@ -188,11 +186,11 @@ public class scrLevelSelectZone : MonoBehaviour {
 		iGoldIcecreams = info.iGoldIcecreams;
 		
 		string prestring = "score.";
-		if ((l+1) < 10)
+		if ((levelIndex+1) < 10)
 			prestring += "0";
 		
-		// Score keys are one-based like the gold keys: l = 0 reads "score.01.0.1.score".
-		string idextra = prestring + ""+ (l+1);
+		// Score keys are one-based like the gold keys: levelIndex = 0 reads "score.01.0.1.score".
+		string idextra = prestring + ""+ (levelIndex+1);
 		// Mode 0 is endless and mode 1 frenzy; an unsaved level shows "aaa - 0".
 		labelEndlessScore.Text = PlayerPrefs.GetString(idextra+".0.1.name","aaa");
 		labelEndlessScore.Text += " - " + FormatScore(PlayerPrefs.GetInt(idextra+".0.1.score",0));
