@@ -12,8 +12,8 @@ public class scrMeshParticleRenderer : MonoBehaviour
 		sTK = FindObjectOfType(typeof(scrTimeKeeper)) as scrTimeKeeper;
 		pe = GetComponent<ParticleEmitter>();
 		
-		string name = SystemInfo.graphicsDeviceName;
-		bool isTegra = name.ToLower().Contains("tegra");
+		string gpuName = SystemInfo.graphicsDeviceName;
+		bool isTegra = gpuName.ToLower().Contains("tegra");
 		int version = -1;
 		
 		if (PlayerPrefs.GetInt("tegraOverride",0) == 1)
@@ -23,10 +23,10 @@ public class scrMeshParticleRenderer : MonoBehaviour
 		
 		if (isTegra) 
 		{
-			if (name.Contains("2")) 
+			if (gpuName.Contains("2")) 
 			{
 				version = 2;
-			} else if (name.Contains("3")) 
+			} else if (gpuName.Contains("3")) 
 			{
 				version = 3;
 			}
