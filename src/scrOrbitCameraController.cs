@@ -611,15 +611,15 @@ public class scrOrbitCameraController : MonoBehaviour {
 				XZaxisAmount = 0.0f;
 				zoomAmount = 0.0f;
 			
-			bool p;
+			bool onePointer;
 			// On desktop the mouse stands in for a single touch, and its phase is built from the
 			// button state below.
 			if (Application.platform != RuntimePlatform.IPhonePlayer) {
-				p = Input.GetMouseButton(0) || Input.GetMouseButtonUp(0);
+				onePointer = Input.GetMouseButton(0) || Input.GetMouseButtonUp(0);
 			} else {
-				p = Input.touchCount == 1;
+				onePointer = Input.touchCount == 1;
 			}
-			if (zoomCamBegin == false && p) {
+			if (zoomCamBegin == false && onePointer) {
 				if (Input.touchCount == 1){
 					Touch t = Input.GetTouch(0);
 					ipos = t.position;
@@ -660,12 +660,12 @@ public class scrOrbitCameraController : MonoBehaviour {
 					zoomCamBegin = false;
 				}
 				else if (oneFingerSwiping && orbitCamBegin && iphase == TouchPhase.Moved) {
-					Vector3 t2 = ipos - oneFingerSwipe; 
+					Vector3 drag = ipos - oneFingerSwipe; 
 					// Movements of 2 pixels or less are ignored, which keeps a tap from counting
 					// as a drag.
-					if (t2.sqrMagnitude > 4.0f) {
-						YaxisAmount = t2.x;
-						XZaxisAmount = t2.y;
+					if (drag.sqrMagnitude > 4.0f) {
+						YaxisAmount = drag.x;
+						XZaxisAmount = drag.y;
 						
 						oneFingerSwipe = ipos;
 						dragging = true;
