@@ -17,8 +17,8 @@ public class scrHintRotator : MonoBehaviour
 	{
 		if(index != indexOld)
 		{
-			foreach(SpriteText f in englishHints)
-				f.gameObject.SetActiveRecursively(false);
+			foreach(SpriteText hint in englishHints)
+				hint.gameObject.SetActiveRecursively(false);
 			englishHints[index].gameObject.SetActiveRecursively(true);
 			indexOld = index;
 		}
