@@ -78,13 +78,13 @@ public class scrLevelControl_Multiplayer_KotH_01 : scrLevelControlBase {
 
 		// A clone of each runner root becomes the starting rushers. The clone is made after the
 		// originals are deactivated, so the rushers start inactive as well.
-		GameObject rusherroot = Instantiate(runnersLeftRoot) as GameObject;
-		rusherroot.transform.parent = runnersLeftRoot.transform.parent;
-		rushersLeft = rusherroot.GetComponentsInChildren<Interaction_Patrol>();
+		GameObject rusherLeftRoot = Instantiate(runnersLeftRoot) as GameObject;
+		rusherLeftRoot.transform.parent = runnersLeftRoot.transform.parent;
+		rushersLeft = rusherLeftRoot.GetComponentsInChildren<Interaction_Patrol>();
 
-		GameObject rusherleftroot = Instantiate(runnersRightRoot) as GameObject;
-		rusherleftroot.transform.parent = runnersRightRoot.transform.parent;
-		rushersRight = rusherleftroot.GetComponentsInChildren<Interaction_Patrol>();
+		GameObject rusherRightRoot = Instantiate(runnersRightRoot) as GameObject;
+		rusherRightRoot.transform.parent = runnersRightRoot.transform.parent;
+		rushersRight = rusherRightRoot.GetComponentsInChildren<Interaction_Patrol>();
 
 		if(runnersLeft.Length>0)
 			timeTillSpawn = timeTillSpawnBase;
