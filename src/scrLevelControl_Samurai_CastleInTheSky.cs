@@ -116,8 +116,8 @@ public class scrLevelControl_Samurai_CastleInTheSky : scrLevelControlBase
 			}
 		}
 
-		// notTegra3 is computed but not read in this method.
-		bool notTegra3 = isTegra && tegraVersion >= 3;
+		// isTegra3 is computed but not read in this method.
+		bool isTegra3 = isTegra && tegraVersion >= 3;
 
 		if( isTegra ) 
 		{

@@ -101,7 +101,7 @@ public class scrLevelControl_Samurai_FirstContact : scrLevelControlBase
 			}
 		}
 		
-		bool notTegra3 = isTegra && tegraVersion >= 3;
+		bool isTegra3 = isTegra && tegraVersion >= 3;
 		
 		if( isTegra ) 
 		{

@@ -102,7 +102,7 @@ public class scrLevelControl_Samurai_GreatSpire : scrLevelControlBase
 			}
 		}
 		
-		bool notTegra3 = isTegra && tegraVersion >= 3;
+		bool isTegra3 = isTegra && tegraVersion >= 3;
 		
 		if( isTegra ) 
 		{
