@@ -33,7 +33,7 @@ public scrCrumble3 catapult_stage1,
                    crossbow_stage1;
 
 protected int unitsKilled = 0,
-              myUnitsKilled = 0;
+              myUnitsLeft = 0;
 
 protected float timeTillSpawn = 0f;
 protected float timeTickSpawn = 0f;
@@ -166,9 +166,9 @@ private void Start () {
     timeTillSpawn = -1f;
   }
   
-  // myUnitsKilled counts down the living friendly rushers. When it reaches zero the level
+  // myUnitsLeft counts down the living friendly rushers. When it reaches zero the level
   // finishes.
-  myUnitsKilled = rushers.Length;
+  myUnitsLeft = rushers.Length;
 
   // The tick starts 1 second short of the spawn time, so the first wave comes about 1 second after
   // the game starts.
@@ -225,7 +225,7 @@ private void Update() {
 
       // condition 1: catapult and crossbow dead ok
       // condition 2: all enemies killed
-      if (catapult_stage1.lives == 0 && crossbow_stage1.lives == 0 || myUnitsKilled <= 0)
+      if (catapult_stage1.lives == 0 && crossbow_stage1.lives == 0 || myUnitsLeft <= 0)
       {
         hasFinished = true;
       }
@@ -340,7 +340,7 @@ public override void UnitDied( Interaction_Patrol unit ) {
   }
   else if(unit.gameObject.tag =="friendlyUnit")
   {
-    myUnitsKilled--;
+    myUnitsLeft--;
   }
   
   enemies.Remove( unit );	
@@ -375,10 +375,10 @@ private void SpawnNewUnit(){
       GameObject currEnemy = Instantiate( runners[ spawnerIdx1 ] ) as GameObject;
       currEnemy.transform.parent = runners[ spawnerIdx1 ].transform.parent;
       currEnemy.transform.position = runners[ spawnerIdx1 ].transform.position;
-		  Interaction_Patrol retVal = currEnemy.GetComponentInChildren<Interaction_Patrol>();
-		  retVal.m_controlBase = this;
+		  Interaction_Patrol newPatrol = currEnemy.GetComponentInChildren<Interaction_Patrol>();
+		  newPatrol.m_controlBase = this;
 
-		  enemies.Add( retVal );
+		  enemies.Add( newPatrol );
     }
     
     if( bridge_2.lives > 0)
@@ -389,10 +389,10 @@ private void SpawnNewUnit(){
       GameObject currEnemy = Instantiate( runnersb[ spawnerIdx2 ] ) as GameObject;
       currEnemy.transform.parent = runnersb[ spawnerIdx2 ].transform.parent;
       currEnemy.transform.position = runnersb[ spawnerIdx2 ].transform.position;
-      Interaction_Patrol retVal = currEnemy.GetComponentInChildren<Interaction_Patrol>();
-      retVal.m_controlBase = this;
+      Interaction_Patrol newPatrol = currEnemy.GetComponentInChildren<Interaction_Patrol>();
+      newPatrol.m_controlBase = this;
       
-      enemies.Add( retVal );
+      enemies.Add( newPatrol );
     }
     
     // process world spawner
@@ -401,9 +401,9 @@ private void SpawnNewUnit(){
       GameObject currEnemy3 = Instantiate( runnersc[ spawnerIdx3 ] ) as GameObject;
       currEnemy3.transform.parent = runnersc[ spawnerIdx3 ].transform.parent;
       currEnemy3.transform.position = runnersc[ spawnerIdx3 ].transform.position;
-      Interaction_Patrol retVal3 = currEnemy3.GetComponentInChildren<Interaction_Patrol>();
-      retVal3.m_controlBase = this;
-      enemies.Add( retVal3 );
+      Interaction_Patrol newPatrol3 = currEnemy3.GetComponentInChildren<Interaction_Patrol>();
+      newPatrol3.m_controlBase = this;
+      enemies.Add( newPatrol3 );
   }
 }
 private void SpawnNewUnitDelayed( float delay ) {
@@ -434,7 +434,7 @@ public override int GetTimeBonus(){
   float time = sTK.GetGameTimeF();
   // Integer division buckets time into 15-second steps above 120 s. For example, 200 s gives
   // (int)(80/15) = 5, so 5000 points.
-  int retVal = (int)( 1000 * (int)( ( time - 120f ) / 15f) );
+  int retVal = 1000 * (int)( ( time - 120f ) / 15f);
   // More than 4000 points, meaning 195 s or more, sets the time star.
   tStar = retVal > (1000*4);
   if( retVal > 0 )
