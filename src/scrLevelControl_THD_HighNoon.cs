@@ -56,10 +56,10 @@ public class scrLevelControl_THD_HighNoon
   void Start () {
     // The scene's patrol children become hidden spawn templates. A copy of the whole root then
     // provides the starting rushers.
-    Interaction_Patrol[] chailds = runnersRoot.GetComponentsInChildren<Interaction_Patrol>();
-    runners = new GameObject[chailds.Length];
+    Interaction_Patrol[] childPatrols = runnersRoot.GetComponentsInChildren<Interaction_Patrol>();
+    runners = new GameObject[childPatrols.Length];
     int i=0;
-    foreach(Interaction_Patrol p in chailds) {
+    foreach(Interaction_Patrol p in childPatrols) {
       runners[i++] = p.gameObject;
       p.gameObject.SetActiveRecursively(false);
     }
@@ -264,10 +264,10 @@ public class scrLevelControl_THD_HighNoon
       currEnemy.transform.parent = runners[ spawnerIdx1 ].transform.parent;
       // The spawn position is jittered by up to 2 units on X and Z so that units do not stack.
       currEnemy.transform.position = runners[ spawnerIdx1 ].transform.position  + new Vector3( Random.value * 2, 0f, Random.value * 2);
-      Interaction_Patrol retVal = currEnemy.GetComponentInChildren<Interaction_Patrol>();
-      retVal.m_controlBase = this;
+      Interaction_Patrol newPatrol = currEnemy.GetComponentInChildren<Interaction_Patrol>();
+      newPatrol.m_controlBase = this;
 
-      enemies.Add( retVal );
+      enemies.Add( newPatrol );
 
     }
   }
@@ -294,7 +294,7 @@ public class scrLevelControl_THD_HighNoon
     }
 
     float time = sTK.GetGameTimeF();
-    int retVal = (int)( 1000 * (int)( ( time - 120f ) / 15f) );
+    int retVal = 1000 * (int)( ( time - 120f ) / 15f);
     tStar = retVal > (1000*4);
     if( retVal > 0 )
     {

@@ -73,18 +73,18 @@ public class scrLevelControl_THD_LastSamurai
     timeTillSpawn = 5f;
     unitsEscaped = 0;
 
-    Interaction_Patrol[] chailds = spawn1root.GetComponentsInChildren<Interaction_Patrol>();
-    spawn1 = new GameObject[chailds.Length];
+    Interaction_Patrol[] childPatrols = spawn1root.GetComponentsInChildren<Interaction_Patrol>();
+    spawn1 = new GameObject[childPatrols.Length];
     int i=0;
-    foreach(Interaction_Patrol p in chailds) {
+    foreach(Interaction_Patrol p in childPatrols) {
       spawn1[i++] = p.gameObject;
       p.gameObject.SetActiveRecursively(false);
     }
 
-    chailds = spawn2root.GetComponentsInChildren<Interaction_Patrol>();
-    spawn2 = new GameObject[chailds.Length];
+    childPatrols = spawn2root.GetComponentsInChildren<Interaction_Patrol>();
+    spawn2 = new GameObject[childPatrols.Length];
     i=0;
-    foreach(Interaction_Patrol p in chailds) {
+    foreach(Interaction_Patrol p in childPatrols) {
       spawn2[i++] = p.gameObject;
       p.gameObject.SetActiveRecursively(false);
     }
@@ -262,23 +262,23 @@ public class scrLevelControl_THD_LastSamurai
           // Uses localPosition under the same parent, so the copy lands on its template. The
           // spawn2 copy keeps its instantiated position.
           currEnemy.transform.localPosition = spawn1[ spawnerIdx ].transform.localPosition;
-          Interaction_Patrol retVal = currEnemy.GetComponentInChildren<Interaction_Patrol>();
-          retVal.m_controlBase = this;
+          Interaction_Patrol newPatrol = currEnemy.GetComponentInChildren<Interaction_Patrol>();
+          newPatrol.m_controlBase = this;
           // Spawned units are unpaused at once because they appear after CommenceGame has run.
-          retVal.PausePatrol( false );
+          newPatrol.PausePatrol( false );
 
-          enemies.Add( retVal );
+          enemies.Add( newPatrol );
         
 
           spawnerIdx = Mathf.FloorToInt( Random.value * (spawn2.Length - 0.01f) );
 
           currEnemy = Instantiate( spawn2[ spawnerIdx ] ) as GameObject;
           currEnemy.transform.parent = spawn2[ spawnerIdx ].transform.parent;
-          retVal = currEnemy.GetComponentInChildren<Interaction_Patrol>();
-          retVal.m_controlBase = this;
-          retVal.PausePatrol( false );
+          newPatrol = currEnemy.GetComponentInChildren<Interaction_Patrol>();
+          newPatrol.m_controlBase = this;
+          newPatrol.PausePatrol( false );
 
-          enemies.Add( retVal );
+          enemies.Add( newPatrol );
         
       }
     
@@ -310,7 +310,7 @@ public class scrLevelControl_THD_LastSamurai
 
     // The bonus counts down 1000 per 15 seconds under 150 s. For example, 100 s gives (int)(50/15)
     // = 3, so 3000.
-    int retVal = (int)( 1000 * (int)( ( 150f - time ) / 15f) );
+    int retVal = 1000 * (int)( ( 150f - time ) / 15f);
     // retVal is always a multiple of 1000, so this is true only when it is 0 or below, meaning 135
     // s or more.
     tStar = retVal < 120;
