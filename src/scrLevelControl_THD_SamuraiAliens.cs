@@ -486,15 +486,15 @@ public class scrLevelControl_THD_SamuraiAliens : scrLevelControlBase
 
 				lastSpawnIndex = index;
 
-				GameObject newRoot = Object.Instantiate(runners[index]) as GameObject;
+				GameObject newUnit = Object.Instantiate(runners[index]) as GameObject;
 
-				newRoot.transform.parent = runners[index].transform.parent;
+				newUnit.transform.parent = runners[index].transform.parent;
 
 				// Adds up to 2 units of random offset on X and Z, so units spawned at the same
 				// template do not stack.
-				newRoot.transform.position = runners[index].transform.position + new Vector3(Random.value * 2.0f, 0, Random.value * 2.0f);
+				newUnit.transform.position = runners[index].transform.position + new Vector3(Random.value * 2.0f, 0, Random.value * 2.0f);
 
-				Interaction_Patrol npcScript = newRoot.GetComponentInChildren<Interaction_Patrol>();
+				Interaction_Patrol npcScript = newUnit.GetComponentInChildren<Interaction_Patrol>();
 
 				npcScript.m_controlBase = this;
 
@@ -542,20 +542,20 @@ public class scrLevelControl_THD_SamuraiAliens : scrLevelControlBase
 
 
 
-		float	fT = sTK.GetGameTimeF();
+		float	gameTime = sTK.GetGameTimeF();
 
-		// The cast truncates toward zero. For example, fT = 200 gives (80/15 = 5.33) → 5 → 5000,
-		// which earns the time star because it is above 4000. Below 135 s the result is 0 or less,
-		// which returns 0.
-		int 	iS = 1000 * (int)(((fT - 120.0f) / 15.0f));
+		// The cast truncates toward zero. For example, gameTime = 200 gives (80/15 = 5.33) → 5 →
+		// 5000, which earns the time star because it is above 4000. Below 135 s the result is 0 or
+		// less, which returns 0.
+		int 	bonus = 1000 * (int)(((gameTime - 120.0f) / 15.0f));
 
-		tStar = (iS > 4000);
+		tStar = (bonus > 4000);
 
 		
 
-		if (iS > 0)
+		if (bonus > 0)
 
-			return iS;
+			return bonus;
 
 		else
 

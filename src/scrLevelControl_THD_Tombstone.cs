@@ -467,13 +467,13 @@ public class scrLevelControl_THD_Tombstone : scrLevelControlBase
 
 				lastSpawnIndex = index;
 
-				GameObject newRoot = Object.Instantiate(runners[index]) as GameObject;
+				GameObject newUnit = Object.Instantiate(runners[index]) as GameObject;
 
-				newRoot.transform.parent = runners[index].transform.parent;
+				newUnit.transform.parent = runners[index].transform.parent;
 
-				newRoot.transform.position = runners[index].transform.position + new Vector3(Random.value * 2.0f, 0, Random.value * 2.0f);
+				newUnit.transform.position = runners[index].transform.position + new Vector3(Random.value * 2.0f, 0, Random.value * 2.0f);
 
-				Interaction_Patrol npcScript = newRoot.GetComponentInChildren<Interaction_Patrol>();
+				Interaction_Patrol npcScript = newUnit.GetComponentInChildren<Interaction_Patrol>();
 
 				npcScript.m_controlBase = this;
 
@@ -521,19 +521,19 @@ public class scrLevelControl_THD_Tombstone : scrLevelControlBase
 
 
 
-		float	fT = sTK.GetGameTimeF();
+		float	gameTime = sTK.GetGameTimeF();
 
-		// For example, fT = 180 gives 60/15 = 4 → 4000, which is not above 4000, so no star. fT =
-		// 195 gives 5000 and earns the star.
-		int 	iS = 1000 * (int)(((fT - 120.0f) / 15.0f));
+		// For example, gameTime = 180 gives 60/15 = 4 → 4000, which is not above 4000, so no star.
+		// gameTime = 195 gives 5000 and earns the star.
+		int 	bonus = 1000 * (int)(((gameTime - 120.0f) / 15.0f));
 
-		tStar = (iS > 4000);
+		tStar = (bonus > 4000);
 
 		
 
-		if (iS > 0)
+		if (bonus > 0)
 
-			return iS;
+			return bonus;
 
 		else
 

@@ -410,13 +410,13 @@ public class scrLevelControl_THD_TrueGrit : scrLevelControlBase
 
 				lastSpawnIndex = index;
 
-				GameObject newRoot = Object.Instantiate(runners[index]) as GameObject;
+				GameObject newUnit = Object.Instantiate(runners[index]) as GameObject;
 
-				newRoot.transform.parent = runners[index].transform.parent;
+				newUnit.transform.parent = runners[index].transform.parent;
 
-				newRoot.transform.position = runners[index].transform.position + new Vector3(Random.value * 2.0f, 0, Random.value * 2.0f);
+				newUnit.transform.position = runners[index].transform.position + new Vector3(Random.value * 2.0f, 0, Random.value * 2.0f);
 
-				Interaction_Patrol npcScript = newRoot.GetComponentInChildren<Interaction_Patrol>();
+				Interaction_Patrol npcScript = newUnit.GetComponentInChildren<Interaction_Patrol>();
 
 				npcScript.m_controlBase = this;
 
@@ -464,19 +464,19 @@ public class scrLevelControl_THD_TrueGrit : scrLevelControlBase
 
 
 
-		float	fT = sTK.GetGameTimeF();
+		float	gameTime = sTK.GetGameTimeF();
 
-		// The result is a multiple of 1000, so iS < 180 means iS ≤ 0, i.e. fT under 135 s. For
-		// example, 130 s gives 0, which earns the star, while 140 s gives 1000, which does not.
-		int 	iS = 1000 * (int)(((fT - 120.0f) / 15.0f));
+		// The result is a multiple of 1000, so bonus < 180 means bonus ≤ 0, i.e. gameTime under 135 s.
+		// For example, 130 s gives 0, which earns the star, while 140 s gives 1000, which does not.
+		int 	bonus = 1000 * (int)(((gameTime - 120.0f) / 15.0f));
 
-		tStar = (iS < 180);
+		tStar = (bonus < 180);
 
 		
 
-		if (iS > 0)
+		if (bonus > 0)
 
-			return iS;
+			return bonus;
 
 		else
 
