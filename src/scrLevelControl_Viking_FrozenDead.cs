@@ -110,8 +110,8 @@ public class scrLevelControl_Viking_FrozenDead: scrLevelControlBase
 		enemies = new List<Interaction_Patrol>();
 
 		// Limit amount of zombies on Desire HD.
-		string glVendor = SystemInfo.graphicsDeviceName;
-		bool IsTegra = glVendor.ToLower().Contains("tegra");
+		string deviceName = SystemInfo.graphicsDeviceName;
+		bool IsTegra = deviceName.ToLower().Contains("tegra");
 		int tegraGen = -1;
 
 		if (PlayerPrefs.GetInt("tegraOverride", 0) == 1)
@@ -129,11 +129,11 @@ public class scrLevelControl_Viking_FrozenDead: scrLevelControlBase
 		{
 			// The generation is read from any '2' or '3' in the device name. '2' is tested first,
 			// so a name holding both digits counts as generation 2.
-			if (glVendor.Contains("2") == true)
+			if (deviceName.Contains("2") == true)
 			{
 				tegraGen = 2;
 			}
-			else if (glVendor.Contains("3") == true)
+			else if (deviceName.Contains("3") == true)
 			{
 				tegraGen = 3;
 			}
@@ -354,7 +354,7 @@ public class scrLevelControl_Viking_FrozenDead: scrLevelControlBase
 			newEnemy.transform.position = runners[spawnIndex].transform.position + new Vector3(UnityEngine.Random.value * 2, 0, UnityEngine.Random.value * 2);
 
             Interaction_Patrol enemyScript = newEnemy.GetComponentInChildren<Interaction_Patrol>();
-			enemyScript.m_controlBase = (scrLevelControlBase)this;
+			enemyScript.m_controlBase = this;
 			enemies.Add(enemyScript);
 		}
     }

@@ -101,8 +101,8 @@ public class scrLevelControl_Viking_IceFortress: scrLevelControlBase
 		enemies = new List<Interaction_Patrol>();
 
 		// Limit amount of zombies on Desire HD.
-		string glVendor = SystemInfo.graphicsDeviceName;
-		bool IsTegra = glVendor.ToLower().Contains("tegra");
+		string deviceName = SystemInfo.graphicsDeviceName;
+		bool IsTegra = deviceName.ToLower().Contains("tegra");
 		int tegraGen = -1;
 
 		if (PlayerPrefs.GetInt("tegraOverride", 0) == 1)
@@ -116,11 +116,11 @@ public class scrLevelControl_Viking_IceFortress: scrLevelControlBase
 
 		if (IsTegra == true)
 		{
-			if (glVendor.Contains("2") == true)
+			if (deviceName.Contains("2") == true)
 			{
 				tegraGen = 2;
 			}
-			else if (glVendor.Contains("3") == true)
+			else if (deviceName.Contains("3") == true)
 			{
 				tegraGen = 3;
 			}
@@ -367,17 +367,17 @@ public class scrLevelControl_Viking_IceFortress: scrLevelControlBase
 			stageObject.SetActiveRecursively(false);
 		}
 
-        foreach (GameObject spawnCounter in spawn1)
+        foreach (GameObject spawnTemplate in spawn1)
         {
-            spawnCounter.SetActiveRecursively(false);
+            spawnTemplate.SetActiveRecursively(false);
         }
-        foreach (GameObject spawnCounter in spawn2)
+        foreach (GameObject spawnTemplate in spawn2)
         {
-            spawnCounter.SetActiveRecursively(false);
+            spawnTemplate.SetActiveRecursively(false);
         }
-        foreach (GameObject spawnCounter in spawn3)
+        foreach (GameObject spawnTemplate in spawn3)
         {
-            spawnCounter.SetActiveRecursively(false);
+            spawnTemplate.SetActiveRecursively(false);
         }
 		arrWall.Deactivate();
 
@@ -456,7 +456,7 @@ public class scrLevelControl_Viking_IceFortress: scrLevelControlBase
             newEnemy.transform.forward = runners[spawnIndex].transform.forward;
 
             Interaction_Patrol enemyScript = newEnemy.GetComponentInChildren<Interaction_Patrol>();
-			enemyScript.m_controlBase = (scrLevelControlBase)this;
+			enemyScript.m_controlBase = this;
 			enemies.Add(enemyScript);
 		}
     }

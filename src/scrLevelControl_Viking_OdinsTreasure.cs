@@ -101,8 +101,8 @@ public class scrLevelControl_Viking_OdinsTreasure: scrLevelControlBase
 		enemies = new List<Interaction_Patrol>();
 
 		// Limit amount of zombies on Desire HD.
-		string glVendor = SystemInfo.graphicsDeviceName;
-		bool IsTegra = glVendor.ToLower().Contains("tegra");
+		string deviceName = SystemInfo.graphicsDeviceName;
+		bool IsTegra = deviceName.ToLower().Contains("tegra");
 		int tegraGen = -1;
 
 		// nonTegraOverride is checked after this, so it wins when both are set.
@@ -117,11 +117,11 @@ public class scrLevelControl_Viking_OdinsTreasure: scrLevelControlBase
 
 		if (IsTegra == true)
 		{
-			if (glVendor.Contains("2") == true)
+			if (deviceName.Contains("2") == true)
 			{
 				tegraGen = 2;
 			}
-			else if (glVendor.Contains("3") == true)
+			else if (deviceName.Contains("3") == true)
 			{
 				tegraGen = 3;
 			}
@@ -321,13 +321,13 @@ public class scrLevelControl_Viking_OdinsTreasure: scrLevelControlBase
 
 		batteringRam.PausePatrol(true);
 
-        foreach (GameObject spawnCounter in spawn1)
+        foreach (GameObject spawnTemplate in spawn1)
         {
-			spawnCounter.SetActiveRecursively(false);
+			spawnTemplate.SetActiveRecursively(false);
         }
-        foreach (GameObject spawnCounter in spawn2)
+        foreach (GameObject spawnTemplate in spawn2)
         {
-			spawnCounter.SetActiveRecursively(false);
+			spawnTemplate.SetActiveRecursively(false);
         }
 
 		// Clear prefabs.
@@ -430,7 +430,7 @@ public class scrLevelControl_Viking_OdinsTreasure: scrLevelControlBase
 			Interaction_Patrol enemyScript = newEnemy.GetComponentInChildren<Interaction_Patrol>();
 
 			SteeringAgentComponent sac = enemyScript.GetComponent<SteeringAgentComponent>();
-			enemyScript.m_controlBase = (scrLevelControlBase)this;
+			enemyScript.m_controlBase = this;
 			enemies.Add(enemyScript);
 
             return (true);
@@ -445,7 +445,7 @@ public class scrLevelControl_Viking_OdinsTreasure: scrLevelControlBase
         newEnemy.transform.parent = spawn2[index].transform.parent;
         Interaction_Patrol enemyScript = newEnemy.GetComponentInChildren<Interaction_Patrol>();
 
-        enemyScript.m_controlBase = (scrLevelControlBase)this;
+        enemyScript.m_controlBase = this;
 		// The new instance replaces the slot, so later deaths match against it in UnitDied.
 		witches[index] = enemyScript;
 		enemies.Add(enemyScript);
@@ -460,16 +460,13 @@ public class scrLevelControl_Viking_OdinsTreasure: scrLevelControlBase
 
     private IEnumerator _SpawnNewWitchDelayed(float delay, int index)
     {
-		// The index is copied before the wait, so the coroutine uses the value it was started
-		// with.
-		int idx = index;
         yield return new WaitForSeconds(delay);
 
         if (sTK.b_gameOver == false &&
             levelRunning == true &&
             witchesSpawned < maxWitchesSpawned)
         {
-            SpawnNewWitch(idx);
+            SpawnNewWitch(index);
         }
     }
 
