@@ -49,9 +49,9 @@ public class scrLevelControl_Viking_WinterLanding : scrLevelControlBase {
 		Interaction_Patrol[] runnersArray 	= runnersRoot.GetComponentsInChildren<Interaction_Patrol>();
 		runners 							= new GameObject[runnersArray.Length];
 		int index 							= 0;
-		foreach(Interaction_Patrol go in runnersArray) {
-			runners[index++] 				= go.gameObject;
-			go.gameObject.SetActiveRecursively(false);
+		foreach(Interaction_Patrol runner in runnersArray) {
+			runners[index++] 				= runner.gameObject;
+			runner.gameObject.SetActiveRecursively(false);
 		}
 		
 		// The copy of runnersRoot supplies the initial rushers, which stay paused until
@@ -141,8 +141,8 @@ public class scrLevelControl_Viking_WinterLanding : scrLevelControlBase {
 	}
 	
 	private void CommenceGame() {
-		foreach(Interaction_Patrol go in rushers) {
-			go.PausePatrol(false);
+		foreach(Interaction_Patrol rusher in rushers) {
+			rusher.PausePatrol(false);
 		}
 	}
 	
@@ -158,10 +158,10 @@ public class scrLevelControl_Viking_WinterLanding : scrLevelControlBase {
 			go.SetActiveRecursively(false);	
 		}
 		
-		foreach(Interaction_Patrol go in rushers) {
-			go.PausePatrol(true);					
-			go.m_controlBase 			= this;
-			enemies.Add(go);
+		foreach(Interaction_Patrol rusher in rushers) {
+			rusher.PausePatrol(true);					
+			rusher.m_controlBase 		= this;
+			enemies.Add(rusher);
 		}
 		sGS.RemoveLoadingScreen();			
 	}
