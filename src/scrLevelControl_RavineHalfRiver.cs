@@ -351,9 +351,9 @@ public class scrLevelControl_RavineHalfRiver: scrLevelControlBase
 			GameObject newGo = Instantiate(runners[spawnIndex]) as GameObject;
 			newGo.transform.parent = runners[spawnIndex].transform.parent;
 			
-			Interaction_Patrol boi = newGo.GetComponentInChildren<Interaction_Patrol>();
-			boi.m_controlBase = this;
-			enemies.Add(boi);
+			Interaction_Patrol newPatrol = newGo.GetComponentInChildren<Interaction_Patrol>();
+			newPatrol.m_controlBase = this;
+			enemies.Add(newPatrol);
 		}
 	}	
 	

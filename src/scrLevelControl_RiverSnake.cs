@@ -197,9 +197,9 @@ public class scrLevelControl_RiverSnake: scrLevelControlBase
 			GameObject newGo = Instantiate(boats[spawnIndex]) as GameObject;
 			newGo.transform.parent = boats[spawnIndex].transform.parent;
 			
-			scrBoatWakeFake boi = newGo.GetComponentInChildren<scrBoatWakeFake>();			
-			boi.m_controlBase = this;
-			enemies.Add(boi);
+			scrBoatWakeFake newBoat = newGo.GetComponentInChildren<scrBoatWakeFake>();			
+			newBoat.m_controlBase = this;
+			enemies.Add(newBoat);
 		}
 	}	
 	

@@ -50,9 +50,9 @@ public class scrLevelControl_SadViking_General: scrLevelControlBase
 		vikings = levelRoot.GetComponentsInChildren<scrCrumble3>();
 		
 		killCount = 0;
-		foreach (var victor in vikings)
+		foreach (var viking in vikings)
 		{
-			if (victor.gameObject.tag == "enemyUnit")
+			if (viking.gameObject.tag == "enemyUnit")
 				killCount ++;	
 		}
 		
