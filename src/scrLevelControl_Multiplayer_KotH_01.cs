@@ -23,7 +23,7 @@ public class scrLevelControl_Multiplayer_KotH_01 : scrLevelControlBase {
 	public float timeTillSpawnBase = 5.0f;
 	protected float timeTillSpawn;
 	protected float timeTickSpawn;
-	protected int lastCaptureWasFriendly = -1;
+	protected int lastCaptureSide = -1;
 	
 	protected List<Interaction_Patrol> enemies;
 	private int lastSpawnIndex = -1;
@@ -179,26 +179,26 @@ public class scrLevelControl_Multiplayer_KotH_01 : scrLevelControlBase {
 			leftPlayerTower.AddPoints(100, 0);
 			// The flag swap and punch animation play only when control changes hands, not on every
 			// sample.
-			if(lastCaptureWasFriendly != 0) {
+			if(lastCaptureSide != 0) {
 				leftPlayerFlag.SetActiveRecursively(true);
 				rightPlayerFlag.SetActiveRecursively(false);
 				iTween.PunchScale(leftPlayerFlag, Vector3.one * 1.4f, 1f);
 			}
-			lastCaptureWasFriendly = 0;
+			lastCaptureSide = 0;
 		} else if(left < right) {
 			scoreRight++;
 			rightPlayerTower.AddPoints(100, 0);
-			if(lastCaptureWasFriendly != 1) {
+			if(lastCaptureSide != 1) {
 				leftPlayerFlag.SetActiveRecursively(false);
 				rightPlayerFlag.SetActiveRecursively(true);
 				iTween.PunchScale(rightPlayerFlag, Vector3.one * 1.4f, 1f);
 			}
-			lastCaptureWasFriendly = 1;
+			lastCaptureSide = 1;
 		} else if(left == right) {
-			if(lastCaptureWasFriendly == 0) {
+			if(lastCaptureSide == 0) {
 				scoreLeft++;
 				leftPlayerTower.AddPoints(100, 0);
-			} else if(lastCaptureWasFriendly == 1) {
+			} else if(lastCaptureSide == 1) {
 				scoreRight++;
 				rightPlayerTower.AddPoints(100, 0);
 			}
@@ -233,17 +233,17 @@ public class scrLevelControl_Multiplayer_KotH_01 : scrLevelControlBase {
 			p.PausePatrol(true);
 			p.m_controlBase = this;
 			// The target is a random point on the hill sphere's surface, flattened to y=0.
-			Vector3 pos2 = hillCollider.center+Random.onUnitSphere * (hillCollider.radius);
-			pos2.y = 0f;
-			p.MoveToPosition(pos2);
+			Vector3 target = hillCollider.center+Random.onUnitSphere * (hillCollider.radius);
+			target.y = 0f;
+			p.MoveToPosition(target);
 			enemies.Add(p);
 		}
 		foreach(Interaction_Patrol p in rushersRight) {
 			p.PausePatrol(true);
 			p.m_controlBase = this;
-			Vector3 pos2 = hillCollider.center+Random.onUnitSphere * (hillCollider.radius);
-			pos2.y = 0f;
-			p.MoveToPosition(pos2);
+			Vector3 target = hillCollider.center+Random.onUnitSphere * (hillCollider.radius);
+			target.y = 0f;
+			p.MoveToPosition(target);
 			enemies.Add(p);
 		}
 		gameTimeLimit = leftPlayerTower.GetGameLevelData().timeLimit;
