@@ -8,10 +8,6 @@ public class scrActivateTab : MonoBehaviour
 {
 	public UIPanelTab tabButton;
 
-	public scrActivateTab()
-	{
-	}
-
 	private void OnEnable()
 	{
 		this.tabButton.Value = true;
