@@ -15,10 +15,6 @@ public class scrBoatWake : MonoBehaviour
 
 	private scrTimeKeeper sTK;
 
-	public scrBoatWake()
-	{
-	}
-
 	/// <summary>
 	/// Starts with a zero-size wake so it grows in from nothing as the boat picks up speed.
 	/// </summary>

@@ -31,10 +31,6 @@ public class scrBoatWakeFake : MonoBehaviour
 
 	private scrTimeKeeper sTK;
 
-	public scrBoatWakeFake()
-	{
-	}
-
 	private void Start()
 	{
 		this.wake.transform.localScale = Vector3.zero;
